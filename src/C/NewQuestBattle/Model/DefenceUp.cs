@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace C.NewQuestBattle.Model
+{
+	/// <summary>
+	/// A defence raising state; the elemental defence states below also use this icon.
+	/// </summary>
+	public class DefenceUp : BattleStateBase
+	{
+		public DefenceUp ()
+		{
+		}
+		
+		public override string iconSpriteName
+		{
+			get {
+				return "QuestStatusIcon03";
+			}
+		}
+		
+		public override Color unitColor
+		{
+			get {
+				return new Color(1f, 0.47f, 0.24f, 1f);
+			}
+		}
+		
+		public override BattleStateEfficacyType EfficacyType {
+			get {
+				return BattleStateEfficacyType.UpType;
+			}
+		}
+	}
+}

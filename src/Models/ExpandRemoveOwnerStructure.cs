@@ -1,0 +1,16 @@
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    /// <summary>
+    /// Request naming the facility whose owner is removed.
+    /// </summary>
+    public class ExpandRemoveOwnerStructure : ApiLogBase
+    {
+        public string FacilityId { get; set; }
+    }
+}

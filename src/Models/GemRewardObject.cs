@@ -1,0 +1,60 @@
+namespace Models
+{
+    public class GemRewardObject : RewardObject
+    {
+        public GemRewardObject(RewardData rewardData)
+            : base(rewardData)
+        {
+        }
+
+        /// <summary>
+        /// Wraps the raw gem value in a new structure on each call.
+        /// </summary>
+        public GemStructure GetContent()
+        {
+            return new GemStructure
+            {
+                Value = this.rewardData.gem,
+            };
+        }
+		
+		public override string GetRewardType()
+        {
+            return "gem";
+        }
+
+        public override string GetName()
+        {
+            return GetContent().Name;
+        }
+
+        public override int GetAmount()
+        {
+            return GetContent().Value;
+        }
+
+        public override string GetAmountPrefix()
+        {
+            return string.Empty;
+        }
+
+        public override string GetAmountPostFix()
+        {
+            return "個";
+        }
+
+        /// <summary>
+        /// Name, then amount, then the "個" suffix, as with coins.
+        /// </summary>
+        public override string GetSummary()
+        {
+            return string.Format("{0}{1}{2}", GetName(), GetAmount(), GetAmountPostFix());
+        }
+
+        public override AssetBundleInfoStructure GetImageAssetBundleInfo()
+        {
+            return GetContent().ItemObject.ImageAssetBundleInfo;
+        }
+
+    }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    /// <summary>
+    /// Request naming the gem product to trade for.
+    /// </summary>
+    public class GemTradeLogStructure : ApiLogBase
+
+    {
+        public string ProductKey { get; set; }
+    }
+}

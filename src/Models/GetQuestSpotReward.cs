@@ -1,0 +1,19 @@
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    public class GetQuestSpotReward : ApiBase<GetQuestSpotRewardLogStructure, ServerForGetQuestSpotReward>
+    {
+        /// <summary>
+        /// Retries without giving up, so the reward request is not dropped.
+        /// </summary>
+        public GetQuestSpotReward()
+        {
+            noGiveup = true;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    /// <summary>
+    /// Request naming the quest spot; the reward comes back in RewardData.
+    /// </summary>
+    public class GetQuestSpotRewardLogStructure : ApiLogBase
+    {
+        public String SpotKey { get; set; }
+        public RewardData RewardData { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    /// <summary>
+    /// Call to redeem a serial code; it uses only base behaviour.
+    /// </summary>
+    public class GetSerialNumberReward : ApiBase<GetSerialNumberRewardLogStructure, ServerForGetSerialNumberReward> {	
+	}
+}

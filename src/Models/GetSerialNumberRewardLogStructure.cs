@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    /// <summary>
+    /// Request carrying the serial code; the rewards granted come back in the response.
+    /// </summary>
+    public class GetSerialNumberRewardLogStructure : ApiLogBase
+    {
+        public String SerialNumber { get; set; }
+
+        public List<RewardData> ReceiveRewrads { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    public class GetUrl : ApiBase<GetUrlLogStructure, ServerForGetUrl> 
+    {
+        /// <summary>
+        /// Retries without giving up, since startup depends on this response.
+        /// </summary>
+        public GetUrl()
+        {
+            noGiveup = true;
+        }
+    }
+}

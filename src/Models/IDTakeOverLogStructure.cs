@@ -1,0 +1,18 @@
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    /// <summary>
+    /// Request with the code and password used to take over an account.
+    /// </summary>
+    public class IDTakeOverLogStructure : ApiLogBase
+
+    {
+        public string TakeoverCode { get; set; }
+        public string TakeoverPassword { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    /// <summary>
+    /// Call to search an opponent; it uses only base behaviour.
+    /// </summary>
+    public class SearchArenaOpponent : ApiBase<SearchArenaOpponentStructure, ServerForSearchArenaOpponent> {
+
+    }
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    /// <summary>
+    /// Endpoint for sending queued production requests.
+    /// </summary>
+    public class ServerForExcecuteProduction : DratalorServerBase
+    {
+        protected override void Init() {
+            Url = Urls.PRODUCTION_PRODUCE;
+        }
+    }
+}

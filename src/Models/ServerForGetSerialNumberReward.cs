@@ -1,0 +1,18 @@
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+    /// <summary>
+    /// Endpoint for redeeming a serial number.
+    /// </summary>
+    public class ServerForGetSerialNumberReward : DratalorServerBase
+    {
+        protected override void Init() {
+            Url = Urls.GET_SERIAL_NUMBER_REWARD;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+using Utility;
+using Utility.Util;
+using Utility.CsvParser;
+using Utility.Server;
+
+namespace Models
+{
+	/// <summary>
+	/// Endpoint for searching an arena opponent.
+	/// </summary>
+	public class ServerForSearchArenaOpponent : DratalorServerBase
+	{
+        protected override void Init()
+        {
+            Url = Urls.SEARCH_OPPONENT;
+        }
+
+	}
+}

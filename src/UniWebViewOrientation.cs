@@ -1,0 +1,8 @@
+/// <summary>
+/// Portrait is zero and thus the value of an unassigned field.
+/// </summary>
+public enum UniWebViewOrientation
+{
+    Portrait,
+    LandScape,
+}
