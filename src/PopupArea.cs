@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Models;
 using Utility;
 using Utility.Server;
-using Utility.Extension;
 
 /// <summary>
 // ポップアップ表示を行うクラス。

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using Models;
 using Utility;
-using Utility.Api;
 
 public class RouletteBonusController : C.drataLorSceneBehaviour
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 
 using Utility;
-using Logger = Utility.Logger;
 
 using Models;
 

@@ -4,19 +4,11 @@ using System.Collections.Generic;
 using System;
 
 using Utility;
-using Logger = Utility.Logger;
 
 using Models;
 
 using C.NewQuestBattle;
 using C.NewQuestBattle.Model;
-using C.NewQuestBattle.Presenter;
-using C.NewQuestBattle.Presenter.Battle;
-using C.NewQuestBattle.Presenter.BState;
-using C.NewQuestBattle.Presenter.System;
-using C.NewQuestBattle.View.BehaviourModel;
-using C.NewQuestBattle.View.BehaviourModel.Action;
-using DG.Tweening;
 
 
 public class TestQuest : drataLorTestBaseBehaviour {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Utility;
-using Logger = Utility.Logger;
 
 using Models;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Models;
 using Utility;
-using Test;
 
 public class TestUnion : drataLorTestBaseBehaviour
 {

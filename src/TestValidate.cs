@@ -6,8 +6,6 @@ using UnityEngine;
 
 using Models;
 using Utility;
-using Test;
-using Actions;
 
 /// <summary>
 /// Checks master data and user data already loaded, and throws on the first violation.

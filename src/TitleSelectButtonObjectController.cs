@@ -1,8 +1,6 @@
 using UnityEngine;
 using Models;
-using Dorronor.Kagura.Network;
 using Utility;
-using Param;
 using C.Mypage;
 
 /** 

@@ -2,10 +2,8 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using LitJson;
-using Models.Api.Response.Common;
 using Utility;
 using Models;
-using Shop;
 using Utility.Server;
 
 namespace C

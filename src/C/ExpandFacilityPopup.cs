@@ -1,12 +1,9 @@
 using UnityEngine;
 
-using Button = Shop.Button;
 using Utility;
 using Utility.Server;
 using Models;
-using CommonPopup = C.Popup.CommonPopup;
 
-using Object = C.Object.Object;
 using UIScripts.CommonParts;
 
 namespace C

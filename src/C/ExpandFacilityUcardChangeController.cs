@@ -4,15 +4,10 @@ using System.Collections;
 using System.Collections.Generic;
 
 using LitJson;
-using Models.Api.Response.Common;
 using Utility;
 using Models;
 using Models.Util;
-using Shop;
 using Utility.Server;
-using Object = C.Object.Object;
-using CommonPopup = C.Popup.CommonPopup;
-using DeckFormationHelper = Deck.FormationController.DeckHelper;
 
 namespace C
 {

@@ -19,7 +19,7 @@ namespace C {
 		public GameObject OverLay;
 		public GameObject SkipBtn;
 
-		Mypage.Object.MessageWindowObject messageObject;
+		Story.MessageWindowObject messageObject;
 		GameObject guideFace;
 		UISprite faceSprite;
 		UILabel TalkText;

@@ -6,9 +6,6 @@ namespace C
     using UnityEngine;
     using Models;
     using C.Info.Object;
-    using C.Colosseum.Object;
-    using C.CardList.Object;
-	using C.UCard.Object;
     using C.UItem.Object;
 	using UIScripts.CommonParts;
 	using C.Expand.Object;

@@ -6,13 +6,10 @@ namespace C
     using UnityEngine;
     using Models;
     using C.Info.Object;
-    using C.Colosseum.Object;
-    using C.CardList.Object;
     using C.UItem.Object;
     using C.Object;
     using UIScripts.CommonParts;
     using C.Expand.Object;
-    using Definitions;
 
     /// <summary>
     /// Lists the user's facilities sorted by Id, each opening the facility popup when tapped.

@@ -5,14 +5,9 @@ namespace C
     using UnityEngine;
     using Models;
     using C.Info.Object;
-    using C.Colosseum.Object;
-    using C.CardList.Object;
-    using C.UCard.Object;
     using C.UItem.Object;
 	using Utility.Server;
 	using C.Object;
-    using FormatExt;
-    using Definitions;
 
     /// <summary>
     /// Handles ring menu actions for one facility; init must run before any handler, since all of

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Models;
-using C.Battle.Effect;
-using C.Dialog.Object;
 using C.Expedition.Object;
 using Utility;
 using Utility.Server;

@@ -6,7 +6,6 @@ using JsonMapper = LitJson.JsonMapper;
 using Utility;
 using Server = Utility.Server;
 using Models;
-using MasterDataTable = Master.MasterDataTable;
 
 namespace C
 {

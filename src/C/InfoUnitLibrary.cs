@@ -1,10 +1,7 @@
-using Extensions;
-using Utility.Util.Text;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UIWidgets;
 using Models;
 using UIScripts.CommonParts;
 

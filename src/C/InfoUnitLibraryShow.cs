@@ -1,6 +1,4 @@
 using System;
-using Extensions;
-using UIWidgets;
 using System.Collections.Generic;
 using UnityEngine;
 using Utility;

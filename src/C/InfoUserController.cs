@@ -2,12 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using FiveRocks;
 using Utility;
 using Utility.Server;
 using Models;
-using Models.Raids;
-using Models.Evolution;
 
 namespace C {
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Models;
-using GameConstant;
 using Utility;
 using Utility.Server;
 

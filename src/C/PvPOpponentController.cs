@@ -2,14 +2,9 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Models;
-using FiveRocks;
 using Utility;
 using C.Quest.Object;
 using C.Quest.PageObject;
-using Common.Enum;
-using Common.ModelNames;
-using Common.ResourcePath;
-using Common.ResourceText;
 
 namespace C
 {

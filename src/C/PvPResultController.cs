@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Utility;
 using Models;
-using P31RestKit;
 using C.Quest.Object;
 using Utility.Server;
 using C.Object;

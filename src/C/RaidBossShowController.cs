@@ -1,12 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Models.Tip;
 using Utility.Server;
-using Enum;
 using Utility;
 using Models;
-using Models.News;
 using System;
 using System.Linq;
 using C.Object;

@@ -5,7 +5,6 @@ namespace C
 
 	using Utility;
 	using Models;
-	using CommonProperty = Models.User.CommonProperty;
 
 	/// <summary>
 	/// Shows coin balances and account details for refund requests, with a copy button and an

@@ -8,7 +8,6 @@ using Utility;
 using C.Story;
 using UnityEngine;
 
-using Logger = PreviewLabs.Logger;
 
 namespace C
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Models;
 using Utility;
-using Utility.Helpers;
 using Utility.Server;
 using C.TutorialV2;
 

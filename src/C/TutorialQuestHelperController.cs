@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Models;
 using Utility;
-using Utility.Helpers;
 using C.Object;
 using C.TutorialV2;
 using C.Quest.Object;

@@ -2,11 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Models;
-using Sound;
-using SpriteLoaders.Events;
-using Managers.Loader.WithCaching;
-using CommonViewObjects.ConsumeableDataView;
-using UI.BattleItems;
 
 namespace C {
 	/// <summary>

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Models;
 using Utility;
-using Utility.Cache;
 using Utility.Server;
 using UIScripts.CommonParts;
 using C.Object;

@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using Models;
 using Utility;
-using Utility.Cache;
-using Objects;
 using C.Object;
 using C.UItem.Object;
 

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Models;
 using Utility;
-using Utility.Cache;
 using UIScripts.CommonParts;
 using C.Object;
 using C.UItem.Object;

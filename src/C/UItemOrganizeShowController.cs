@@ -3,7 +3,6 @@ using System;
 using Models;
 using Utility;
 using Utility.Server;
-using Utility.Cache;
 using UIScripts.CommonParts;
 using C.Object;
 

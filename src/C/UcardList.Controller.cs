@@ -1,6 +1,5 @@
 using C.Object;
 using Models;
-using Objects;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Models;
-using UIScripts.ModelProperty;
-using Master;
 using UIScripts.CommonParts;
 using C.Object;
 using C.Ucard.Object;

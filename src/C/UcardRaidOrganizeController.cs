@@ -1,12 +1,8 @@
 using Utility;
-using Calculator;
-using Extensions.LinqExtensions;
 using Models;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using SceneStackManager;
-using Resources;
 using UIScripts;
 using System.Linq;
 using Utility.Server;

@@ -3,7 +3,6 @@ using Models;
 using UnityEngine;
 using Utility;
 using System.Collections;
-using UI;
 using System.Collections.Generic;
 using C.Object;
 

@@ -7,7 +7,6 @@ using UIScripts;
 using C.Object;
 using U = Utility;
 using C.Ucard.Object;
-using Models.Transration;
 
 namespace C
 {

@@ -243,7 +243,7 @@ namespace C
         //ステータスを設定
         override public void AfterInit() {
         	//===データ取得===
-            materialListViewController = MaterialCardZone.GetComponent<UnionMaterialListViewController>();
+            materialListViewController = MaterialCardZone.GetComponent<Object.UnionMaterialListViewController>();
         	User = Utility.G.Instance.User;
             expeditionCardIds = User.St.GetCardIdsOnExpedition();
             facilityOwnerCardIds = User.St.GetFacilityOwnerCardIds();

@@ -4,11 +4,8 @@ using System.Collections.Generic;
 
 using Models;
 using Utility;
-using C.Common;
-using C.Items.Object;
 using C.Ucard.Object;
 using C.Object;
-using UIScripts.Tween;
 using UIScripts.CommonParts;
 
 using UnityEngine;

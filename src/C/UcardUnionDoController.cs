@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Utility;
-using Utility.JSON;
 using Utility.Server;
 using Models;
 

@@ -1,11 +1,8 @@
 using System;
-using Extensions;
 
 using System.Collections.Generic;
 using System.Linq;
-using Extensions;
 using UnityEngine;
-using Modules;
 
 namespace Models
 {

@@ -1,4 +1,3 @@
-using P31RestKit.Attribute;
 using LitJson;
 
 namespace Models

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Utility;
-using Utility.Util;
-using Utility.CsvParser;
 using Utility.Server;
 using LitJson;
 

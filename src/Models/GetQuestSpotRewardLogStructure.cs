@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using Utility;
-using Utility.Util;
-using Utility.CsvParser;
 using Utility.Server;
 
 namespace Models

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Utility;
-using Utility.Util;
-using Utility.CsvParser;
 using Utility.Server;
 
 namespace Models

@@ -7,7 +7,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using LitJson;
-using P31RestKit.Primitive;
 using Utility;
 using Utility.Service;
 using Utility.Server;

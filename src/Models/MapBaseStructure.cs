@@ -1,4 +1,3 @@
-using Extensions;
 
 using LitJson;
 using UnityEngine;

@@ -1,8 +1,5 @@
 using System;
-using P31RestKit.ActiveRecord;
-using P31RestKit.Attribute;
 using LitJson;
-using P31RestKit.Primitive;
 using Models;
 using System.Text;
 using Utility;

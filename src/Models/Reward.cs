@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Models.Util;
-using MiniJSON;
 
 namespace Models
 {

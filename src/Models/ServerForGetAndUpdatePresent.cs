@@ -1,7 +1,5 @@
 using UnityEngine;
 using Utility;
-using Utility.Util;
-using Utility.CsvParser;
 using Utility.Server;
 
 namespace Models

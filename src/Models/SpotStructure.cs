@@ -1,5 +1,4 @@
 using System;
-using Extensions;
 
 using System.Collections.Generic;
 

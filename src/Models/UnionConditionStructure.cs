@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LitJson;
-using Logic;
 using Utility;
 
 namespace Models

@@ -1,6 +1,5 @@
 using Server = Utility.Server;
 using LitJson;
-using Logic;
 
 namespace Models {
 	public class ServerForUser : Server.DratalorServerBase

@@ -1,10 +1,7 @@
 using System;
-using Extensions;
 
 using System.Collections.Generic;
-using Extensions;
 using UnityEngine;
-using Modules;
 
 namespace Models
 {

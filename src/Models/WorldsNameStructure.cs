@@ -1,9 +1,6 @@
-using Extensions;
 
 using System.Collections.Generic;
-using Extensions;
 using UnityEngine;
-using Modules;
 
 namespace Models
 {

@@ -6,7 +6,6 @@ using System;
 using FiveRocksUnity;
 using NoahUnity;
 using Models;
-using P31RestKit;
 
 namespace Utility
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Models;
 using System.Linq;
 using System;
-using Utility.Extension;
 
 namespace C.Admin
 {

@@ -1,15 +1,11 @@
-using C.Quest.Reward;
 using Models;
 
-using Monster;
-using UIScripts.PartyDeckSelection;
 
 namespace C.Admin
 {
 	using UnityEngine;
 	using Utility;
 	
-	using P31RestKit;
 	
 	using UIScripts;
 	using Object;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 
-using P31RestKit;
 using Models;
 
 using C.Object;

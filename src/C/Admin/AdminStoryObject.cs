@@ -1,5 +1,4 @@
 using UnityEngine;
-using P31RestKit;
 using C.Object;
 using Models;
 using Utility;

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using Utility;
 using Models;
 using UIScripts;
-using UIScripts.FuncPerform;
-using Sequence.Serialize;
-using Monster;
 
 namespace C.Admin
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
-using FiveRocks;
 using Utility;
-using Models.Time;
 using Models;
 using Object = UnityEngine.Object;
 

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Models;
 using Utility;
-using C.Mypage.Object;
+using C.Story;
 
 namespace C.Mypage
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using Dorronor.Kagura.Network;
 using Utility;
 using Models;
 using C.Mypage.Object;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using C.Scenes;
 using C.Object;
 using Utility;
 using Utility.Server;

@@ -158,6 +158,12 @@ namespace C.Story {
       	BackLogParts.SetActive(true);
 			}
 		}
+
+    //名前なしでメッセージを表示する(マイページのガイドなど)
+    public void Show(string messageText){
+      this.Init(null, messageText, 15, DEFAULT_UPDATE_MESSAGE_INTERVAL);
+      this.StartAnimation();
+    }
 		
     //メッセージウインドウクリックで文字を即時表示する
     public void SkipAnimation(){

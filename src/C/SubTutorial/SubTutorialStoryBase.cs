@@ -9,7 +9,7 @@ namespace C.SubTutorial
     /// Base for every lesson story. Subclasses override StartAnimation and may set flags in
     /// StoryInit.
     /// </summary>
-    public class SubTutorialStoryBase : StoryScript.StoryBase
+    public class SubTutorialStoryBase : StoryBase
     {
         public GameObject SpotMask;
         public GameObject MaskedSpot;

@@ -1,4 +1,3 @@
-using FiveRocks;
 using UnityEngine;
 using UIScripts.CommonParts;
 

@@ -2,10 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
-using com.dorvivo.utility.@base;
-using FiveRocks.WWW;
-using P31RestKit;
-using FiveRocks.Encrypt;
 using UnityEngine;
 
 namespace Utility.Server {

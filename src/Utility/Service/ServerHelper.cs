@@ -1,4 +1,3 @@
-using Utility.@interface;
 using Utility.Server;
 using UnityEngine;
 

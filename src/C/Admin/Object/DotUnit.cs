@@ -6,9 +6,6 @@ using C.NewQuestBattle.Util;
 using Utility;
 using Models;
 
-using P31RestKit;
-using Monster;
-using UIScripts.PartyDeckSelection;
 using UIScripts;
 using C.Object;
 

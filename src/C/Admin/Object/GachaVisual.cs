@@ -4,9 +4,9 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Utility;
+using C.Object;
 using Models;
 
-using P31RestKit;
 
 namespace C.Admin.Object
 {

@@ -3,7 +3,6 @@ using UnityEngine;
 using Models;
 using C.Object;
 using C.Quest.Object;
-using Scrollers;
 using Utility;
 using Utility.Server;
 

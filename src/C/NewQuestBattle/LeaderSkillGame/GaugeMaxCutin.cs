@@ -4,7 +4,6 @@ using Models;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 
 namespace C.NewQuestBattle.LeaderSkillGame {

@@ -2,7 +2,6 @@ using C.NewQuestBattle.Model;
 using C.NewQuestBattle.Util;
 using Models;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 namespace C.NewQuestBattle.LeaderSkillGame {
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Models;
 using Utility;
-using Extensions;
 
 namespace C.NewQuestBattle.Model
 {

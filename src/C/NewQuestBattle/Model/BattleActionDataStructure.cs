@@ -1,6 +1,5 @@
 using Models;
 using Utility;
-using Extensions;
 
 namespace C.NewQuestBattle.Model
 {

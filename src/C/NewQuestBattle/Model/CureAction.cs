@@ -1,7 +1,6 @@
 using System;
 using Models;
 using Utility;
-using Extensions;
 
 namespace C.NewQuestBattle.Model
 {

@@ -1,6 +1,5 @@
 using System;
 using Models;
-using Extensions;
 
 namespace C.NewQuestBattle.Model
 {

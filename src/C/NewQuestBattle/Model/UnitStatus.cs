@@ -4,7 +4,6 @@ using Models;
 using Utility;
 using Utility.Interfaces;
 using C.NewQuestBattle.Model;
-using Boss;
 
 /// <summary>
 ///キャラのHP,MP,各種ステータスを保持するクラス

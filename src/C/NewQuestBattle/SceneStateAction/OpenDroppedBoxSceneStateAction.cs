@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Models;
 using UnityEngine;
 using C.NewQuestBattle.ViewModel;
+using C.NewQuestBattle.Model;
 
 namespace C.NewQuestBattle.SceneStateAction
 {

@@ -53,7 +53,7 @@ namespace C.NewQuestBattle.SceneStateAction
 			// Maps each scene state to a fresh action object; None or any unlisted state yields
 			// null.
 			switch (state) {
-			case QuestBattleSceneState.PreLoading:
+			case QuestBattleSceneState.Loading:
 				return new ResourceLoadSceneStateAction (context);
 			case QuestBattleSceneState.InitView:
 				return new InitViewSceneStateAction (context);

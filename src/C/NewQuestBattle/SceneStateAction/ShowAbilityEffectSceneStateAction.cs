@@ -3,7 +3,6 @@ using C.NewQuestBattle.Model;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ModelsUtil;
 using Utility;
 
 namespace C.NewQuestBattle.SceneStateAction

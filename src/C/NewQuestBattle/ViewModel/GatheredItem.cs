@@ -6,7 +6,6 @@ namespace C.NewQuestBattle.ViewModel
     using UnityEngine;
 
     using C.NewQuestBattle.Model;
-    using C.NewQuestBattle.Service;
     using C.NewQuestBattle.Util;
 
     /// <summary>

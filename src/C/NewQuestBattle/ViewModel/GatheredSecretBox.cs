@@ -3,7 +3,6 @@ namespace C.NewQuestBattle.ViewModel
     using UnityEngine;
 
     using C.NewQuestBattle.Model;
-    using C.NewQuestBattle.Service;
     using C.NewQuestBattle.Util;
 
     /// <summary>

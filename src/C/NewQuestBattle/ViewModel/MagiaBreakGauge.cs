@@ -29,7 +29,7 @@ namespace C.NewQuestBattle.ViewModel
             resourceManager = QuestBattleResourceManager.GetInstance();
             // The same handler is removed in OnDestroy, so the battle does not call into a
             // destroyed gauge.
-            battle.updateLeaderSkillGaugeHandler += new UpdateLeaderSkillGaugeHandler(OnUpdateLeaderSkillGauge);
+            battle.updateLeaderSkillGaugeHandler += new QuestBattle.UpdateLeaderSkillGaugeHandler(OnUpdateLeaderSkillGauge);
             UpdateLeaderSkillIcon();
             UpdateView();
             switchMagiEffect();
@@ -72,7 +72,7 @@ namespace C.NewQuestBattle.ViewModel
         {
             if (battle != null)
             {
-                battle.updateLeaderSkillGaugeHandler -= new UpdateLeaderSkillGaugeHandler(OnUpdateLeaderSkillGauge);
+                battle.updateLeaderSkillGaugeHandler -= new QuestBattle.UpdateLeaderSkillGaugeHandler(OnUpdateLeaderSkillGauge);
             }
         }
 

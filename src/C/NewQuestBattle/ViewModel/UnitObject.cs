@@ -9,7 +9,6 @@ using C.NewQuestBattle.Model;
 
 namespace C.NewQuestBattle.ViewModel
 {
-    public delegate void ClickUnitHandler(UnitStatus unit);
     public class UnitObject : drataLorBehaviour
     {
         public event ClickUnitHandler clickHandler;

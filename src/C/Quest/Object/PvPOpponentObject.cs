@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 using UnityEngine;
-using GameConstant;
 using Utility;
 using Utility.Server;
 

@@ -1,20 +1,10 @@
 using UnityEngine;
 using C.NewQuestBattle.Model;
-using C.Utility;
 using Utility;
 using System;
 
 namespace C.TutorialBattle.LeaderSkillGame
 {
-	public enum GameSceneState
-	{
-		StartGame,
-		Stage1,
-		Stage2,
-		Result,
-		None
-	}
-
     ///\[en] The main script of the leader skill motion introduction (discussion) game [/en]
     ///\[ja] リーターのソシャゲ要素の実装案の説明の本ゲームの中心スクリプト [/ja]
     public class GameMain : drataLorSceneBehaviour

@@ -1,12 +1,9 @@
-using Common.DataContainer;
-using Common.ModelLite;
 using C.NewQuestBattle.Model;
 using C.NewQuestBattle.Util;
 using Models;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TutorialBattleMain;
 using UnityEngine;
 using C.TutorialBattle.Util;
 

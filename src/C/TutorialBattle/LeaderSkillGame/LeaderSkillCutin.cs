@@ -1,11 +1,8 @@
-using Common.DataContainer;
-using Common.ModelLite;
 using C.NewQuestBattle.Model;
 using C.NewQuestBattle.Util;
 using Models;
 using System;
 using System.Collections.Generic;
-using TutorialBattleMain;
 using UnityEngine;
 
 namespace C.TutorialBattle.LeaderSkillGame

@@ -54,7 +54,7 @@ namespace C.TutorialBattle.SceneStateAction
         {
             switch (state)
             {
-                case QuestBattleSceneState.ResouseLoad:
+                case QuestBattleSceneState.Loading:
                     return new ResourceLoadSceneStateAction(context);
                 case QuestBattleSceneState.InitView:
                     return new InitViewSceneStateAction(context);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Extensions;
 using Utility;
 using Models;
 using C.NewQuestBattle.Util;

@@ -7,8 +7,6 @@ using Models;
 
 namespace C.TutorialBattle.ViewModel
 {
-	public delegate void ClickDropTreasureBoxHandler (DroppedTreasureBox box);
-
 	public class DroppedTreasureBox : drataLorSceneBehaviour
 	{
 		/* public ViewModels */

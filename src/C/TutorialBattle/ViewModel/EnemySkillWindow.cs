@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using CommonDefine;
 using Models;
 using System.Collections.Generic;
 using C.NewQuestBattle.Util;

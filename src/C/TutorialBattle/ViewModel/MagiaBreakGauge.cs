@@ -51,7 +51,7 @@ namespace C.TutorialBattle.ViewModel
 			if(!battle.CanUseLeaderSkill) {
 				yield break;
 			}
-			C.TutorialBattle.TutorialBattleController.Instance.StartLeaderSkill();
+			TutorialBattleController.Instance.StartLeaderSkill();
 			yield return null;
 		}
 		public void OnUpdateLeaderSkillGauge(int updated){

@@ -4,7 +4,6 @@ using UnityEngine;
 using C.NewQuestBattle.Model;
 using C.TutorialBattle.ViewModel;
 using C.TutorialBattle.Util;
-using C.TutorialBattle.Model;
 
 
 namespace C.TutorialBattle.ViewModel

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Models;
 using C.NewQuestBattle.Model;
 using C.TutorialBattle.Util;
-using RaidCommonScripts.Interface;
 
 namespace C.TutorialBattle.ViewModel
 {

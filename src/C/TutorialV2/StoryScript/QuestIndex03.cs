@@ -1,4 +1,3 @@
-using CommonDialog;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

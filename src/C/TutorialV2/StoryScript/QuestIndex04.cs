@@ -1,10 +1,8 @@
-using CommonDialog;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 using Models;
-using dEvent;
 
 namespace C.TutorialV2.StoryScript
 {

@@ -1,4 +1,3 @@
-using CommonDialog;
 using UnityEngine;
 
 namespace C.TutorialV2.StoryScript

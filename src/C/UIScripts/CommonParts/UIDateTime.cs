@@ -3,7 +3,7 @@ using System;
 
 
 
-namespace C.UIScripts.CommonParts
+namespace UIScripts.CommonParts
 {
     /// <summary>
     /// Shows the local time as HH:mm, refreshed about every updateInterval seconds.

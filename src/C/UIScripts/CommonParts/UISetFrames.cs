@@ -2,7 +2,7 @@ using UnityEngine;
 
 
 
-namespace C.UIScripts.CommonParts
+namespace UIScripts.CommonParts
 {
     /// <summary>
     /// Gives both frame children the same sprite and turns the bottom one upside down.

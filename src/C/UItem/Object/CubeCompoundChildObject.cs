@@ -1,4 +1,5 @@
 using UnityEngine;
+using Utility;
 using Utility.Server;
 using Models;
 

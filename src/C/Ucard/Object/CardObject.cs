@@ -1,11 +1,9 @@
 #region Using directives
-using C.Sprit;
 using C.Ucard.Object;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Models;
-using Network;
 using Utility.Server;
 #endregion Using directives
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Models;
-using GameModels;
 using Utility;
 using Utility.Server;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using Utility;
 using Utility.Server;
 using Models;
-using GameModels;
 using C.Object;
 
 

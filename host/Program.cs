@@ -1,0 +1,238 @@
+// The start: plays Unity's part for the game on plain .NET. It points the game at the server
+// stand-in, builds each scene the game loads (there are no scene files), opens the first scene,
+// runs frames on the stand-in clock, taps objects by name and prints the screen as text.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using C.Footer;
+using C.Header;
+using C.TutorialV2;
+using UIScripts.CommonParts;
+using UnityEngine;
+using Utility;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public static class Program
+    {
+        const string Usage = "usage: Host [scene] [--tap Name]... [--frames N] [--server URL] [--data DIR]";
+
+        /// <summary>Build index 0: the scene of C.AppStartController, which loads BaseScene.</summary>
+        public const string FirstScene = "AppStart";
+
+        /// <summary>Frames with nothing loading after which the screen counts as settled.</summary>
+        public const int QuietFrames = 150;
+
+        public static string Server = "http://127.0.0.1:34000/";
+
+        /// <summary>Most frames one settle may run (the start, and after each tap).</summary>
+        public static int FrameLimit = 3000;
+
+        /// <summary>Persistent data folder (PlayerPrefs, local data); null keeps the engine's default.</summary>
+        public static string DataPath;
+
+        /// <summary>
+        /// Scenes whose classes are not named after them (any other scene X gets XController), in
+        /// the order they are added to the scene's controller object.
+        /// </summary>
+        static readonly Dictionary<string, string> SceneClasses = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) {
+            // SceneLoadController's Awake reads its BGM, start SE and a third sound (its nonVoiceNum)
+            // from AudioSources on its own object.
+            { "BaseScene", "AudioSource AudioSource AudioSource SceneLoadController BaseSceneTopController" },
+            { "NewQuestBattle", "NewQuestBattleMain" },
+            { "Story", "StoryManager" },
+            { "TutorialStart", "TutorialStartAnimation" },
+            { "Newcomer", "NewCommerController" },
+            { "TutorialGachaNewcomer", "TutorialNewComerController" },
+            { "SelectPlayerTitle", "TitleSelectSceneController" },
+            { "UcardUnion", "UcardUnionBaseController" },
+            { "UcardUnion2", "UcardUnionBaseController2" },
+            { "UcardUnionEvo", "UcardUnionEvoBaseController" },
+            { "UItemCompoundList", "UItemCompoundIndexController" },
+            { "ShopBuy", "ShopBuy" },
+            { "InfoUnitLibrary", "InfoUnitLibrary" },
+            { "InfoUnitLibraryShow", "InfoUnitLibraryShow" },
+        };
+
+        /// <summary>Component classes of the game and the engine, for scene classes found by name.</summary>
+        static readonly Type[] Components = typeof(G).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes())
+            .Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
+
+        public static int Main(string[] args) { return Run(args); }
+
+        public static int Run(string[] args)
+        {
+            string scene = null;
+            var taps = new List<string>();
+            try {
+                for (int i = 0; i < args.Length; i++) {
+                    switch (args[i]) {
+                        case "--tap": taps.Add(args[++i]); break;
+                        case "--frames": FrameLimit = int.Parse(args[++i]); break;
+                        case "--server": Server = args[++i]; break;
+                        case "--data": DataPath = args[++i]; break;
+                        default:
+                            if (args[i].StartsWith("--") || scene != null) throw new FormatException(args[i]);
+                            scene = args[i];
+                            break;
+                    }
+                }
+            } catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException) {
+                Console.Error.WriteLine(Usage);
+                return 2;
+            }
+
+            Boot(scene);
+            foreach (string name in taps) Tap(name);
+            PlayerPrefs.Save();
+            Console.WriteLine("== screen ==");
+            Console.Write(ScreenText());
+            return 0;
+        }
+
+        /// <summary>Starts the game afresh on the given scene (default: the first) and lets it settle.</summary>
+        public static int Boot(string scene = null)
+        {
+            EngineHost.Reset();
+            if (DataPath != null) EngineHost.PersistentDataPath = DataPath;
+            Urls.URL_BASE = Server;
+            EngineHost.SceneList.Clear();
+            EngineHost.SceneList.Add(FirstScene);
+            EngineHost.SceneBuilder = BuildScene;
+            Application.LoadLevel(scene ?? FirstScene);
+            return Settle();
+        }
+
+        /// <summary>
+        /// Taps the first active object whose name or path is <paramref name="name"/> the way a touch
+        /// reaches NGUI (press, release, click), then lets the game settle. False when none is found.
+        /// </summary>
+        public static bool Tap(string name)
+        {
+            GameObject go = ActiveObjects().Where(o => o.Value == name || o.Value.EndsWith("/" + name))
+                .Select(o => o.Key).FirstOrDefault();
+            if (go == null) {
+                Debug.Log("[host] tap " + name + ": no such active object");
+                return false;
+            }
+            Debug.Log("[host] tap " + name);
+            go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+            go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+            go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+            Settle();
+            return true;
+        }
+
+        /// <summary>Each active label's text and sprite's name, one a line, by object path.</summary>
+        public static string ScreenText()
+        {
+            var text = new StringBuilder();
+            foreach (var o in ActiveObjects()) {
+                foreach (UILabel label in o.Key.GetComponents<UILabel>())
+                    if (label.enabled && !string.IsNullOrEmpty(label.text))
+                        text.Append(o.Value).Append(": ").AppendLine(label.text.Replace("\n", "\\n"));
+                foreach (UISprite sprite in o.Key.GetComponents<UISprite>())
+                    if (sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName))
+                        text.Append(o.Value).Append(": [sprite] ").AppendLine(sprite.spriteName);
+            }
+            return text.ToString();
+        }
+
+        /// <summary>
+        /// Runs frames until nothing has been loading for QuietFrames frames, or FrameLimit frames;
+        /// returns the frames run.
+        /// </summary>
+        public static int Settle()
+        {
+            int quiet = 0;
+            int frames = EngineHost.RunUntil(() => (quiet = Loading() ? 0 : quiet + 1) >= QuietFrames, FrameLimit);
+            Debug.Log("[host] " + frames + " frames, t=" + Time.time.ToString("0.00") + "s");
+            return frames;
+        }
+
+        // The first scene moves on by itself; later, the game's own flags tell of a scene change
+        // or the start-up download (G.Init) under way.
+        static bool Loading()
+        {
+            var sceneChange = (SceneChangeManager)Object.FindObjectOfType(typeof(SceneChangeManager));
+            var g = (G)Object.FindObjectOfType(typeof(G));
+            return Application.loadedLevelName == FirstScene
+                || (sceneChange != null && sceneChange.OnSceneChange) || (g != null && g.StartInit);
+        }
+
+        /// <summary>Active objects in hierarchy order, each with its path.</summary>
+        static IEnumerable<KeyValuePair<GameObject, string>> ActiveObjects()
+        {
+            var stack = new Stack<KeyValuePair<Transform, string>>();
+            foreach (GameObject root in Enumerable.Reverse(EngineHost.Roots.ToList()))
+                stack.Push(new KeyValuePair<Transform, string>(root.transform, root.name));
+            while (stack.Count > 0) {
+                var t = stack.Pop();
+                if (!t.Key.gameObject.activeSelf) continue;
+                yield return new KeyValuePair<GameObject, string>(t.Key.gameObject, t.Value);
+                for (int i = t.Key.childCount - 1; i >= 0; i--) {
+                    Transform child = t.Key.GetChild(i);
+                    stack.Push(new KeyValuePair<Transform, string>(child, t.Value + "/" + child.name));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The scene builder: a root tagged UIRoot (the game destroys it when it changes scene) holding
+        /// the object tagged SceneController with the scene's controller classes. Every scene after
+        /// the first carries the BaseScene managers; they are made once, as the game keeps them.
+        /// </summary>
+        static void BuildScene(string scene)
+        {
+            bool first = scene == FirstScene;
+            if (!first && Object.FindObjectOfType(typeof(BaseObjectsManager)) == null) BuildManagers();
+            GameObject controller = Make(Make(null, "UIRoot", "UIRoot"), "SceneController", "SceneController");
+            // The game's common SceneController sets up header, footer and background for each scene.
+            if (!first) controller.AddComponent<SceneController>();
+            string classes;
+            if (!SceneClasses.TryGetValue(scene, out classes)) classes = scene + "Controller";
+            foreach (string name in classes.Split(' ')) {
+                Type type = Components.FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
+                if (type == null) Debug.Log("[host] scene " + scene + ": no class " + name);
+                else controller.AddComponent(type);
+            }
+        }
+
+        /// <summary>
+        /// BaseScene's lasting objects: the managers the code finds by type, by tag, or by path from
+        /// one of them (G reads DebugOptions from the BaseObject; SceneChangeManager looks beside
+        /// itself for ConnectingAssetBundle and OverLayer/MiniConnect; code reaches HeaderInner,
+        /// FooterInner and the backgrounds' Image through their tags). G makes itself (Singleton);
+        /// inspector fields are left to the engine stand-in.
+        /// </summary>
+        static void BuildManagers()
+        {
+            GameObject root = Make(null, "BaseObject", "BaseObject", typeof(BaseObjectsManager), typeof(DebugOptions));
+            Make(root, "SceneChangeManager", null, typeof(SceneChangeManager));
+            Make(root, "ConnectingAssetBundle", null).SetActive(false);
+            Make(Make(root, "OverLayer", null, typeof(Overlayer)), "MiniConnect", null).SetActive(false);
+            GameObject headerInner = Make(Make(root, "Header", "Header"), "HeaderInner", null, typeof(HeaderController));
+            Make(headerInner, "HeadlineBg", null);
+            Make(Make(headerInner, "Headline", "Headline"), "Label", null, typeof(UILabel));
+            Make(Make(root, "Footer", "Footer"), "FooterInner", null, typeof(FooterController));
+            Make(Make(root, "BackgroundDefault", "BgDefault"), "Image", null, typeof(UISprite));
+            Make(Make(root, "MarqueeBg", "MarqueeBg"), "Image", null);
+            Make(root, "Camera", "MainCamera", typeof(Camera));
+            Make(root, "InfoNoticeManager", null, typeof(InfoNoticeManager));
+            Make(root, "TutorialV2", null, typeof(TutorialV2Controller));
+            Make(null, "SoundManager", "SoundManager", typeof(SoundManager));
+        }
+
+        /// <summary>A new object under parent, tagged before its components wake (their Awake may look for the tag).</summary>
+        static GameObject Make(GameObject parent, string name, string tag, params Type[] components)
+        {
+            var go = new GameObject(name);
+            if (parent != null) go.transform.parent = parent.transform;
+            if (tag != null) go.tag = tag;
+            foreach (Type type in components) go.AddComponent(type);
+            return go;
+        }
+    }
+}
