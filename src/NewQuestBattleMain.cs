@@ -1973,7 +1973,7 @@ public class NewQuestBattleMain : drataLorSceneBehaviour
 	/// <summary>
 	/// 必殺技演出の後始末
 	/// </summary>
-	public IEnumerator HideUnitSpecialAction (UnitStatus unitStatus, bool player)
+	public IEnumerator HideUnitSpecialAction (UnitStatus unitStatus, bool player = true)
 	{
 		unitStatus.IsSpecialAction = false;
 

@@ -767,7 +767,7 @@ public class PopupArea : C.drataLorBehaviour
 	}
 
 	// 確認ポップアップを表示する
-	public void Show2(string message, string okLabel, System.Action okCallback, string ngLabel, System.Action ngCallback)
+	public void Show2(string message, string okLabel, System.Action okCallback, string ngLabel, System.Action ngCallback = null)
 	{
 		useID = NORMAL;
 		_Confirm (message, okLabel, okCallback, ngLabel, ngCallback);
@@ -1347,7 +1347,7 @@ public class PopupArea : C.drataLorBehaviour
 	//
 	// クエストポイントを回復する確認
 	//
-	public void ConfRecoveryQuestPt(string addmsg, int coin, System.Action okCallback, System.Action ngCallback) {
+	public void ConfRecoveryQuestPt(string addmsg, int coin, System.Action okCallback, System.Action ngCallback = null) {
 		// A non-empty extra message goes on its own line before the confirmation text; addmsg must
 		// not be null.
 		string msg = addmsg.Length > 0 ? addmsg + "\n" : string.Empty;

@@ -1112,7 +1112,7 @@ public class TutorialBattleController : C.drataLorSceneBehaviour
 		yield return null;
 	}
 
-	public IEnumerator HideUnitSpecialAction (UnitStatus unitStatus, Boolean player)
+	public IEnumerator HideUnitSpecialAction (UnitStatus unitStatus, Boolean player = true)
 	{
 		unitStatus.IsSpecialAction = false;
 		

@@ -486,20 +486,20 @@ namespace C {
 		    MoveToTop (StatusWindow);
 			// The back target is passed as the argument to ChangeSceneQuest once the slide-out
 			// finishes.
-			MoveToRight (ContentsInner, "ChangeSceneQuest", beforeSceneName, bounds:330);
+			MoveToRight (ContentsInner, "ChangeSceneQuest", beforeSceneName, x:330);
 		}
 
         void BackRaidScene(){
             beforeSceneName = "RaidBossShow";
             MoveToTop (Header);
             MoveToTop (StatusWindow);
-			MoveToRight (ContentsInner, "ChangeSceneQuest", beforeSceneName, bounds:330);
+			MoveToRight (ContentsInner, "ChangeSceneQuest", beforeSceneName, x:330);
 		}
 		
 		void nextScene(){
 			MoveToTop (Header);
 			MoveToTop (StatusWindow);
-	        MoveToRight (ContentsInner, "ChangeSceneQuest", "QuestConfirm", bounds:330);
+	        MoveToRight (ContentsInner, "ChangeSceneQuest", "QuestConfirm", x:330);
 		}
 		
 		/// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Utility;
 using Utility.Server;
-using U = Utility.ObjectUtil;
 using Models;
 using C.Object;
 using C.Quest.Object;

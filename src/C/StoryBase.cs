@@ -782,7 +782,7 @@ namespace C
 			yield return new WaitForSeconds( time );
 		}
 
-		public IEnumerator FadeIn( float time )
+		public IEnumerator FadeIn( float time = 0.6f )
 		{
 			// When the blackout is inactive, this waits only one frame and then fades anyway.
 			if( ! BlackOut.Instance.gameObject.activeInHierarchy ){

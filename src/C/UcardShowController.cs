@@ -1215,7 +1215,7 @@ namespace C
 
         private void changeSkillIcon(SkillButton button)
         {
-            string[] spriteNames = button.GetSkillIconName();
+            var spriteNames = button.GetSkillIconName();
             string sprite = spriteNames[button.skillType];
 
             GameObject popupSkillIconImg = this.skillPopupArea.transform.FindChild("Popup/NormalParts/Icon").gameObject;

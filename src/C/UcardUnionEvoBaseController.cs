@@ -217,10 +217,10 @@ namespace C
 
 		private void setButtonEvents()
 		{
-			drataLorSceneBehaviour.SetButtonEvent(goBackButton, "OnClick", this.gameObject, "onClickBtn_Fade", true);
+			SetButtonEvent(goBackButton, "OnClick", this.gameObject, "onClickBtn_Fade", true);
 
 			//進化させる
-			drataLorSceneBehaviour.SetButtonEvent(EvoBtn, "OnClick", this.gameObject, "onClickBtn_Evo", true);
+			SetButtonEvent(EvoBtn, "OnClick", this.gameObject, "onClickBtn_Evo", true);
 		}
 
 		private void onClickBtn_Fade(GameObject button)

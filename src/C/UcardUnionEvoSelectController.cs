@@ -199,7 +199,7 @@ namespace C
 		}
 
 		private void setButtonEvents(){
-			drataLorSceneBehaviour.SetButtonEvent(goBackButton, "OnClick", this.gameObject, "onClickgoBackBtn", true);
+			SetButtonEvent(goBackButton, "OnClick", this.gameObject, "onClickgoBackBtn", true);
 		}
 
 		private void onClickgoBackBtn()

@@ -13,7 +13,7 @@ namespace Models
     {
         static BaseStructure()
         {
-            NoExportAttribute.RegisterExporters(typeof(BaseStructure).Assembly);
+            NoExport.RegisterExporters(typeof(BaseStructure).Assembly);
         }
 
         public BaseStructure() { }

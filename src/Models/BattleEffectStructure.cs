@@ -10,10 +10,10 @@ namespace Models {
 		public string Memo { get; set; }
 		public string EffectType { get; set; }
 		public string PrefabKey { get; set; }
-		public double PositionX { get; set; }
-		public double PositionY { get; set; }
+		public float PositionX { get; set; }
+		public float PositionY { get; set; }
 		public double PositionZ { get; set; }
-		public double SizeFactor { get; set; }
+		public float SizeFactor { get; set; }
 		public string SoundEffect { get; set; }
 		public double AfterWait { get; set; }
 

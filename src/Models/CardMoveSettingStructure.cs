@@ -13,17 +13,17 @@ namespace Models
 		
 		public int DotSize{ get; set; }
 	
-		public double UnitHeight{ get; set; }
+		public float UnitHeight{ get; set; }
 	
-		public double UnitMagnification{ get; set; }
+		public float UnitMagnification{ get; set; }
 	
 		public double UnitPositionX{ get; set; }
 	
 		public double UnitPositionY{ get; set; }
 	
-		public double CenterPositionX{ get; set; }
+		public float CenterPositionX{ get; set; }
 	
-		public double CenterPositionY{ get; set; }
+		public float CenterPositionY{ get; set; }
 	
 		public string AttackMoveType{ get; set; }
 	
@@ -41,7 +41,7 @@ namespace Models
 	
 		public double AttackDistance{ get; set; }
 	
-		public double UnitDistance{ get; set; }
+		public float UnitDistance{ get; set; }
 	
 		public int AttackAnimationLoopCount{ get; set; }
 	

@@ -30,7 +30,7 @@ namespace Models {
 		public double UcardLevelContributionToEffectFactor { get; set; }
 		public double ConstructionLevelContributionToEffectFactor { get; set; }
 		public Dictionary<string,double> AssignedDemonPositionDict { get; set; }
-		public double Height { get; set; }
+		public float Height { get; set; }
 		public Vector2 GetPosition() {
 			// The position is relative to the owning facility. GetFacility returns null when no
 			// facility lists this Id, so that case throws here. A missing "X" or "Y" key throws as

@@ -4,17 +4,17 @@ using Utility;
 namespace Models
 {
     /// <summary>
-    /// How many cubes a card of the rank RankKey sells for.
+    /// How many cubes a card of the rank TradeCardRank sells for.
     /// </summary>
     public class CubeSellStructure : BaseStructure
     {
-        public string RankKey { get; set; }
+        public string TradeCardRank { get; set; }
         public int TradeNum { get; set; }
 
         [LitJson.NoExport]
         public CardRankStructure Rank
         {
-            get { return CardRankStructure.Get(RankKey); }
+            get { return CardRankStructure.Get(TradeCardRank); }
         }
 
         public static bool SameValue(CubeSellStructure x, CubeSellStructure y)
@@ -27,7 +27,7 @@ namespace Models
             {
                 return false;
             }
-            return x.RankKey == y.RankKey && x.TradeNum == y.TradeNum;
+            return x.TradeCardRank == y.TradeCardRank && x.TradeNum == y.TradeNum;
         }
 
         public static CubeSellStructure GetByCardRank(string rankKey)
@@ -37,7 +37,7 @@ namespace Models
             {
                 return null;
             }
-            return all.Find(x => x.RankKey == rankKey);
+            return all.Find(x => x.TradeCardRank == rankKey);
         }
 
         public static List<CubeSellStructure> All()

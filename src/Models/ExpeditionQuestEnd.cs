@@ -7,6 +7,15 @@ namespace Models
     public class ExpeditionQuestEnd : ApiBase<ExpeditionQuestResultStructure, ServerForExpeditionQuestEnd>
     {
         /// <summary>
+        /// Error codes this request is answered with.
+        /// </summary>
+        public static class ErrorId
+        {
+            // The expedition has not come back yet.
+            public const int NOT_DO_YET = 1;
+        }
+
+        /// <summary>
         /// Retries without giving up and shows no error popup.
         /// </summary>
         public ExpeditionQuestEnd()

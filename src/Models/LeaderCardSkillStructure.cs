@@ -85,7 +85,7 @@ namespace Models
             return actions;
         }
 
-        public List<BattleActionBase> GetAttackActions(int leaderSkillGameScore)
+        public List<BattleActionBase> GetAttackActions(int leaderSkillGameScore = 0)
         {
             List<BattleActionBase> actions = new List<BattleActionBase>();
 

@@ -33,27 +33,27 @@ namespace Models
 			///<summary>
 			/// 立ち絵本体の移動情報
 			///</summary>
-		public List <double> BodyPos { get; set; }
+		public List <float> BodyPos { get; set; }
 
 			///<summary>
 			/// 立ち絵顔(親密度up)用の移動情報
 			///</summary>
-		public List <double> FacePos { get; set; }
+		public List <float> FacePos { get; set; }
 
 			///<summary>
 			/// 立ち絵顔(親密度up)用の拡大率
 			///</summary>
-		public List <double> FaceScale { get; set; }
+		public List <float> FaceScale { get; set; }
 
 			///<summary>
 			/// 立ち絵胸(親密度up)用の移動情報
 			///</summary>
-		public List <double> BreastPos { get; set; }
+		public List <float> BreastPos { get; set; }
 
 			///<summary>
 			/// 立ち絵胸(親密度up)用の拡大率
 			///</summary>
-		public List <double> BreastScale { get; set; }
+		public List <float> BreastScale { get; set; }
 
 			/// <summary>
 			/// 全データを配列で返す

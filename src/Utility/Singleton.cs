@@ -3,10 +3,11 @@ using UnityEngine;
 namespace Utility
 {
 	/// <summary>
-	/// One live component of type T. Instance finds it among the loaded objects, or makes it on a
-	/// new object that is kept across scene loads.
+	/// One live component of type T, with the behaviour of the game's screens (G overrides their
+	/// Update and uses their SetTimeout). Instance finds it among the loaded objects, or makes it
+	/// on a new object that is kept across scene loads.
 	/// </summary>
-	public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
+	public class Singleton<T> : C.drataLorBehaviour where T : MonoBehaviour
 	{
 		static T instance;
 
@@ -28,7 +29,5 @@ namespace Utility
 				return instance;
 			}
 		}
-
-		public virtual void Update() {}
 	}
 }

@@ -168,7 +168,6 @@ namespace UnityEngine
 			delayedDestroys.Add(new KeyValuePair<Object, double>(obj, clock + delay));
 		}
 
-		internal static void DestroyNow(Object obj) { Lifecycle.DestroyNow(obj); }
 
 		static void FlushDestroys()
 		{

@@ -1,9 +1,7 @@
 // Stand-in for the Unity engine: GameObject, with its components, activity, lookup and messages.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -76,12 +74,6 @@ namespace UnityEngine
 		}
 
 		internal bool IsLiveActive { get { return !destroyed && !isAsset && activeInHierarchy; } }
-
-		public bool active
-		{
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
-		}
 
 		public void SetActive(bool value)
 		{
@@ -213,20 +205,17 @@ namespace UnityEngine
 		public static GameObject Find(string name)
 		{
 			if (name == null) return null;
-			if (name.Contains("/"))
+			bool fromRoot = name.StartsWith("/");
+			string[] parts = name.Trim('/').Split(new[] { '/' }, 2);
+			IEnumerable<GameObject> firsts = fromRoot ? EngineHost.Roots.Where(g => g.activeSelfFlag) : EngineHost.LiveObjects();
+			foreach (GameObject first in firsts)
 			{
-				string path = name.TrimStart('/');
-				int slash = path.IndexOf('/');
-				string rootName = slash < 0 ? path : path.Substring(0, slash);
-				foreach (GameObject root in EngineHost.Roots)
-				{
-					if (root.name != rootName) continue;
-					Transform t = slash < 0 ? root.tr : root.tr.Find(path.Substring(slash + 1));
-					if (t != null && t.owner.activeInHierarchy) return t.owner;
-				}
-				return null;
+				if (first.name != parts[0]) continue;
+				if (parts.Length == 1) return first;
+				Transform t = first.tr.Find(parts[1]);
+				if (t != null && t.owner.activeInHierarchy) return t.owner;
 			}
-			return EngineHost.LiveObjects().FirstOrDefault(g => g.name == name);
+			return null;
 		}
 
 		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }

@@ -60,8 +60,6 @@ namespace UnityEngine
 			return Cloner.Clone(original, position, rotation);
 		}
 
-		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null, null); }
-
 		// ---- Destroy ----
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 
@@ -73,12 +71,9 @@ namespace UnityEngine
 			EngineHost.QueueDestroy(obj);
 		}
 
-		public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+		public static void DestroyImmediate(Object obj)
 		{
-			if (IsDead(obj)) return;
-			EngineHost.DestroyNow(obj);
+			if (!IsDead(obj)) Lifecycle.DestroyNow(obj);
 		}
 
 		public static void DontDestroyOnLoad(Object target)
@@ -98,10 +93,5 @@ namespace UnityEngine
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
 		public static Object[] FindObjectsOfType(Type type) { return EngineHost.FindObjectsOfType(type).ToArray(); }
-
-		public static T[] FindObjectsOfType<T>() where T : Object
-		{
-			return EngineHost.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-		}
 	}
 }

@@ -67,7 +67,8 @@ namespace UnityEngine
 			get
 			{
 				if (!done || errorText != null) return null;
-				return bundle ?? (bundle = new AssetBundle(content ?? new byte[0], Path.GetFileName(new Uri(url, UriKind.RelativeOrAbsolute).IsAbsoluteUri ? new Uri(url).AbsolutePath : url)));
+				string file = Uri.TryCreate(url, UriKind.Absolute, out Uri uri) ? uri.AbsolutePath : url;
+				return bundle ?? (bundle = new AssetBundle(content ?? new byte[0], Path.GetFileName(file)));
 			}
 		}
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Models;
-using Formula = Utility.Formula;
 
 namespace C.Header
 {

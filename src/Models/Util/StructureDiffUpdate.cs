@@ -7,7 +7,7 @@ namespace Models.Util {
     /// <summary>
     /// Applies a partial server update by member name; keys that match no member are ignored.
     /// </summary>
-    public class StructureDiffUpdate : U.IUpdate {
+    public class StructureDiffUpdate : IUpdate {
         private System.Object Target;
         private U.ISetAttr SetAttrDelegate;
         public StructureDiffUpdate(System.Object Target) {

@@ -2028,7 +2028,7 @@ namespace C.NewQuestBattle.Model
             return false;
         }
 
-        public void SetLastAction(CardSkillStructure skill, LeaderCardSkillStructure leaderSkill)
+        public void SetLastAction(CardSkillStructure skill = null, LeaderCardSkillStructure leaderSkill = null)
         {
             this.LastActionSkill = skill;
             this.LastActionLeaderSkill = leaderSkill;

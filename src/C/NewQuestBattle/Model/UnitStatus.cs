@@ -467,7 +467,7 @@ namespace C.NewQuestBattle.Model
 		/// Toughnessの差分を適用する
 		/// </summary>
 		/// <param name="diff">適用する差分</param>
-		public int UpdateToughness(int diff, ActionLog actionLog)
+		public int UpdateToughness(int diff, ActionLog actionLog = null)
 		{
 			int diffResult = diff;
 			this.toughness += diff;

@@ -323,7 +323,7 @@ namespace C.NewQuestBattle.SceneStateAction
 			yield return null;
 		}
 
-		public IEnumerator PlayerAction (UnitStatus unitStatus, Models.UserCardSkillStructure uskill, Models.LeaderCardSkillStructure leaderSkill)
+		public IEnumerator PlayerAction (UnitStatus unitStatus, Models.UserCardSkillStructure uskill = null, Models.LeaderCardSkillStructure leaderSkill = null)
 		{
 			yield return this.Quest.StartCoroutine (ProcessAction (unitStatus, uskill, leaderSkill));
 			

@@ -44,17 +44,17 @@ namespace C.NewQuestBattle.Util
 		/// <summary>
 		/// X座標
 		/// </summary>
-		public double PositionX;
+		public float PositionX;
 
 		/// <summary>
 		/// Y座標
 		/// </summary>
-		public double PositionY;
+		public float PositionY;
 
 		/// <summary>
 		/// エフェクトサイズ倍率
 		/// </summary>
-		public double SizeFactor;
+		public float SizeFactor;
 
 		/// <summary>
 		/// 再生されるサウンドエフェクトキー

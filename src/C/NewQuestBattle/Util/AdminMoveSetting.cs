@@ -78,12 +78,12 @@ namespace C.NewQuestBattle.Util
 		/// <summary>
 		/// ユニットの高さ(px)
 		/// </summary>
-		public double UnitHeight;
+		public float UnitHeight;
 
 		/// <summary>
 		/// ユニットの管理版倍率
 		/// </summary>
-		public double UnitMagnification;
+		public float UnitMagnification;
 
 		/// <summary>
 		/// ユニットのX座標
@@ -98,12 +98,12 @@ namespace C.NewQuestBattle.Util
 		/// <summary>
 		/// ユニットのX中心座標を算出する時の補正値
 		/// </summary>
-		public double CenterPositionX;
+		public float CenterPositionX;
 
 		/// <summary>
 		/// ユニットのY中心座標を算出する時の補正値
 		/// </summary>
-		public double CenterPositionY;
+		public float CenterPositionY;
 
 		/// <summary>
 		/// 攻撃移動タイプ
@@ -163,7 +163,7 @@ namespace C.NewQuestBattle.Util
 		/// <summary>
 		/// スキル吹き出し表示位置
 		/// </summary>
-		public double UnitDistance;
+		public float UnitDistance;
 
 		/// <summary>
 		/// 攻撃アニメーション繰り返し数

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Models;
+using Utility;
 using Utility.Server;
 using System;
  

@@ -89,7 +89,7 @@ namespace C.TutorialBattle.ViewModel
 			if(statusList.Count == 0) {
 				return;
 			}
-			UserCardStructure targetUcard = statusList[0].ucard;
+			var targetUcard = statusList[0].ucard;
 			LeaderCardSkillStructure targetSkill = targetUcard.LeaderSkill;
 			GameObject go_magi = (gameObject.transform.FindChild("Magi/Inner/Icon")).gameObject;
 			UISprite icon = go_magi.GetComponent<UISprite>();

@@ -307,8 +307,8 @@ namespace C.TutorialV2.StoryScript
 				yield return null;
 			}
 			OffInfoText ();
-			Object.Destroy (rineArrow);
-			Object.Destroy (asmoArrow);
+			Destroy (rineArrow);
+			Destroy (asmoArrow);
 				
 		
 		}

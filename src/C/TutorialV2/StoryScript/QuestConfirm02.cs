@@ -116,13 +116,13 @@ namespace C.TutorialV2.StoryScript
 
 			// Lines 104 to 111: Rin stays on the right while Magi fades in on the left. Then Rin's
 			// face on the right changes to angry02.
-			Scene("Right", rin, rin_strong);
+			Scene("Right", rin_base, rin_strong);
 			Show("Left", magi_base, magi_sad, false);
 			yield return Animate("Left", "fadein");
 			SoundManager.Instance.PlayStoryVoice("423");
 			yield return M(magi, "あうう…。\nお役にたてるかわかりませんが、\n頑張るです。", 15, 0.025f);
 
-			Scene("Left", magi, magi_sad);
+			Scene("Left", magi_base, magi_sad);
 			Show("Right", rin_base, rin_angry02, false);
 			SoundManager.Instance.PlayStoryVoice("89");
 			yield return M(rin, "次回のバトルから、\nパーティ編成は魔王さまに任せるのだ。", 15, 0.025f);

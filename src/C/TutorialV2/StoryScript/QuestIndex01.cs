@@ -109,13 +109,13 @@ namespace C.TutorialV2.StoryScript
 			// Rin slides left, but the slot stays named Center. Later calls on Center still refer
 			// to her.
 			yield return Animate("Center", "moveleft");
-			Scene("Center", rin, rin_tere03);
+			Scene("Center", rin_base, rin_tere03);
 
 			Show("Right", asmo_base, asmo_smile, false);
 			yield return Animate("Right", "fadein");
 			SoundManager.Instance.PlayStoryVoice("5331");
 			yield return M(asmo, "ふふっ。\nリィネ様にも魔力が戻ったようですね。", 15, 0.025f);
-			Scene("Right", asmo, asmo_smile);
+			Scene("Right", asmo_base, asmo_smile);
 
 			Show("Center", rin_base, rin_komaru02, false);
 			SoundManager.Instance.PlayStoryVoice("77");

@@ -10,7 +10,7 @@ namespace LitJson
     /// affected.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
-    public class NoExportAttribute : Attribute
+    public class NoExport : Attribute
     {
         static bool registered;
 
@@ -26,7 +26,7 @@ namespace LitJson
             }
             registered = true;
             MethodInfo register = typeof(JsonMapper).GetMethod("RegisterExporter");
-            MethodInfo export = typeof(NoExportAttribute).GetMethod("Export", BindingFlags.NonPublic | BindingFlags.Static);
+            MethodInfo export = typeof(NoExport).GetMethod("Export", BindingFlags.NonPublic | BindingFlags.Static);
             foreach (Type type in assembly.GetTypes())
             {
                 if (type.IsAbstract || type.ContainsGenericParameters || !HasNoExportMember(type))
@@ -41,8 +41,8 @@ namespace LitJson
 
         static bool HasNoExportMember(Type type)
         {
-            return type.GetProperties().Any(p => p.IsDefined(typeof(NoExportAttribute), true))
-                || type.GetFields().Any(f => f.IsDefined(typeof(NoExportAttribute), true));
+            return type.GetProperties().Any(p => p.IsDefined(typeof(NoExport), true))
+                || type.GetFields().Any(f => f.IsDefined(typeof(NoExport), true));
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace LitJson
             foreach (PropertyInfo property in typeof(T).GetProperties())
             {
                 if (!property.CanRead || property.GetIndexParameters().Length > 0
-                    || property.IsDefined(typeof(NoExportAttribute), true))
+                    || property.IsDefined(typeof(NoExport), true))
                 {
                     continue;
                 }
@@ -64,7 +64,7 @@ namespace LitJson
             }
             foreach (FieldInfo field in typeof(T).GetFields())
             {
-                if (field.IsDefined(typeof(NoExportAttribute), true))
+                if (field.IsDefined(typeof(NoExport), true))
                 {
                     continue;
                 }
