@@ -11,6 +11,11 @@ namespace C {
     public GameObject TakeOver;
     public GameObject InquiryBtn;
 
+    public override void Start() {
+      base.Start();
+      RenderTopData();
+    }
+
     /// <summary>
     /// The id line stays at its prefab text when no user id is saved.
     /// </summary>

@@ -82,6 +82,9 @@ namespace UnityEngine
 				Transform next = null;
 				foreach (Transform c in t.children)
 					if (c.owner.name == part) { next = c; break; }
+				// A placeholder holds whatever its prefab would: a missing child is made on demand.
+				if (next == null && t.owner.placeholder && !t.owner.isAsset)
+					next = new GameObject(part, t, true, false, t.owner.fillDepth).transform;
 				if (next == null) return null;
 				t = next;
 			}
