@@ -10,6 +10,7 @@ using C.Header;
 using C.TutorialV2;
 using UIScripts.CommonParts;
 using UnityEngine;
+using SharpUnit;
 using Utility;
 using Object = UnityEngine.Object;
 
@@ -17,7 +18,7 @@ namespace Host
 {
     public static class Program
     {
-        const string Usage = "usage: Host [scene] [--tap Name]... [--frames N] [--server URL] [--data DIR]";
+        const string Usage = "usage: Host [scene] [--tap Name]... [--frames N] [--server URL] [--data DIR] [--unit-tests] [--integration-tests]";
 
         /// <summary>Build index 0: the scene of C.AppStartController, which loads BaseScene.</summary>
         public const string FirstScene = "AppStart";
@@ -41,12 +42,14 @@ namespace Host
             // SceneLoadController's Awake reads its BGM, start SE and a third sound (its nonVoiceNum)
             // from AudioSources on its own object.
             { "BaseScene", "AudioSource AudioSource AudioSource SceneLoadController BaseSceneTopController" },
+            { "Mypage", "MypageBannerManager GuideMessageManager" },
             { "NewQuestBattle", "NewQuestBattleMain" },
             { "Story", "StoryManager" },
             { "TutorialStart", "TutorialStartAnimation" },
             { "Newcomer", "NewCommerController" },
             { "TutorialGachaNewcomer", "TutorialNewComerController" },
             { "SelectPlayerTitle", "TitleSelectSceneController" },
+            { "GachaIndex", "GachaIndex2Controller" },
             { "UcardUnion", "UcardUnionBaseController" },
             { "UcardUnion2", "UcardUnionBaseController2" },
             { "UcardUnionEvo", "UcardUnionEvoBaseController" },
@@ -65,6 +68,7 @@ namespace Host
         public static int Run(string[] args)
         {
             string scene = null;
+            bool unitTests = false, integrationTests = false;
             var taps = new List<string>();
             try {
                 for (int i = 0; i < args.Length; i++) {
@@ -73,6 +77,8 @@ namespace Host
                         case "--frames": FrameLimit = int.Parse(args[++i]); break;
                         case "--server": Server = args[++i]; break;
                         case "--data": DataPath = args[++i]; break;
+                        case "--unit-tests": unitTests = true; break;
+                        case "--integration-tests": integrationTests = true; break;
                         default:
                             if (args[i].StartsWith("--") || scene != null) throw new FormatException(args[i]);
                             scene = args[i];
@@ -86,10 +92,51 @@ namespace Host
 
             Boot(scene);
             foreach (string name in taps) Tap(name);
+            int failed = 0;
+            if (unitTests) failed += RunUnitTests();
+            if (integrationTests) failed += RunIntegrationTests();
             PlayerPrefs.Save();
             Console.WriteLine("== screen ==");
             Console.Write(ScreenText());
-            return 0;
+            return failed == 0 ? 0 : 1;
+        }
+
+        /// <summary>Runs the game's SharpUnit cases in the started game; returns how many failed.</summary>
+        public static int RunUnitTests()
+        {
+            TestCase[] cases = typeof(G).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(TestCase)) && !t.IsAbstract)
+                .OrderBy(t => t.Name).Select(t => (TestCase)Activator.CreateInstance(t)).ToArray();
+            return TestRunner.Run(cases).Failed;
+        }
+
+        /// <summary>
+        /// Runs each integration test behaviour in a scene of its own, as its test scene holds it (the
+        /// game initialises in place, then the test starts), and prints its result. As Unity Test Tools'
+        /// runner has it, a test fails when it logs an exception before passing or does not pass within
+        /// FrameLimit frames. Returns how many failed.
+        /// </summary>
+        public static int RunIntegrationTests()
+        {
+            int failed = 0;
+            foreach (Type type in Components.Where(t => t.IsSubclassOf(typeof(drataLorTestBaseBehaviour))).OrderBy(t => t.Name)) {
+                int before = IntegrationTest.Results.Count;
+                string error = null;
+                Application.LogCallback onLog = (text, trace, kind) => {
+                    if (kind == LogType.Exception && error == null && IntegrationTest.Results.Count == before) error = text;
+                };
+                Application.logMessageReceived += onLog;
+                SceneClasses[type.Name] = type.Name;
+                Boot(type.Name);
+                EngineHost.RunUntil(() => error != null || IntegrationTest.Results.Count > before, FrameLimit);
+                Application.logMessageReceived -= onLog;
+                if (IntegrationTest.Results.Count == before)
+                    IntegrationTest.Fail(((Component)Object.FindObjectOfType(type)).gameObject, error ?? "no result in " + FrameLimit + " frames");
+                UnityTest.TestResult result = IntegrationTest.Results.Last();
+                if (!result.IsSuccess) failed++;
+                Console.WriteLine(type.Name + ": " + (result.IsSuccess ? "passed" : "FAILED " + result.Message));
+            }
+            Console.WriteLine("IntegrationTest: " + (IntegrationTest.Results.Count - failed) + " passed, " + failed + " failed");
+            return failed;
         }
 
         /// <summary>Starts the game afresh on the given scene (default: the first) and lets it settle.</summary>

@@ -131,6 +131,11 @@ namespace GameServer
 				} else if (file.EndsWith(".json", StringComparison.Ordinal)) {
 					string baseUrl = request.Url.GetLeftPart(UriPartial.Authority) + "/";
 					JsonNode document = Load(path, baseUrl, new HashSet<string>());
+					if (!IsNewer(document, request.Headers)) {
+						// The client already holds this master-data version: an answer with no Id
+						// tells it to read its local copy.
+						document = new JsonObject();
+					}
 					answer = Encoding.UTF8.GetBytes(MergeRequest(json, document).ToJsonString(Output));
 				} else {
 					answer = File.ReadAllBytes(file);
@@ -149,6 +154,27 @@ namespace GameServer
 			} finally {
 				response.Close();
 			}
+		}
+
+		static readonly string[,] VersionHeaders = {
+			{ "__Version", "X-DataVersion" }, { "__VersionFirst", "X-FirstDataVersion" },
+			{ "__VersionSecond", "X-SecondDataVersion" }, { "__VersionThird", "X-ThirdDataVersion" },
+		};
+
+		/// <summary>
+		/// False for a versioned master-data document whose version the client says it holds
+		/// already (the X-*DataVersion headers it sends); true for everything else.
+		/// </summary>
+		static bool IsNewer(JsonNode document, System.Collections.Specialized.NameValueCollection headers)
+		{
+			for (int i = 0; i < VersionHeaders.GetLength(0); i++) {
+				int held;
+				JsonNode version = (document as JsonObject)?[VersionHeaders[i, 0]];
+				if (version != null && int.TryParse(headers[VersionHeaders[i, 1]], out held)) {
+					return held < version.GetValue<int>();
+				}
+			}
+			return true;
 		}
 
 		/// <summary>

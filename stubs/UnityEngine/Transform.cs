@@ -68,6 +68,9 @@ namespace UnityEngine
 
 		public Transform GetChild(int index)
 		{
+			// A placeholder holds whatever its prefab would: missing children up to index are made on demand.
+			while (index >= children.Count && index >= 0 && owner.placeholder && !owner.isAsset)
+				new GameObject(owner.name + "Child" + children.Count, this, true, false, owner.fillDepth);
 			if (index < 0 || index >= children.Count) throw new UnityException("Transform child out of bounds");
 			return children[index];
 		}

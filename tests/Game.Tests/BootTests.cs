@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using System.Linq;
+using Utility;
 using Xunit;
 
 namespace Game.Tests
@@ -8,11 +12,41 @@ namespace Game.Tests
         public void BootDownloadsTheDataAndReachesMypageWithTheUser()
         {
             using (var run = new GameRun().Start(null, "TapToStart")) {
-                Assert.Contains("get_url", run.Paths);
-                Assert.Contains("user/get", run.Paths);
+                Assert.Equal(new[] { "get_url", "master/constants", "master/first", "master/second", "master/third", "user/get" },
+                    run.Paths.Take(6));
                 Assert.Contains("Headline/Label: マイページ", run.Screen);
                 Assert.Contains("LabelLv: 3", run.Screen);
                 Assert.Contains("LabelGold: 5000", run.Screen);
+            }
+        }
+
+        [Fact]
+        public void SecondStartShowsTheStoredIdAndReadsTheMasterDataFromLocal()
+        {
+            using (var run = new GameRun().Start(null, "TapToStart")) {
+                var log = new StringWriter();
+                TextWriter console = Console.Out;
+                Console.SetOut(log);
+                try {
+                    run.Start();
+                    Assert.Contains("AppData/UserId: id 1001", run.Screen);
+                    Assert.Contains("AppData/Version: ver ", run.Screen);
+                    Assert.True(run.Tap("TapToStart"));
+                } finally {
+                    Console.SetOut(console);
+                }
+                Assert.Contains("Get Data from local", log.ToString());
+                Assert.True(G.Instance.HaveConstDataThird);
+                Assert.Contains("Headline/Label: マイページ", run.Screen);
+            }
+        }
+
+        [Fact]
+        public void ServerDownEndsInTheRetryPopup()
+        {
+            using (var run = new GameRun(serverUp: false).Start(null, "TapToStart")) {
+                Assert.Contains("Popup/Message: 実行できませんでした。", run.Screen);
+                Assert.Contains("BtnEnter/Label: リトライ", run.Screen);
             }
         }
     }
