@@ -1,6 +1,5 @@
-// Stands in for the NGUI-based fill gauge the game's screens carry (UIFillProgressBar): it keeps a
-// current value out of valueMax and shows the ratio as the fill of its UIFilledSprite, easing there
-// over the engine clock unless effectSmoothChange is off.
+// The game's fill gauge (UIFillProgressBar): it keeps a current value out of valueMax and shows the
+// ratio as the fill of its UIFilledSprite, easing there over time unless effectSmoothChange is off.
 using UnityEngine;
 
 public class UIFillProgressBar : MonoBehaviour
@@ -26,7 +25,7 @@ public class UIFillProgressBar : MonoBehaviour
 		if (mShown < 0f || !effectSmoothChange || System.Math.Abs(target - mShown) <= step) mShown = target;
 		else mShown += (target > mShown) ? step : -step;
 
-		UIFilledSprite fill = NGUITools.FindInChildren<UIFilledSprite>(gameObject);
+		UIFilledSprite fill = GetComponentInChildren<UIFilledSprite>();
 		if (fill != null) fill.fillAmount = mShown;
 	}
 }
