@@ -42,9 +42,13 @@ namespace Host
             // SceneLoadController's Awake reads its BGM, start SE and a third sound (its nonVoiceNum)
             // from AudioSources on its own object.
             { "BaseScene", "AudioSource AudioSource AudioSource SceneLoadController BaseSceneTopController" },
-            { "Mypage", "MypageBannerManager GuideMessageManager" },
+            // Mypage also holds the sub-tutorial controller that plays its first-visit lesson.
+            { "Mypage", "MypageBannerManager GuideMessageManager SubTutorialController" },
             { "NewQuestBattle", "NewQuestBattleMain" },
-            { "Story", "StoryManager" },
+            // The raid list also tells of bosses others crushed that the player had joined.
+            { "RaidBossList", "RaidBossListController RaidRewardNotification" },
+            // The story scripts load their atlases into the UIAtlas components of their own object.
+            { "Story", "UIAtlas UIAtlas UIAtlas UIAtlas UIAtlas StoryManager" },
             { "TutorialStart", "TutorialStartAnimation" },
             { "Newcomer", "NewCommerController" },
             { "TutorialGachaNewcomer", "TutorialNewComerController" },
@@ -55,13 +59,20 @@ namespace Host
             { "UcardUnionEvo", "UcardUnionEvoBaseController" },
             { "UItemCompoundList", "UItemCompoundIndexController" },
             { "ShopBuy", "ShopBuy" },
+            // The input fields' labels sit right under the scene object, whose UIInput the code reads.
+            { "InfoDataPublish", "InfoDataPublishController UIInput" },
+            { "InfoDataTakeover", "InfoDataTakeoverController UIInput" },
+            { "InfoSerialNumber", "InfoSerialNumberController UIInput" },
             { "InfoUnitLibrary", "InfoUnitLibrary" },
             { "InfoUnitLibraryShow", "InfoUnitLibraryShow" },
+            { "AdminDodList", "AdminDotListController" },
+            // The debug story player reads its CSV through a CSVParser on its own object.
+            { "AdminCsvStoryPlayer", "CSVParser AdminCsvStoryPlayerController" },
         };
 
         /// <summary>Component classes of the game and the engine, for scene classes found by name.</summary>
         static readonly Type[] Components = typeof(G).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes())
-            .Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
+            .Concat(typeof(UIInput).Assembly.GetTypes()).Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
 
         public static int Main(string[] args) { return Run(args); }
 
@@ -117,7 +128,7 @@ namespace Host
         /// </summary>
         public static int RunIntegrationTests()
         {
-            int failed = 0;
+            int passed = 0, failed = 0;
             foreach (Type type in Components.Where(t => t.IsSubclassOf(typeof(drataLorTestBaseBehaviour))).OrderBy(t => t.Name)) {
                 int before = IntegrationTest.Results.Count;
                 string error = null;
@@ -132,10 +143,10 @@ namespace Host
                 if (IntegrationTest.Results.Count == before)
                     IntegrationTest.Fail(((Component)Object.FindObjectOfType(type)).gameObject, error ?? "no result in " + FrameLimit + " frames");
                 UnityTest.TestResult result = IntegrationTest.Results.Last();
-                if (!result.IsSuccess) failed++;
+                if (result.IsSuccess) passed++; else failed++;
                 Console.WriteLine(type.Name + ": " + (result.IsSuccess ? "passed" : "FAILED " + result.Message));
             }
-            Console.WriteLine("IntegrationTest: " + (IntegrationTest.Results.Count - failed) + " passed, " + failed + " failed");
+            Console.WriteLine("IntegrationTest: " + passed + " passed, " + failed + " failed");
             return failed;
         }
 
@@ -153,13 +164,17 @@ namespace Host
         }
 
         /// <summary>
-        /// Taps the first active object whose name or path is <paramref name="name"/> the way a touch
+        /// Taps the first active object whose name or path is <paramref name="name"/> (with "#n" at
+        /// the end: the n-th such object, from 1, for list cells of one name) the way a touch
         /// reaches NGUI (press, release, click), then lets the game settle. False when none is found.
         /// </summary>
         public static bool Tap(string name)
         {
-            GameObject go = ActiveObjects().Where(o => o.Value == name || o.Value.EndsWith("/" + name))
-                .Select(o => o.Key).FirstOrDefault();
+            int mark = name.LastIndexOf('#'), nth = 1;
+            string path = mark > 0 && int.TryParse(name.Substring(mark + 1), out nth) ? name.Substring(0, mark) : name;
+            if (path == name) nth = 1;
+            GameObject go = ActiveObjects().Where(o => o.Value == path || o.Value.EndsWith("/" + path))
+                .Select(o => o.Key).Skip(nth - 1).FirstOrDefault();
             if (go == null) {
                 Debug.Log("[host] tap " + name + ": no such active object");
                 return false;
@@ -199,13 +214,13 @@ namespace Host
             return frames;
         }
 
-        // The first scene moves on by itself; later, the game's own flags tell of a scene change
-        // or the start-up download (G.Init) under way.
+        // The first scene moves on by itself; later, a request on its way or the game's own flags
+        // tell of a scene change or the start-up download (G.Init) under way.
         static bool Loading()
         {
             var sceneChange = (SceneChangeManager)Object.FindObjectOfType(typeof(SceneChangeManager));
             var g = (G)Object.FindObjectOfType(typeof(G));
-            return Application.loadedLevelName == FirstScene
+            return Application.loadedLevelName == FirstScene || EngineHost.WwwInFlight
                 || (sceneChange != null && sceneChange.OnSceneChange) || (g != null && g.StartInit);
         }
 
@@ -270,6 +285,11 @@ namespace Host
             Make(root, "InfoNoticeManager", null, typeof(InfoNoticeManager));
             Make(root, "TutorialV2", null, typeof(TutorialV2Controller));
             Make(null, "SoundManager", "SoundManager", typeof(SoundManager));
+            // The SDKs' scene objects: the push manager before the game's push controller (whose Awake
+            // asks it for a device token), and the reward-ad SDK's handler.
+            Make(root, "ECPNManager", null, typeof(ECPNManager));
+            Make(null, "PushNotificationController", null, typeof(Plugins.ECPN.PushNotificationController));
+            Make(null, "NoahHandler", null, typeof(NoahHandler));
         }
 
         /// <summary>A new object under parent, tagged before its components wake (their Awake may look for the tag).</summary>

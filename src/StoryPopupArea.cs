@@ -84,6 +84,8 @@ public class StoryPopupArea : C.drataLorBehaviour
 		ngBtn = goPopup.transform.FindChild ("Buttons/BtnNo").gameObject;
 		go_okBtn_Label = goPopup.transform.FindChild ("Buttons/BtnYes/Label").gameObject;
 		go_ngBtn_Label = goPopup.transform.FindChild ("Buttons/BtnNo/Label").gameObject;
+		SetButtonEvent (okBtn, "OnClick", gameObject, "okClick", false);
+		SetButtonEvent (ngBtn, "OnClick", gameObject, "ngClick", false);
 
 		var okBtnInctn = okBtn.GetComponent<UIButtonInteraction>();
 		if (okBtnInctn != null) {

@@ -42,6 +42,8 @@ namespace C
 
         public override void AfterInit()
         {
+            // The change popup starts closed, as the scene holds it; Open shows it.
+            facilityChangePopup.SetActive(false);
             ConstructionsType = string.Empty;
             // Pop removes the id from storage, so reentering this scene without setting it again
             // goes straight back.

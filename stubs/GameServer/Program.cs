@@ -21,7 +21,8 @@ namespace GameServer
 	/// <summary>
 	/// Answers "a/b" with the document "a/b.json" of the first data folder that has it (any other
 	/// existing file, such as a zip, is sent as it is). In a document, an object {"$file": "c/d"} is
-	/// replaced by the document of path c/d, and the text "{base}" by the address the request came
+	/// replaced by the document of path c/d (its other fields, if any, replace that document's
+	/// fields, or patch a list by Id: {"$byId": {...}}), and the text "{base}" by the address the request came
 	/// to. The answer to a form post starts from the request's own json_data (the client posts the
 	/// structure it maps the answer into), and the document's fields replace its fields.
 	/// An unknown path is answered with the error shape the client reads: {"Error":{...}}.
@@ -236,8 +237,19 @@ namespace GameServer
 		{
 			switch (node) {
 			case JsonObject obj:
-				if (obj.Count == 1 && obj["$file"] is JsonValue include) {
-					return Load(include.GetValue<string>(), baseUrl, loading);
+				if (obj["$file"] is JsonValue include) {
+					JsonNode included = Load(include.GetValue<string>(), baseUrl, loading);
+					if (included is JsonObject target) {
+						foreach (var pair in obj) {
+							if (pair.Key == "$file") {
+							} else if (target[pair.Key] is JsonArray list && pair.Value is JsonObject patch && patch["$byId"] is JsonObject byId) {
+								PatchById(list, (JsonObject)Expand(byId, baseUrl, loading));
+							} else {
+								target[pair.Key] = Expand(pair.Value, baseUrl, loading);
+							}
+						}
+					}
+					return included;
 				}
 				var copy = new JsonObject();
 				foreach (var pair in obj) {
@@ -254,6 +266,27 @@ namespace GameServer
 				return JsonValue.Create(text.Replace("{base}", baseUrl));
 			default:
 				return node?.DeepClone();
+			}
+		}
+
+		/// <summary>
+		/// {"$byId": {id: fields}} in place of a list of objects with an Id: the entry of that Id
+		/// takes the given fields (null removes it); an Id not in the list is appended.
+		/// </summary>
+		static void PatchById(JsonArray list, JsonObject byId)
+		{
+			foreach (var pair in byId) {
+				JsonObject entry = list.OfType<JsonObject>().FirstOrDefault(e => e["Id"]?.ToString() == pair.Key);
+				if (pair.Value == null) {
+					list.Remove(entry);
+					continue;
+				}
+				if (entry == null) {
+					list.Add(entry = new JsonObject { ["Id"] = pair.Key });
+				}
+				foreach (var field in (JsonObject)pair.Value) {
+					entry[field.Key] = field.Value?.DeepClone();
+				}
 			}
 		}
 

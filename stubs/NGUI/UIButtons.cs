@@ -279,6 +279,8 @@ public class UIInput : MonoBehaviour
 	{
 		mDoInit = false;
 		if (label == null) label = NGUITools.FindInChildren<UILabel>(gameObject);
+		// A scene's input holds its label; one made on demand is asked for it (the engine adds it).
+		if (label == null) label = gameObject.GetComponent<UILabel>();
 		if (label != null) mDefaultText = label.text;
 		else enabled = false;
 	}

@@ -87,7 +87,9 @@ public class UISprite : UIWidget
 		if (mSprite != null && mSprite.name == mSpriteName) return mSprite;
 		mSprite = null;
 		UIAtlas a = atlas;
-		if (a == null) return null;
+		// No atlas here stands for the scene's atlas asset, absent on these machines: a named
+		// sprite gets a blank entry of that name.
+		if (a == null) return string.IsNullOrEmpty(mSpriteName) ? null : (mSprite = new UIAtlas.Sprite { name = mSpriteName });
 		if (!string.IsNullOrEmpty(mSpriteName))
 		{
 			mSprite = a.GetSprite(mSpriteName);

@@ -10,6 +10,15 @@ namespace UnityEngine
 
 		internal static LogCallback logCallback;
 
+		/// <summary>Raised for every log message, besides the one RegisterLogCallback handler.</summary>
+		public static event LogCallback logMessageReceived;
+
+		internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
+		{
+			LogCallback handlers = logMessageReceived;
+			if (handlers != null) handlers(condition, stackTrace, type);
+		}
+
 		public static string persistentDataPath
 		{
 			get

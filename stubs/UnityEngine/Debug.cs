@@ -39,9 +39,14 @@ namespace UnityEngine
 				default: Console.WriteLine("Error: " + text); break;
 			}
 			Application.LogCallback handler = Application.logCallback;
-			if (handler == null || inCallback) return;
+			if (inCallback) return;
 			inCallback = true;
-			try { handler(text, stackTrace ?? Environment.StackTrace, type); }
+			try
+			{
+				string trace = stackTrace ?? Environment.StackTrace;
+				if (handler != null) handler(text, trace, type);
+				Application.RaiseLogMessage(text, trace, type);
+			}
 			catch (Exception e) { Console.WriteLine("Exception in log callback: " + e); }
 			finally { inCallback = false; }
 		}

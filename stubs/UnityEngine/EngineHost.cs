@@ -30,6 +30,9 @@ namespace UnityEngine
 		internal static string loadedLevelName = "";
 		internal static int wwwInFlight;
 
+		/// <summary>True while a WWW request is on its way.</summary>
+		public static bool WwwInFlight { get { return Volatile.Read(ref wwwInFlight) > 0; } }
+
 		/// <summary>Seconds the stand-in clock advances each frame.</summary>
 		public static float FrameStep = 1f / 30f;
 
@@ -71,7 +74,7 @@ namespace UnityEngine
 			get { return objects.Where(g => !g.destroyed && !g.isAsset && g.transform.parent == null).ToArray(); }
 		}
 
-		/// <summary>One frame: Start, Update, coroutines, Invoke timers, LateUpdate, end-of-frame
+		/// <summary>One frame: Start, Update, coroutines, Invoke timers, LateUpdate, OnGUI, end-of-frame
 		/// coroutines, queued destroys, scene loads; then the clock advances.</summary>
 		public static void RunFrame()
 		{
@@ -89,6 +92,8 @@ namespace UnityEngine
 					if (clock >= pair.Value) { delayedDestroys.Remove(pair); Object.Destroy(pair.Key); }
 				foreach (MonoBehaviour mb in behaviours.ToArray())
 					if (mb.started && Runs(mb)) Lifecycle.Call(mb, "LateUpdate");
+				foreach (MonoBehaviour mb in behaviours.ToArray())
+					if (mb.started && Runs(mb)) Lifecycle.Call(mb, "OnGUI");
 				Scheduler.Resume(true);
 				FlushDestroys();
 				ProcessLoads();

@@ -82,10 +82,28 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in SerializedFields(mb.GetType()))
 			{
-				if (f.GetValue(mb) != null) continue;
-				object value = MakeBlank(f.FieldType, f.Name, go, 0);
+				object current = f.GetValue(mb);
+				if (current is Array array && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
+				{
+					// An array the code sized itself: the editor leaves each slot wired, one object a slot.
+					for (int i = 0; i < array.Length; i++)
+						if (array.GetValue(i) == null) array.SetValue(MakeBlank(f.FieldType.GetElementType(), f.Name + i, go, 0), i);
+					continue;
+				}
+				if (current != null) continue;
+				object value = Wired(f.FieldType, go, mb) ?? MakeBlank(f.FieldType, f.Name, go, 0);
 				if (value != null) f.SetValue(mb, value);
 			}
+		}
+
+		// A script's field of another script of its own code that its own object already holds is
+		// wired to that one (as the editor wires a script to its object's controller), not to a copy.
+		static Component Wired(Type t, GameObject go, MonoBehaviour self)
+		{
+			if (!IsConcreteComponent(t) || t.Assembly != self.GetType().Assembly) return null;
+			foreach (Component c in go.components)
+				if (c != self && t.IsInstanceOfType(c)) return c;
+			return null;
 		}
 
 		static object MakeBlank(Type t, string name, GameObject go, int plainDepth)

@@ -49,6 +49,8 @@ namespace Game.Tests
         public void Dispose()
         {
             EngineHost.Reset();
+            // The game's scene storage is static: it would outlive the engine into the next run.
+            Utility.SceneStorageManager.GetInstance().Clear();
             Server.Stop();
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
         }

@@ -15,7 +15,7 @@ namespace C.Object
         public float OffsetLeft;
         public float ObjectHeight;
         public float ObjectWidth;
-        public int BreakCount;
+        public int BreakCount = 1; // one item a row unless the scene or the code sets another
         public int Zindex;
         public float InitialY;
         public float InitialX;

@@ -243,7 +243,7 @@ namespace C.Story {
             //複数行のはみ出し対応
 						sub_tp = logTp;
 						logLength += 1;
-						logTp = sub_tp.Substring(wordCount);
+						logTp = sub_tp.Substring(Mathf.Min(wordCount, sub_tp.Length));
             logVal = logTp.Length * fs;
             if(positionX > lineW) {
 							positionX = MessageLabel.transform.localPosition.x + aheadMsgPlus;

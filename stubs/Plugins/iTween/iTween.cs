@@ -129,6 +129,7 @@ public class iTween : MonoBehaviour
 	{
 		args = CleanArgs(args);
 		iTween tween = target.AddComponent<iTween>();
+		tween.enabled = true;
 		tween.type = type;
 		tween.method = method;
 		tween.args = args;
@@ -172,6 +173,10 @@ public class iTween : MonoBehaviour
 		if (args.Contains("z")) baseValue.z = (float)args["z"];
 		return baseValue;
 	}
+
+	// One that no call launched (added on demand to a placeholder) has nothing to run: it stays
+	// disabled, as code that waits on a running tween checks.
+	void Awake() { enabled = false; }
 
 	void Update()
 	{
