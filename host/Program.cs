@@ -42,8 +42,9 @@ namespace Host
             // SceneLoadController's Awake reads its BGM, start SE and a third sound (its nonVoiceNum)
             // from AudioSources on its own object.
             { "BaseScene", "AudioSource AudioSource AudioSource SceneLoadController BaseSceneTopController" },
-            // Mypage also holds the sub-tutorial controller that plays its first-visit lesson.
-            { "Mypage", "MypageBannerManager GuideMessageManager SubTutorialController" },
+            // Mypage also holds the sub-tutorial controller that plays its first-visit lesson,
+            // and the bonus roulette's entry (its own part: it hides itself when no spins remain).
+            { "Mypage", "MypageBannerManager GuideMessageManager SubTutorialController Roulette/RouletteBonusController" },
             { "NewQuestBattle", "NewQuestBattleMain" },
             // The raid list also tells of bosses others crushed that the player had joined.
             { "RaidBossList", "RaidBossListController RaidRewardNotification" },
@@ -255,10 +256,19 @@ namespace Host
             if (!first) controller.AddComponent<SceneController>();
             string classes;
             if (!SceneClasses.TryGetValue(scene, out classes)) classes = scene + "Controller";
-            foreach (string name in classes.Split(' ')) {
+            foreach (string entry in classes.Split(' ')) {
+                // "Part/Class": the class sits on a part of the scene (a prefab instance under the
+                // scene object, its content made on demand), not on the scene object itself.
+                string name = entry.Substring(entry.IndexOf('/') + 1);
                 Type type = Components.FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
-                if (type == null) Debug.Log("[host] scene " + scene + ": no class " + name);
-                else controller.AddComponent(type);
+                if (type == null) { Debug.Log("[host] scene " + scene + ": no class " + name); continue; }
+                GameObject holder = controller;
+                if (entry.Contains('/')) {
+                    holder = (GameObject)Object.Instantiate(Resources.Load<GameObject>(entry.Remove(entry.IndexOf('/'))));
+                    holder.name = entry.Remove(entry.IndexOf('/'));
+                    holder.transform.parent = controller.transform;
+                }
+                holder.AddComponent(type);
             }
         }
 
@@ -283,7 +293,8 @@ namespace Host
             Make(Make(root, "MarqueeBg", "MarqueeBg"), "Image", null);
             Make(root, "Camera", "MainCamera", typeof(Camera));
             Make(root, "InfoNoticeManager", null, typeof(InfoNoticeManager));
-            Make(root, "TutorialV2", null, typeof(TutorialV2Controller));
+            // The tutorial's story scripts load their atlases into UIAtlas components of its object.
+            Make(root, "TutorialV2", null, typeof(UIAtlas), typeof(UIAtlas), typeof(UIAtlas), typeof(UIAtlas), typeof(UIAtlas), typeof(TutorialV2Controller));
             Make(null, "SoundManager", "SoundManager", typeof(SoundManager));
             // The SDKs' scene objects: the push manager before the game's push controller (whose Awake
             // asks it for a device token), and the reward-ad SDK's handler.

@@ -24,7 +24,8 @@ namespace GameServer
 	/// replaced by the document of path c/d (its other fields, if any, replace that document's
 	/// fields, or patch a list by Id: {"$byId": {...}}), and the text "{base}" by the address the request came
 	/// to. The answer to a form post starts from the request's own json_data (the client posts the
-	/// structure it maps the answer into), and the document's fields replace its fields.
+	/// structure it maps the answer into), and the document's fields replace its fields; there the
+	/// text "{request:Name}" stands for the request's own field Name (null when it has none).
 	/// An unknown path is answered with the error shape the client reads: {"Error":{...}}.
 	/// </summary>
 	public class StubServer
@@ -304,11 +305,27 @@ namespace GameServer
 			if (merged == null) {
 				return document;
 			}
+			FillFromRequest(answer, merged);
 			foreach (var pair in answer.ToList()) {
 				answer.Remove(pair.Key);
 				merged[pair.Key] = pair.Value;
 			}
 			return merged;
+		}
+
+		static void FillFromRequest(JsonNode node, JsonObject request)
+		{
+			var keys = node is JsonObject obj ? obj.Select(pair => pair.Key).ToList<object>()
+				: node is JsonArray array ? Enumerable.Range(0, array.Count).Cast<object>().ToList() : new List<object>();
+			foreach (object key in keys) {
+				JsonNode child = key is string name ? node[name] : node[(int)key];
+				if (child is JsonValue value && value.TryGetValue(out string text) && text.StartsWith("{request:", StringComparison.Ordinal) && text.EndsWith("}", StringComparison.Ordinal)) {
+					JsonNode filled = request[text.Substring(9, text.Length - 10)]?.DeepClone();
+					if (key is string field) node[field] = filled; else node[(int)key] = filled;
+				} else {
+					FillFromRequest(child, request);
+				}
+			}
 		}
 
 		static string ErrorJson(int code, string message)

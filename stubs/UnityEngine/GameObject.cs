@@ -115,8 +115,21 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			Component c = FirstOf(type);
-			if (c == null && placeholder && !destroyed && Lifecycle.IsConcreteComponent(type)) c = AddComponent(type);
+			if (c == null && placeholder && !destroyed && Lifecycle.IsConcreteComponent(type)) c = SceneControllerOf(type) ?? AddComponent(type);
 			return c;
+		}
+
+		static readonly string[] StandIns = { "UnityEngine", "NGUI", "Plugins" };
+
+		// A placeholder asked for the script of the scene's own controller stands for the scene
+		// controller object (a panel's field pointing back at its master): that one, not a second.
+		static Component SceneControllerOf(Type type)
+		{
+			if (StandIns.Contains(type.Assembly.GetName().Name)) return null;
+			foreach (GameObject g in FindGameObjectsWithTag("SceneController"))
+				foreach (Component c in g.components)
+					if (!c.destroyed && c is MonoBehaviour && type.IsInstanceOfType(c)) return c;
+			return null;
 		}
 
 		public Component GetComponent(string type)

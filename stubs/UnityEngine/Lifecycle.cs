@@ -12,7 +12,9 @@ namespace UnityEngine
 	internal static class Lifecycle
 	{
 		const BindingFlags Declared = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-		const int MaxFillDepth = 3;
+		const int MaxFillDepth = 6;
+		// How many parts a prefab's list holds (the widest fixed row the code walks: a deck's slots).
+		const int ListedParts = 8;
 
 		static readonly Dictionary<(Type, string), MethodInfo> lifeMethods = new Dictionary<(Type, string), MethodInfo>();
 		static readonly Dictionary<(Type, string), MethodInfo[]> messageMethods = new Dictionary<(Type, string), MethodInfo[]>();
@@ -92,7 +94,25 @@ namespace UnityEngine
 				}
 				if (current != null) continue;
 				object value = Wired(f.FieldType, go, mb) ?? MakeBlank(f.FieldType, f.Name, go, 0);
+				if (value is IList parts && !f.FieldType.IsArray && go.placeholder && !go.isAsset) FillParts(parts, f, go);
 				if (value != null) f.SetValue(mb, value);
+			}
+		}
+
+		// A list of a prefab's parts (scene objects) on a placeholder: the prefab lists its parts,
+		// one child each, named after the list's item ("Units" -> Unit1, Unit2...), numbered from 1.
+		static void FillParts(IList parts, FieldInfo f, GameObject go)
+		{
+			Type[] items = f.FieldType.GetGenericArguments();
+			if (items.Length != 1) return;
+			Type t = items[0];
+			if (t != typeof(GameObject) && t != typeof(Transform) && !IsConcreteComponent(t)) return;
+			string item = f.Name.EndsWith("s") ? f.Name.Substring(0, f.Name.Length - 1) : f.Name;
+			for (int i = 1; i <= ListedParts; i++)
+			{
+				object part = MakeBlank(t, item + i, go, 0);
+				if (part == null) return;
+				parts.Add(part);
 			}
 		}
 
@@ -116,7 +136,7 @@ namespace UnityEngine
 				if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
 				{
 					if (go == null || go.fillDepth >= MaxFillDepth) return null;
-					if (t != typeof(GameObject) && t != typeof(Transform) && !IsConcreteComponent(t)) return null;
+					if (t != typeof(GameObject) && t != typeof(Transform) && (!IsConcreteComponent(t) || Recurs(t, go))) return null;
 					var child = new GameObject(name, go.transform, true, go.isAsset, go.fillDepth + 1);
 					if (t == typeof(GameObject)) return child;
 					if (t == typeof(Transform)) return child.transform;
@@ -137,6 +157,16 @@ namespace UnityEngine
 				return o;
 			}
 			return null;
+		}
+
+		// A script whose filled parts would hold the same script again (directly or further down)
+		// is made once on a line of filled objects: the nesting stops where a type comes back.
+		static bool Recurs(Type t, GameObject go)
+		{
+			for (Transform p = go.transform; p != null && p.owner.fillDepth > 0; p = p.parent)
+				foreach (Component c in p.owner.components)
+					if (c.GetType() == t) return true;
+			return false;
 		}
 
 		internal static bool IsConcreteComponent(Type t)

@@ -130,6 +130,53 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DeckScreenShowsEachPartysCardsInItsSlotsAndSendsNothingUnchanged()
+        {
+            using (var run = new GameRun().Start("UcardOrganize")) {
+                Assert.Contains("UiGrid/PartyPrefab(Clone)/Unit1/LevLabel: LV  10", run.Screen);
+                Assert.Contains("UiGrid/PartyPrefab(Clone)/Unit4/Atk: 48", run.Screen);
+                Assert.Contains("PartyNo/PartyImage/cost: コスト：18/36", run.Screen);
+                Leave("Mypage");   // nothing changed: nothing sent
+                Assert.DoesNotContain("card/update_deck", run.Paths);
+            }
+        }
+
+        [Fact]
+        public void ItemDeckTakesTheChosenCountAndSendsItOnLeaving()
+        {
+            using (var run = new GameRun().Start("UItemOrganize", "ItemList/UIInner/ItemPrefab(Clone)")) {
+                Assert.Contains("OrganizeShow/ItemDesc: 味方1体のHPを回復", run.Screen);
+                Assert.Contains("OrganizeShow/MaxNumText: 編成上限数 [fe9948]3", run.Screen);
+                Assert.True(run.Tap("OrganizeShow/EnterBtn"));
+                Leave("Mypage");
+                Assert.Contains("item/update_deck", run.Paths);
+            }
+        }
+
+        /// <summary>A button of the scene wired to a method of the given object, as the scene wires it.</summary>
+        static string Button(string name, GameObject target, string function)
+        {
+            var button = new GameObject(name).AddComponent<UIButtonMessage>();
+            button.target = target;
+            button.functionName = function;
+            return name;
+        }
+
+        [Fact]
+        public void RouletteOnMypageSpinsToTheServersNumberAndTellsThePrize()
+        {
+            using (var run = new GameRun().Start("Mypage")) {
+                GameObject roulette = GameObject.Find("Roulette");
+                Assert.True(run.Tap(Button("RouletteBtn", roulette, "tapRouletteButton")));
+                Assert.Contains("Roulette/RouletteItem4/Icon/Sprite/Label: [ff0000]回復薬[ffffff] 1個", run.Screen);
+                Assert.True(run.Tap(Button("SpinBtn", roulette, "tapStartRouletteButton")));
+                Assert.Contains("roulette_bonus/put", run.Paths);
+                EngineHost.RunUntil(() => false, 90);   // the highlight's steps, then the prize
+                Assert.Contains("Popup/Message: 魔石1個を獲得しました。", run.Screen);
+            }
+        }
+
+        [Fact]
         public void EquipmentGoesOnAHardPointOfTheChosenCard()
         {
             using (var run = new GameRun().Start("UcardEquipCharaSelect")) {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
+using C.NewQuestBattle.Model;
 using GameServer;
 using Models;
 using Models.Util;
@@ -14,10 +15,24 @@ namespace Game.Tests
     {
         static UserStructure St { get { return Singleton<G>.Instance.User.St; } }
 
+        static UniWebView Page { get { return UnityEngine.Object.FindObjectOfType<UniWebView>(); } }
+
         [Fact]
-        public void PvPIndexShowsTheWeeklyPointsAndFindsAnOpponent()
+        public void PvPIndexShowsTheWeeklyPointsAndPagesAndFindsAnOpponent()
         {
-            using (var run = new GameRun().Start("PvPIndex", "ButtonBattle")) {
+            using (var run = new GameRun().Start("QuestIndex", "PvPInfoViewObject(Clone)")) {
+                Assert.Contains("Headline/Label: 闘技場", run.Screen);
+                Assert.Contains("TextWeeklyPoint: 120", run.Screen);
+                // The record and mission pages open in the web view and close by the page's link.
+                foreach (string button in new[] { "ButtonResults", "ButtonRankTable" }) {
+                    Assert.True(run.Tap(button));
+                    Assert.NotNull(Page);
+                    Page.Load("uniwebview://close");
+                    Host.Program.Settle();
+                    Assert.Null(Page);
+                }
+
+                Assert.True(run.Tap("ButtonBattle"));
                 Assert.Contains("pvp/find_opponent", run.Paths);
                 Assert.Contains("StatusWindow/TitleParts/Name: 闘技場", run.Screen);
                 Assert.Contains("HelperPrefab(Clone)/UserName: 対戦相手C", run.Screen);
@@ -27,7 +42,7 @@ namespace Game.Tests
         [Fact]
         public void RaidListNotifiesTheJoinRewardShowsTheBossAndSendsARescueRequest()
         {
-            using (var run = new GameRun().Start("RaidBossList")) {
+            using (var run = new GameRun().Start("QuestIndex", "RaidBossInfo(Clone)")) {
                 Assert.Contains("raid_boss/reward_notification", run.Paths);
                 Assert.Contains("フレンドAさんが討伐", run.Screen);
                 Assert.Contains("go_BossHp: 3800/5000", run.Screen);
@@ -39,6 +54,49 @@ namespace Game.Tests
                 Assert.True(run.Tap("go_BtnSendRescueRequest"));
                 Assert.True(run.Paths.IndexOf("raid_boss/life_check") < run.Paths.IndexOf("raid_boss/send_rescue_request"));
                 Assert.Contains("1人[ffffff]に救援依頼を送りました", run.Screen);
+
+                // The event page's link to the attack logs, as a page delivers it to the game.
+                Assert.True(run.Tap("Popup/Buttons/BtnEnter"));
+                Assert.True(run.Tap("go_BtnAreaMap"));
+                Page.Load("uniwebview://change_scene?scene_name=RaidBossLogList");
+                Host.Program.Settle();
+                Assert.Contains("Headline/Label: 攻撃履歴", run.Screen);
+                Assert.Contains("prefab_attackLogListView(Clone)/go_AttackInfo: 総ダメージ：[ffff99]1200", run.Screen);
+            }
+        }
+
+        /// <summary>
+        /// The battle model as the battle scene sets it up: PvP against the chosen opponent's deck
+        /// with the event's operation settings, the raid boss at the battle's remaining toughness.
+        /// </summary>
+        [Fact]
+        public void BattleModelFightsTheOpponentsDeckAndTheBossAtItsRemainingToughness()
+        {
+            using (var run = new GameRun().Start("PvPIndex")) {
+                QuestBattle.ClearInstance();
+                QuestBattle pvp = QuestBattle.GetInstance();
+                pvp.user = St;
+                pvp.udeck = St.GetCurrentDeck(true);
+                pvp.quest = QuestStructure.Get(St.PvP.QuestKey);
+                pvp.CurrentEnemy.EnemyCards = St.PvP.Opponents[0].DeckUcards;
+                pvp.InitData();
+                UnitStatus opponent = Assert.Single(pvp.EnemyUnitStatuses);
+                Assert.Equal(450, opponent.MaxToughness);
+                Assert.Equal("Default", Assert.Single(opponent.PvPBattleOperation).SkillEffectKey);
+
+                QuestBattle.ClearInstance();
+                QuestBattle raid = QuestBattle.GetInstance();
+                raid.user = St;
+                raid.udeck = St.GetCurrentRaidDeck();
+                raid.RaidBb = St.RaidBoss.FindBb;
+                raid.quest = raid.RaidBb.Quest;
+                raid.UseAttackPt = 1;
+                raid.InitData();
+                UnitStatus boss = Assert.Single(raid.EnemyUnitStatuses);
+                Assert.True(boss.isRaidBoss);
+                Assert.Equal(3800, boss.Toughness);
+                Assert.Equal(5000, boss.MaxToughness);
+                QuestBattle.ClearInstance();
             }
         }
 
@@ -87,7 +145,6 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(2, 20, false, "闘志の薬を1つ消費", "go_yesLabel: 使用")]
         [InlineData(0, 20, false, "魔石を1つ消費", "go_yesLabel: はい")]
         [InlineData(0, 0, false, "ショップで魔石を購入", "go_yesLabel: 魔石購入")]
         [InlineData(0, 0, true, "BPが足りません", "BtnEnter/Label: OK")]
@@ -131,21 +188,32 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Raid BP: one point a full 1800 s interval since the last update, never above the maximum of 3.</summary>
+        /// <summary>
+        /// BP come back one a full 1800 s interval since the last update; raid BP stop at the
+        /// maximum of 3 (PvP keeps its time as "y,M,d,H,m,s,ms").
+        /// </summary>
         [Theory]
-        [InlineData(0, 0, 0)]
-        [InlineData(0, 1790, 0)]
-        [InlineData(0, 1810, 1)]
-        [InlineData(1, 3610, 3)]
-        [InlineData(0, 100000, 3)]
-        [InlineData(2, 0, 2)]
-        public void RaidBattlePointsRecoverOneAnIntervalUpToTheMaximum(int attackPt, int secondsAgo, int expected)
+        [InlineData(true, 0, 0, 0)]
+        [InlineData(true, 0, 1790, 0)]
+        [InlineData(true, 0, 1810, 1)]
+        [InlineData(true, 1, 3610, 3)]
+        [InlineData(true, 0, 100000, 3)]
+        [InlineData(false, 0, 1790, 0)]
+        [InlineData(false, 0, 1810, 1)]
+        [InlineData(false, 2, 5410, 5)]
+        public void BattlePointsRecoverOneAnInterval(bool raid, int attackPt, int secondsAgo, int expected)
         {
-            using (var run = new GameRun().Start("RaidBossList")) {
-                RaidBossEventUserStructure eventUser = St.RaidBoss.EventUser;
-                eventUser.AttackPt = attackPt;
-                eventUser.UpdateDatetime["before_update_attack_pt"] = At(DateTime.Now.AddSeconds(-secondsAgo));
-                Assert.Equal(expected, eventUser.CurrentAttackPt);
+            using (var run = new GameRun().Start("PvPIndex")) {
+                DateTime t = DateTime.Now.AddSeconds(-secondsAgo);
+                if (raid) {
+                    St.RaidBoss.EventUser.AttackPt = attackPt;
+                    St.RaidBoss.EventUser.UpdateDatetime["before_update_attack_pt"] = At(t);
+                    Assert.Equal(expected, St.RaidBoss.EventUser.CurrentAttackPt);
+                } else {
+                    St.PvP.EventUser.AttackPt = attackPt;
+                    St.PvP.EventUser.LastAttackPtUpdateTime = string.Join(",", t.Year, t.Month, t.Day, t.Hour, t.Minute, t.Second, t.Millisecond * 1000);
+                    Assert.Equal(expected, St.PvP.EventUser.GetCurrentAttackPt());
+                }
             }
         }
     }

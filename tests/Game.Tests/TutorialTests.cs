@@ -42,6 +42,64 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheChosenNicknameIsSentAndTheTutorialGoesOnToTheQuestMap()
+        {
+            using (var run = new GameRun(tutorialUser: true)) {
+                SaveStep(run, 5);
+                run.Start(null, "TapToStart", "BtnYes");
+                Assert.Equal("TutorialSetNickname", SceneChangeManager.Instance.CurrentSceneName);
+                Assert.Contains("SceneController/NicknameInput: ゲスト", run.Screen);
+                Nickname().text = "マオウ";
+                run.Tap("BtnEnter");
+                Assert.Contains("Popup/Message: 「マオウ」でよろしいでしょうか？", run.Screen);
+                run.Tap("Popup/Buttons/BtnYes");
+                Assert.Contains(run.Server.Requests, r => r.Key == "tutorial/put" && r.Value.Contains("\"TutorialStep\":\"TutorialSetNickname\""));
+                Assert.Equal("マオウ", G.Instance.User.St.Nickname);
+                Assert.Equal("TutorialSetNickname", G.Instance.User.St.TutorialStep);
+                Assert.Equal("TutorialQuestIndex", SceneChangeManager.Instance.CurrentSceneName);
+                Assert.Equal(6, PlayerPrefs.GetInt("CurrentTutorial2Index"));
+                Assert.Contains("StatusWindow/UserName: マオウ", run.Screen);
+            }
+        }
+
+        [Theory]
+        [InlineData("", "魔王名を入力してください。")]
+        [InlineData("あいうえおかきくけこさ", "10文字以内で入力してください。")]
+        public void ANicknameThatIsEmptyOrTooLongIsRefused(string nickname, string message)
+        {
+            using (var run = new GameRun(tutorialUser: true)) {
+                SaveStep(run, 5);
+                run.Start(null, "TapToStart", "BtnYes");
+                Nickname().text = nickname;
+                run.Tap("BtnEnter");
+                Assert.Contains("Popup/Message: " + message, run.Screen);
+                Assert.DoesNotContain(run.Server.Requests, r => r.Key == "tutorial/put");
+            }
+        }
+
+        [Fact]
+        public void AfterTheNicknameTheQuestScreensOpenInTurnAndStartTheQuest()
+        {
+            using (var run = new GameRun(tutorialUser: true).Start(null, "TapToStart")) {
+                // The user as the nickname step leaves it (its scene has no controller in src/).
+                G.Instance.User.St.TutorialStep = "TutorialSetNickname";
+                PlayerPrefs.SetInt("CurrentTutorial2Index", 6);
+                run.Tap("BtnYes");
+                Assert.Contains("TutorialV2/MessageWindow/MessageParts: この魔王軍の名前を", run.Screen);
+                var scenes = new List<string> { SceneChangeManager.Instance.CurrentSceneName };
+                for (int i = 0; i < 20 && scenes[scenes.Count - 1] != "Story"; i++) {
+                    run.Tap("BaseObject/TutorialV2/MessageWindow");
+                    run.Tap("Arrow(Clone)");
+                    string scene = SceneChangeManager.Instance.CurrentSceneName;
+                    if (scene != scenes[scenes.Count - 1]) scenes.Add(scene);
+                }
+                Assert.Equal("TutorialQuestIndex TutorialQuestHelper TutorialQuestConfirm Story", string.Join(" ", scenes));
+                Assert.Contains("quest/start", run.Paths);
+                Assert.Equal("tutorialv2_5", TutorialV2Controller.Instance.CurrentStep.StepName);
+            }
+        }
+
+        [Fact]
         public void StoryListOpensAServerStoryThatPlaysToTheChosenBranch()
         {
             using (var run = new GameRun().Start("InfoStoryList", "WorldListPrefab(Clone)")) {
@@ -112,6 +170,11 @@ namespace Game.Tests
             Assert.True(parser.process_end_flg);
             Assert.Equal(lines, lineCount);
             Assert.Equal(columns, string.Join("|", seen));
+        }
+
+        static UIInput Nickname()
+        {
+            return ((C.TutorialSetNicknameController)Object.FindObjectOfType(typeof(C.TutorialSetNicknameController))).NicknameInput;
         }
 
         static void SaveStep(GameRun run, int step)
