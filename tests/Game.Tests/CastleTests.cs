@@ -29,11 +29,6 @@ namespace Game.Tests
             return shown.FindIndex(go => go.GetComponent<C.Ucard.Object.GeneralCardObject>().UCardStructure.Id == ucardId) + 1;
         }
 
-        static string Body(GameRun run, string path)
-        {
-            return run.Server.Requests.Last(r => r.Key == path).Value;
-        }
-
         [Fact]
         public void RingMenuLevelsUpFinishesCancelsAndHarvestsFacilities()
         {
@@ -43,12 +38,12 @@ namespace Game.Tests
                 Assert.Contains("FacilityLevelPopup/afterLevel: 施設Lv： 2/3", run.Screen);
                 Assert.Contains("FacilityLevelPopup/moneyLabel: 必要資金： 500ゴールド", run.Screen);
                 Assert.True(run.Tap("FacilityLevelPopup/buttonYes"));
-                Assert.Contains("\"UfacilityKey\":\"1\",\"LevelupConstructionKey\":\"1\"", Body(run, "expand/unity_expand_index/level_up"));
+                Assert.Contains("\"UfacilityKey\":\"1\",\"LevelupConstructionKey\":\"1\"", run.Body("expand/unity_expand_index/level_up"));
                 Assert.Contains("ExpandHeader/Gold: 4500", run.Screen);
 
                 // Past its end date, a tap on the building finishes it without gems.
                 Assert.True(run.Tap("Facility4/buildingTexture"));
-                Assert.Contains("\"FacilityId\":\"4\",\"ConstructionId\":\"3\",\"UseGem\":false", Body(run, "expand/unity_expand_index/finish"));
+                Assert.Contains("\"FacilityId\":\"4\",\"ConstructionId\":\"3\",\"UseGem\":false", run.Body("expand/unity_expand_index/finish"));
                 Assert.False(Castle("Facility4").Signage.activeSelf);
                 Assert.True(Castle("Facility2").Signage.activeSelf);
 
@@ -57,7 +52,7 @@ namespace Game.Tests
                 Assert.True(run.Tap("Facility2/goRingMenu/btn0"));
                 Assert.Matches("Popup/Message: ジェム[0-9]+個を消費して", run.Screen);
                 Assert.True(run.Tap("BtnYes"));
-                Assert.Contains("\"FacilityId\":\"2\",\"ConstructionId\":\"2\",\"UseGem\":true", Body(run, "expand/unity_expand_index/finish"));
+                Assert.Contains("\"FacilityId\":\"2\",\"ConstructionId\":\"2\",\"UseGem\":true", run.Body("expand/unity_expand_index/finish"));
                 Assert.True(run.Tap("Facility2/buildingTexture"));
                 Assert.True(run.Tap("Facility2/goRingMenu/btn2"));
                 Assert.True(run.Tap("BtnYes"));
@@ -68,7 +63,7 @@ namespace Game.Tests
                 Assert.True(run.Tap("Facility6/buildingTexture"));
                 Assert.True(run.Tap("Facility6/goRingMenu/btn0"));
                 Assert.True(run.Tap("HarvestPopup/buttonYes"));
-                Assert.Contains("\"UfacilityKey\":\"6\",\"UseGem\":false", Body(run, "expand/unity_expand_upwell/upwell_finish"));
+                Assert.Contains("\"UfacilityKey\":\"6\",\"UseGem\":false", run.Body("expand/unity_expand_upwell/upwell_finish"));
                 Assert.Contains("Facility6/HarvestPrefab(Clone)/DupItem0", run.Screen);
             }
         }
@@ -84,10 +79,10 @@ namespace Game.Tests
                 Assert.True(run.Tap("UIInner/ListObjectPrefab(Clone)#3"));
                 Assert.Contains("facilityBuildPopup/moneyLabel: 必要資金： 900ゴールド", run.Screen);
                 Assert.True(run.Tap("facilityBuildPopup/buttonYes"));
-                Assert.Contains("\"FacilityId\":\"1\",\"ConstructionId\":\"6\"", Body(run, "expand/unity_expand_index/start"));
+                Assert.Contains("\"FacilityId\":\"1\",\"ConstructionId\":\"6\"", run.Body("expand/unity_expand_index/start"));
                 Assert.True(run.Tap("UIInner/ListObjectPrefab(Clone)#2"));
                 Assert.True(run.Tap("facilityChangePopup/buttonYes"));
-                Assert.Contains("\"FacilityId\":\"1\",\"ChangeConstructionKey\":\"5\"", Body(run, "expand/unity_expand_facility/change_facility"));
+                Assert.Contains("\"FacilityId\":\"1\",\"ChangeConstructionKey\":\"5\"", run.Body("expand/unity_expand_facility/change_facility"));
                 Assert.Contains("Popup/Message: 闘技場へ変更しました。", run.Screen);
                 Assert.True(run.Tap("BtnEnter"));
                 Assert.Equal("ExpandIndex", SceneChangeManager.Instance.CurrentSceneName);
@@ -101,7 +96,7 @@ namespace Game.Tests
                 Assert.True(run.Tap("UcardZone/prefab_GeneralCard(Clone)#" + CardSlot("8")));
                 Assert.True(run.Tap("go_SetUcardConfirmButton/SetUcard"));
                 Assert.True(run.Tap("BtnYes"));
-                Assert.Contains("\"UcardKey\":\"8\",\"FacilityId\":\"1\"", Body(run, "expand/unity_expand_index/change_owner"));
+                Assert.Contains("\"UcardKey\":\"8\",\"FacilityId\":\"1\"", run.Body("expand/unity_expand_index/change_owner"));
                 Assert.True(run.Tap("BtnEnter"));
                 Assert.True(run.Tap("go_RemoveUcardConfirmButton/RemoveUcard"));
                 Assert.True(run.Tap("BtnYes"));
@@ -114,7 +109,7 @@ namespace Game.Tests
         public void ListsShowMaterialsPowerUpsAndMissionsAndGemsAreTradedForCoins()
         {
             using (var run = new GameRun().Start("ExpandIndex", "CallGemPurchasePopup", "GemPurchasePopup/buttonOk")) {
-                Assert.Contains("\"ProductKey\":\"1\"", Body(run, "gem/trade"));
+                Assert.Contains("\"ProductKey\":\"1\"", run.Body("gem/trade"));
                 Assert.Contains("Popup/Message: 魔石1個を消費して\\nジェム10個を取得しました。", run.Screen);
             }
             using (var run = new GameRun().Start("ExpandMaterialList")) {
@@ -124,7 +119,7 @@ namespace Game.Tests
                 Assert.Contains("goItems/item3/FacilityName: 施設名：魔力の泉", run.Screen);
             }
             using (var run = new GameRun().Start("ExpandMissionList", "MissionListPrefab(Clone)")) {
-                Assert.Contains("\"MissionId\":\"1\"", Body(run, "expand/unity_expand_mission/mission_receive"));
+                Assert.Contains("\"MissionId\":\"1\"", run.Body("expand/unity_expand_mission/mission_receive"));
                 Assert.Contains("ミッション報酬を受け取りました！[ffff00]\\nジェム10個", run.Screen);
             }
         }
@@ -136,7 +131,7 @@ namespace Game.Tests
                 Assert.Contains("LeftTime/Prefix: 遠征が完了しました", run.Screen);
                 Assert.Contains("LeftTime/Prefix: 遠征完了まで", run.Screen);
                 Assert.True(run.Tap("ListObjectRoot/QuestShowPrefab(Clone)"));
-                Assert.Contains("\"QuestKey\":\"1\",\"SelectDeckKey\":\"2\"", Body(run, "expedition/end"));
+                Assert.Contains("\"QuestKey\":\"1\",\"SelectDeckKey\":\"2\"", run.Body("expedition/end"));
                 Assert.Contains("特別報酬をプレゼントに送信しました。\\n200ゴールド\\n悪魔経験値50を取得しました！", run.Screen);
                 Assert.True(run.Tap("BtnEnter"));
                 // The ended expedition leaves the list; the running one asks before it is called back.
@@ -144,7 +139,7 @@ namespace Game.Tests
                 Assert.True(run.Tap("ListObjectRoot/QuestShowPrefab(Clone)"));
                 Assert.Contains("Popup/Message: 現在パーティ3が遠征中です。", run.Screen);
                 Assert.True(run.Tap("BtnYes"));
-                Assert.Contains("\"QuestKey\":\"2\",\"SelectDeckKey\":\"3\"", Body(run, "expedition/cancel"));
+                Assert.Contains("\"QuestKey\":\"2\",\"SelectDeckKey\":\"3\"", run.Body("expedition/cancel"));
 
                 Assert.True(run.Tap("BtnGoShow"));
                 Assert.Contains("QuestShowPrefab(Clone)/QuestName: 湖の調査", run.Screen);

@@ -46,6 +46,9 @@ namespace Game.Tests
         /// <summary>The API paths the game called, in order.</summary>
         public List<string> Paths { get { return Server.Requests.Select(r => r.Key).ToList(); } }
 
+        /// <summary>The json_data of the last request to path.</summary>
+        public string Body(string path) { return Server.Requests.Last(r => r.Key == path).Value; }
+
         public void Dispose()
         {
             EngineHost.Reset();

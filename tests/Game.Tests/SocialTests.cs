@@ -48,8 +48,6 @@ namespace Game.Tests
             return user.ToJsonString();
         }
 
-        static string Body(GameRun run, string path) { return run.Server.Requests.Last(r => r.Key == path).Value; }
-
         [Fact]
         public void FriendIsShownRemovedAndGreeted()
         {
@@ -62,7 +60,7 @@ namespace Game.Tests
                 run.Tap("Btn02FriendRelease");
                 Assert.Contains("Popup/Message: フレンドを解除します。\\nよろしいですか？", run.Screen);
                 run.Tap("BtnYes");
-                Assert.Contains("\"RequestUserId\":\"2001\"", Body(run, "friend/remove_friend"));
+                Assert.Contains("\"RequestUserId\":\"2001\"", run.Body("friend/remove_friend"));
                 Assert.Contains("Popup/Message: フレンドを解除しました。", run.Screen);
                 run.Start("FriendList", "FriendPrefab(Clone)", "Btn02GreetingCheck");
                 Assert.NotNull(Overlayer.Instance.WebView.GetComponent<UniWebView>());
@@ -74,7 +72,7 @@ namespace Game.Tests
         public void FriendRequestIsAcceptedAndSearchedUserIsAsked()
         {
             using (var run = new GameRun().Start("FriendRequestList", "FriendRequestPrefab(Clone)/Request/Button", "Btn01Approval")) {
-                Assert.Contains("\"RequestUserId\":\"2003\"", Body(run, "friend/add_friend"));
+                Assert.Contains("\"RequestUserId\":\"2003\"", run.Body("friend/add_friend"));
                 Assert.Contains("Popup/Message: フレンド申請を承認しました。", run.Screen);
                 run.Start("FriendSearch", "BtnSearch");
                 Assert.Contains("Popup/Message: 検索したいフレンドの\\nユーザーIDを入力してください", run.Screen);
@@ -84,7 +82,7 @@ namespace Game.Tests
                 Assert.Contains("Player/Nickname: 魔王D", run.Screen);
                 run.Tap("BtnApplicationCenter");
                 run.Tap("BtnYes");
-                Assert.Contains("\"RequestUserId\":\"3001\"", Body(run, "friend/friend_request"));
+                Assert.Contains("\"RequestUserId\":\"3001\"", run.Body("friend/friend_request"));
                 Assert.Contains("Popup/Message: この魔王にフレンド申請を送りました。", run.Screen);
             }
         }
@@ -109,7 +107,7 @@ namespace Game.Tests
                 "SendGiftFriendPrefab(Clone)/SendGift/Button", "GoReceiveBtn")) {
                 Assert.DoesNotContain("gift/put", run.Paths);
                 run.Tap("goBackButton");
-                string body = Body(run, "gift/put");
+                string body = run.Body("gift/put");
                 Assert.Contains("\"ReceiveUgiftKeys\":[\"1\"]", body);
                 Assert.Contains("\"SendGiftData\":{\"2001\":\"1\"}", body);
             }
@@ -119,7 +117,7 @@ namespace Game.Tests
         public void ShopSellsForStonesAndRefusesWhatIsNotNeeded()
         {
             using (var run = new GameRun().Start("ShopIndex", "go_UcardExtensionRow/BtnEnter", "go_BtnUcardExtensionEnter")) {
-                Assert.Contains("\"ShopId\":\"expand_max_ucard_count\"", Body(run, "shop/buy"));
+                Assert.Contains("\"ShopId\":\"expand_max_ucard_count\"", run.Body("shop/buy"));
                 Assert.Contains("悪魔枠を[ff0000]5枠[ffffff]拡張しました。", run.Screen);
                 run.Tap("BtnEnter");
                 run.Tap("go_HpMaxRow/BtnEnter");
@@ -149,7 +147,7 @@ namespace Game.Tests
         public void GemsAreTradedForStonesFromTheCastleHeader()
         {
             using (var run = new GameRun().Start("ExpandIndex", "ExpandHeader/CallGemPurchasePopup", "GemPurchasePopup/buttonOk")) {
-                Assert.Contains("\"ProductKey\":\"1\"", Body(run, "gem/trade"));
+                Assert.Contains("\"ProductKey\":\"1\"", run.Body("gem/trade"));
                 Assert.Contains("Popup/Message: 魔石1個を消費して\\nジェム10個を取得しました。", run.Screen);
             }
         }
@@ -170,7 +168,7 @@ namespace Game.Tests
         {
             using (var run = new GameRun().Start("Present", "PresentPrefab(Clone)/ReceiveBtn")) {
                 Assert.Contains("PresentPrefab(Clone)/PresentName: 魔石1個", run.Screen);
-                Assert.Contains("\"ReceivePresentKeys\":[\"1\"]", Body(run, "present/put"));
+                Assert.Contains("\"ReceivePresentKeys\":[\"1\"]", run.Body("present/put"));
                 int requests = run.Paths.Count;
                 User.MaxUcardCount = User.CurrentUcardCount;
                 run.Tap("PresentPrefab(Clone)/ReceiveBtn#2");
@@ -191,7 +189,7 @@ namespace Game.Tests
                 run.Tap("BtnEnter");
                 run.Tap("ModifyPlayerTitleButton");
                 run.Tap("TitlePrefab(Clone)");
-                Assert.Contains("\"TitleId\":\"1\"", Body(run, "player_title/modify"));
+                Assert.Contains("\"TitleId\":\"1\"", run.Body("player_title/modify"));
                 Assert.Contains("SceneController/UserTitle: 新人", run.Screen);
             }
         }
@@ -212,7 +210,7 @@ namespace Game.Tests
                 Type("TakeoverCode", "AB12CD34");
                 Type("TakeoverPassword", "pass");
                 run.Tap("TakeoverBtn");
-                Assert.Contains("\"TakeoverCode\":\"AB12CD34\"", Body(run, "move_user/id_take_over"));
+                Assert.Contains("\"TakeoverCode\":\"AB12CD34\"", run.Body("move_user/id_take_over"));
                 Assert.Contains("Popup/Message: データの引き継ぎが完了しました。", run.Screen);
             }
         }
@@ -223,7 +221,7 @@ namespace Game.Tests
             using (var run = new GameRun().Start("InfoSerialNumber")) {
                 Type("go_Label_Input", "SERIAL1");
                 run.Tap("go_SubmitBtn");
-                Assert.Contains("\"SerialNumber\":\"SERIAL1\"", Body(run, "serial_number/receive_reward"));
+                Assert.Contains("\"SerialNumber\":\"SERIAL1\"", run.Body("serial_number/receive_reward"));
                 Assert.Contains("Popup/Message: 報酬をプレゼントに送信しました！", run.Screen);
                 run.Tap("BtnEnter");
                 Assert.Contains("Headline/Label: プレゼント", run.Screen);
@@ -237,7 +235,7 @@ namespace Game.Tests
                 Serve(run, ("user/get", UserWith("AgreedToTermsOfUse", false)),
                     ("agreement/update", "{\"User\":" + UserWith("AgreedToTermsOfUse", true) + "}"));
                 run.Start(null, "TapToStart", "buttonAgree");
-                Assert.Contains("\"DoesAgreed\":true", Body(run, "agreement/update"));
+                Assert.Contains("\"DoesAgreed\":true", run.Body("agreement/update"));
                 Assert.Contains("Headline/Label: マイページ", run.Screen);
             }
         }
@@ -251,7 +249,7 @@ namespace Game.Tests
                 run.Start("InfoUser", "BtnRename", "ChangeNicknameEnterBtn", "BtnEnter", "BtnBack");
                 Assert.Contains("SubTutorialPopup/Sprite/0: [sprite] redirect1", run.Screen);
                 run.Tap("SubTutorialPopup/Buttons/BtnEnter");
-                Assert.Contains("\"RedirectPopupCompleteFlgKey\":\"always\"", Body(run, "redirect_popup/put"));
+                Assert.Contains("\"RedirectPopupCompleteFlgKey\":\"always\"", run.Body("redirect_popup/put"));
             }
         }
 
