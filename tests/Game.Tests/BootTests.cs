@@ -42,6 +42,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BrokenLocalMasterDataIsRefusedAndDownloadedAgain()
+        {
+            using (var run = new GameRun().Start(null, "TapToStart")) {
+                File.WriteAllText(Path.Combine(run.DataPath, "MelleTorataThird.json"), "{broken");
+                run.Start(null, "TapToStart");
+                Assert.Contains("Popup/Message: 最新のデータをダウンロードします。", run.Screen);
+                int downloads = run.Paths.Count(p => p == "master/third");
+                Assert.True(run.Tap("Popup/Buttons/BtnEnter"));
+                Assert.Equal(downloads + 1, run.Paths.Count(p => p == "master/third"));
+                Assert.True(G.Instance.HaveConstDataThird);
+                Assert.Contains("Headline/Label: マイページ", run.Screen);
+            }
+        }
+
+        [Fact]
         public void ServerDownEndsInTheRetryPopup()
         {
             using (var run = new GameRun(serverUp: false).Start(null, "TapToStart")) {
