@@ -10,16 +10,6 @@ namespace Game.Tests
     /// <summary>Admin screens, the game's own tests, and the platform services through their stand-ins.</summary>
     public class AdminTests
     {
-        /// <summary>Runs the action with the console captured; returns what was printed.</summary>
-        static string Printed(Action action)
-        {
-            var log = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(log);
-            try { action(); } finally { Console.SetOut(console); }
-            return log.ToString();
-        }
-
         static string CardCaption(GameRun run)
         {
             return run.Screen.Split('\n').Single(line => line.Contains("SceneController/go_Label: Id:"));
@@ -49,7 +39,7 @@ namespace Game.Tests
         {
             using (var run = new GameRun().Start(null, "TapToStart")) {
                 int failed = 0;
-                string log = Printed(() => failed = Host.Program.RunUnitTests());
+                string log = GameRun.Printed(() => failed = Host.Program.RunUnitTests());
                 Assert.Contains("StorageTest.TestPutAndGet: passed", log);
                 Assert.Contains("StructureDiffUpdateTest.UpdateFieldTest: passed", log);
                 Assert.Contains("DeckTest.TestDeckUpdate: passed", log);
@@ -65,7 +55,7 @@ namespace Game.Tests
         {
             using (var run = new GameRun()) {
                 int before = IntegrationTest.Results.Count, failed = 0;
-                string log = Printed(() => failed = Host.Program.RunIntegrationTests());
+                string log = GameRun.Printed(() => failed = Host.Program.RunIntegrationTests());
                 Assert.Contains("TestValidate: passed", log);
                 Assert.Contains("TestRestriction: passed", log);
                 // The server stand-in keeps its data: the materials are still there after the union.
@@ -83,7 +73,7 @@ namespace Game.Tests
         public void PlatformServicesAreCalledWhereTheGameCallsThem()
         {
             using (var run = new GameRun()) {
-                string log = Printed(() => {
+                string log = GameRun.Printed(() => {
                     run.Start(null, "TapToStart");
                     // An error goes into the game's crash report, sent on its next ten-second round.
                     Debug.LogError("admin test error");

@@ -24,18 +24,13 @@ namespace Game.Tests
         public void SecondStartShowsTheStoredIdAndReadsTheMasterDataFromLocal()
         {
             using (var run = new GameRun().Start(null, "TapToStart")) {
-                var log = new StringWriter();
-                TextWriter console = Console.Out;
-                Console.SetOut(log);
-                try {
+                string log = GameRun.Printed(() => {
                     run.Start();
                     Assert.Contains("AppData/UserId: id 1001", run.Screen);
                     Assert.Contains("AppData/Version: ver ", run.Screen);
                     Assert.True(run.Tap("TapToStart"));
-                } finally {
-                    Console.SetOut(console);
-                }
-                Assert.Contains("Get Data from local", log.ToString());
+                });
+                Assert.Contains("Get Data from local", log);
                 Assert.True(G.Instance.HaveConstDataThird);
                 Assert.Contains("Headline/Label: マイページ", run.Screen);
             }

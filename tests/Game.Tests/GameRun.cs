@@ -46,6 +46,16 @@ namespace Game.Tests
         /// <summary>The API paths the game called, in order.</summary>
         public List<string> Paths { get { return Server.Requests.Select(r => r.Key).ToList(); } }
 
+        /// <summary>Runs the action with the console captured; returns what was printed.</summary>
+        public static string Printed(Action action)
+        {
+            var log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(log);
+            try { action(); } finally { Console.SetOut(console); }
+            return log.ToString();
+        }
+
         /// <summary>The json_data of the last request to path.</summary>
         public string Body(string path) { return Server.Requests.Last(r => r.Key == path).Value; }
 
