@@ -71,6 +71,19 @@ namespace Host
             { "AdminCsvStoryPlayer", "CSVParser AdminCsvStoryPlayerController" },
         };
 
+        /// <summary>
+        /// Parts of a scene file that the code reads by position, where the code or the master data
+        /// states how many: a field of the scene's classes that is a list (that many blank
+        /// placeholder objects) or an object (that many blank children, named by position as the
+        /// code finds them), or "field/path:Class" (that many blank components of Class on the
+        /// object at that path). Nothing else of a scene is written.
+        /// </summary>
+        static readonly Dictionary<string, (string Part, Func<int> Count)[]> SceneParts = new Dictionary<string, (string, Func<int>)[]>(StringComparer.OrdinalIgnoreCase) {
+            // QuestConfirmController's MAX_LIST_ITEMS party pages (6 in a raid) and the pager's
+            // dots, of which a raid hides the 7th and 8th.
+            { "QuestConfirm", new (string, Func<int>)[] { ("UiGrid", () => Singleton<G>.Instance.Storage.Get<bool>("IsSceneOfRaid", false) ? 6 : 8), ("UIPager", () => 8) } },
+        };
+
         /// <summary>Component classes of the game and the engine, for scene classes found by name.</summary>
         static readonly Type[] Components = typeof(G).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes())
             .Concat(typeof(UIInput).Assembly.GetTypes()).Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
@@ -176,6 +189,19 @@ namespace Host
             if (path == name) nth = 1;
             GameObject go = ActiveObjects().Where(o => o.Value == path || o.Value.EndsWith("/" + path))
                 .Select(o => o.Key).Skip(nth - 1).FirstOrDefault();
+            // "Method()": a button that the scene or prefab wires to that public method by name
+            // sends it to the first active object whose script has it.
+            if (go == null && name.EndsWith("()")) {
+                string method = name.Substring(0, name.Length - 2);
+                go = ActiveObjects().Select(o => o.Key).FirstOrDefault(o => o.GetComponents<MonoBehaviour>()
+                    .Any(c => c.GetType().GetMethod(method, Type.EmptyTypes) != null));
+                if (go != null) {
+                    Debug.Log("[host] tap " + name);
+                    go.SendMessage(method);
+                    Settle();
+                    return true;
+                }
+            }
             if (go == null) {
                 Debug.Log("[host] tap " + name + ": no such active object");
                 return false;
@@ -252,6 +278,8 @@ namespace Host
             bool first = scene == FirstScene;
             if (!first && Object.FindObjectOfType(typeof(BaseObjectsManager)) == null) BuildManagers();
             GameObject controller = Make(Make(null, "UIRoot", "UIRoot"), "SceneController", "SceneController");
+            // The scene's objects wake together once it is whole, its counted parts in place.
+            controller.SetActive(false);
             // The game's common SceneController sets up header, footer and background for each scene.
             if (!first) controller.AddComponent<SceneController>();
             string classes;
@@ -270,6 +298,35 @@ namespace Host
                 }
                 holder.AddComponent(type);
             }
+            (string Part, Func<int> Count)[] parts;
+            if (SceneParts.TryGetValue(scene, out parts))
+                foreach (var part in parts) AddParts(controller, part.Part, part.Count());
+            controller.SetActive(true);
+        }
+
+        /// <summary>Puts count blank parts in place of the scene's part (see SceneParts).</summary>
+        static void AddParts(GameObject controller, string part, int count)
+        {
+            string[] path = part.Split(':')[0].Split(new[] { '/' }, 2);
+            var owner = controller.GetComponents<MonoBehaviour>().Select(c => new { c, f = c.GetType().GetField(path[0]) }).First(o => o.f != null);
+            object value = owner.f.GetValue(owner.c);
+            if (value is System.Collections.IList list) {
+                for (int i = 0; i < count; i++) {
+                    GameObject item = (GameObject)Object.Instantiate(Resources.Load<GameObject>(path[0] + i));
+                    item.name = path[0] + i;
+                    item.transform.parent = controller.transform;
+                    list.Add(item);
+                }
+                return;
+            }
+            Transform at = value is Component ? ((Component)value).transform : ((GameObject)value).transform;
+            if (path.Length > 1) at = at.Find(path[1]);
+            if (part.Contains(':')) {
+                Type type = Components.First(t => t.Name == part.Split(':')[1]);
+                for (int i = at.GetComponents(type).Length; i < count; i++) at.gameObject.AddComponent(type);
+                return;
+            }
+            for (int i = 0; i < count; i++) at.Find(i.ToString());
         }
 
         /// <summary>
