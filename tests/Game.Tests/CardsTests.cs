@@ -249,6 +249,22 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void CubeTradeAsksCanBeCancelledAndTradesTheRewardForCubes()
+        {
+            using (var run = new GameRun().Start("UItemCubeCompoundList", "CubeCompoundListPrefab(Clone)")) {
+                Assert.Contains("Content/Name: 回復薬×1\\nキューブ10個と\\n交換しますか？\\n\\n現在のサモンキューブ 所持数：10", run.Screen);
+                Assert.True(run.Tap("Content/Btn/Cancel"));
+                Assert.DoesNotContain("Content/Name:", run.Screen);
+                Assert.True(run.Tap("CubeCompoundListPrefab(Clone)"));
+                Assert.True(run.Tap("Content/Btn/Trade"));
+                Assert.Contains("\"RewardKey\":\"1\"", run.Body("trade/put"));
+                Assert.Contains("Popup/Message: 回復薬×1を手に入れました!", run.Screen);
+                Assert.Contains("SceneController/UIItemNum: 0", run.Screen);
+                Assert.Equal(6, User.GetUitem("1").Num);
+            }
+        }
+
         // Rules: union experience and gold from the master tables (card 1: R, level 5, 40 exp;
         // cards 13 and 14: material cards of table sozai2, 100 exp each, another type).
         [Fact]
