@@ -82,6 +82,8 @@ namespace Host
             // QuestConfirmController's MAX_LIST_ITEMS party pages (6 in a raid) and the pager's
             // dots, of which a raid hides the 7th and 8th.
             { "QuestConfirm", new (string, Func<int>)[] { ("UiGrid", () => Singleton<G>.Instance.Storage.Get<bool>("IsSceneOfRaid", false) ? 6 : 8), ("UIPager", () => 8) } },
+            // ExpeditionConfirmController's MAX_LIST_ITEMS party pages and pager dots.
+            { "ExpeditionConfirm", new (string, Func<int>)[] { ("UiGrid", () => 8), ("UIPager", () => 8) } },
             // The battles' main buttons, one a deck position of the deck type in master data, and
             // the two leader-skill panels (indexes 0 and 1).
             { "NewQuestBattle", BattleParts },
@@ -286,7 +288,11 @@ namespace Host
         {
             bool first = scene == FirstScene;
             if (!first && Object.FindObjectOfType(typeof(BaseObjectsManager)) == null) BuildManagers();
-            GameObject controller = Make(Make(null, "UIRoot", "UIRoot"), "SceneController", "SceneController");
+            // The root stands for the scene file: an object the code looks up under it by path (a
+            // template beside the scene object, a result window) is made on demand, as on a prefab.
+            GameObject root = (GameObject)Object.Instantiate(Resources.Load<GameObject>("UIRoot"));
+            root.name = root.tag = "UIRoot";
+            GameObject controller = Make(root, "SceneController", "SceneController");
             // The scene's objects wake together once it is whole, its counted parts in place.
             controller.SetActive(false);
             // The game's common SceneController sets up header, footer and background for each scene.

@@ -152,6 +152,23 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void ExpeditionStartsWithAFreePartyAndIsListedAsRunning()
+        {
+            // Ending the finished expedition frees party 2; the flick button moves the confirm screen to it.
+            using (var run = new GameRun().Start("ExpeditionIndex", "ListObjectRoot/QuestShowPrefab(Clone)", "BtnEnter", "BtnGoShow")) {
+                Assert.True(run.Tap("ListObjectRoot/QuestShowPrefab(Clone)"));
+                Assert.True(run.Tap("moveViewDeckLeft()"));
+                Assert.Contains("Magiabreak/party_no: パーティ2", run.Screen);
+                Assert.True(run.Tap("BtnSubmit"));
+                Assert.Contains("\"QuestKey\":\"1\",\"SelectDeckKey\":\"2\"", run.Body("expedition/start"));
+                Assert.Equal("ExpeditionIndex", SceneChangeManager.Instance.CurrentSceneName);
+                Assert.Contains("QuestShowPrefab(Clone)/QuestName: 近くの森の探索", run.Screen);
+                Assert.DoesNotContain("LeftTime/Prefix: 遠征が完了しました", run.Screen);
+                Assert.True(Singleton<G>.Instance.User.St.ExpeditionUQuests.Single(q => q.Id == "1").IsRunning());
+            }
+        }
+
         // Finishing now costs one gem per whole EXPAND_FINISH_USE_JEM_MINUTES (10) left; a part block is free.
         [Theory]
         [InlineData(-5.0, 0)]
