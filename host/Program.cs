@@ -71,6 +71,12 @@ namespace Host
             { "AdminCsvStoryPlayer", "CSVParser AdminCsvStoryPlayerController" },
         };
 
+        // The battles' main buttons, one a deck position of the deck type in master data and one
+        // for the helper, whom QuestBattle.SetInitialOwn places after them, and the two
+        // leader-skill panels (indexes 0 and 1). Set before SceneParts, whose entries hold it.
+        static readonly (string, Func<int>)[] BattleParts = {
+            ("go_MainButtons", () => Models.UserBattleDeckStructure.GetDeckType().DeckPosKeys.Count + 1), ("go_LeaderSkillInfos", () => 2) };
+
         /// <summary>
         /// Parts of a scene file that the code reads by position, where the code or the master data
         /// states how many: a field of the scene's classes that is a list (that many blank
@@ -82,16 +88,11 @@ namespace Host
             // QuestConfirmController's MAX_LIST_ITEMS party pages (6 in a raid) and the pager's
             // dots, of which a raid hides the 7th and 8th.
             { "QuestConfirm", new (string, Func<int>)[] { ("UiGrid", () => Singleton<G>.Instance.Storage.Get<bool>("IsSceneOfRaid", false) ? 6 : 8), ("UIPager", () => 8) } },
-            // The battles' main buttons, one a deck position of the deck type in master data, and
-            // the two leader-skill panels (indexes 0 and 1).
             { "NewQuestBattle", BattleParts },
             { "TutorialBattle", BattleParts },
             // The trade popup's open and close tweens (GetComponents<TweenAlpha>()[0] and [1]).
             { "UItemCubeCompoundList", new (string, Func<int>)[] { ("Popup/Over:TweenAlpha", () => 2) } },
         };
-
-        static readonly (string, Func<int>)[] BattleParts = {
-            ("go_MainButtons", () => Models.UserBattleDeckStructure.GetDeckType().DeckPosKeys.Count), ("go_LeaderSkillInfos", () => 2) };
 
         /// <summary>Component classes of the game and the engine, for scene classes found by name.</summary>
         static readonly Type[] Components = typeof(G).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes())
@@ -196,8 +197,9 @@ namespace Host
             int mark = name.LastIndexOf('#'), nth = 1;
             string path = mark > 0 && int.TryParse(name.Substring(mark + 1), out nth) ? name.Substring(0, mark) : name;
             if (path == name) nth = 1;
+            // A touch reaches no object whose collider is switched off.
             GameObject go = ActiveObjects().Where(o => o.Value == path || o.Value.EndsWith("/" + path))
-                .Select(o => o.Key).Skip(nth - 1).FirstOrDefault();
+                .Select(o => o.Key).Where(o => o.GetComponents<Collider>().All(c => c.enabled)).Skip(nth - 1).FirstOrDefault();
             // "Method()": a button that the scene or prefab wires to that public method by name
             // sends it to the first active object whose script has it.
             if (go == null && name.EndsWith("()")) {

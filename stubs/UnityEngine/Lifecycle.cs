@@ -137,6 +137,9 @@ namespace UnityEngine
 				{
 					if (go == null || go.fillDepth >= MaxFillDepth) return null;
 					if (t != typeof(GameObject) && t != typeof(Transform) && (!IsConcreteComponent(t) || Recurs(t, go))) return null;
+					// A field of the scene controller's script is wired to that controller, as GetComponent has it.
+					Component master = t == typeof(GameObject) || t == typeof(Transform) ? null : GameObject.SceneControllerOf(t);
+					if (master != null) return master;
 					var child = new GameObject(name, go.transform, true, go.isAsset, go.fillDepth + 1);
 					if (t == typeof(GameObject)) return child;
 					if (t == typeof(Transform)) return child.transform;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using C.NewQuestBattle.Model;
 using GameServer;
@@ -66,37 +67,30 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The battle model as the battle scene sets it up: PvP against the chosen opponent's deck
-        /// with the event's operation settings, the raid boss at the battle's remaining toughness.
+        /// Fights the battle as a player does: taps each main button that takes a touch (an attack in
+        /// the player's turn, a block in the opponent's), the turn skip once every unit has acted,
+        /// and otherwise lets the battle play on, until the battle scene is left.
         /// </summary>
-        [Fact]
-        public void BattleModelFightsTheOpponentsDeckAndTheBossAtItsRemainingToughness()
+        static void Fight(GameRun run)
         {
-            using (var run = new GameRun().Start("PvPIndex")) {
-                QuestBattle.ClearInstance();
-                QuestBattle pvp = QuestBattle.GetInstance();
-                pvp.user = St;
-                pvp.udeck = St.GetCurrentDeck(true);
-                pvp.quest = QuestStructure.Get(St.PvP.QuestKey);
-                pvp.CurrentEnemy.EnemyCards = St.PvP.Opponents[0].DeckUcards;
-                pvp.InitData();
-                UnitStatus opponent = Assert.Single(pvp.EnemyUnitStatuses);
-                Assert.Equal(450, opponent.MaxToughness);
-                Assert.Equal("Default", Assert.Single(opponent.PvPBattleOperation).SkillEffectKey);
+            for (int i = 0; i < 60 && UnityEngine.Object.FindObjectOfType<NewQuestBattleMain>() != null; i++) {
+                bool tapped = false;
+                for (int b = 0; b < 6; b++) tapped |= run.Tap("go_MainButtons" + b);
+                if (!tapped && !run.Tap("ButtonSkip")) Host.Program.Settle();
+            }
+        }
 
-                QuestBattle.ClearInstance();
-                QuestBattle raid = QuestBattle.GetInstance();
-                raid.user = St;
-                raid.udeck = St.GetCurrentRaidDeck();
-                raid.RaidBb = St.RaidBoss.FindBb;
-                raid.quest = raid.RaidBb.Quest;
-                raid.UseAttackPt = 1;
-                raid.InitData();
-                UnitStatus boss = Assert.Single(raid.EnemyUnitStatuses);
-                Assert.True(boss.isRaidBoss);
-                Assert.Equal(3800, boss.Toughness);
-                Assert.Equal(5000, boss.MaxToughness);
-                QuestBattle.ClearInstance();
+        [Fact]
+        public void PvPBattleAgainstTheOpponentsDeckEndsOnTheResult()
+        {
+            using (var run = new GameRun().Start("PvPIndex", "ButtonBattle", "HelperPrefab(Clone)", "BtnSubmit")) {
+                Assert.Contains("\"OpponentId\":\"3001\"", run.Body("pvp/start"));
+                Assert.Equal(450, NewQuestBattleMain.Instance.battle.EnemyUnitStatuses.Single().MaxToughness);
+                Fight(run);
+                Assert.Contains("\"QuestKey\":\"pvp1\"", run.Body("pvp/end"));
+                Assert.Contains("\"StageClear\":true", run.Body("pvp/end"));
+                Assert.Contains("QuestTitle/QuestLabel: 闘技場", run.Screen);
+                Assert.Contains("GoldParts/GoldNum: 124(+0%)", run.Screen);
             }
         }
 
