@@ -94,6 +94,29 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void RaidBattleAgainstTheBossAtItsRemainingToughnessEndsOnTheResult()
+        {
+            using (var run = new GameRun().Start("RaidBossList", "NormalPopup/go_okButton", "prefab_bbListView(Clone)")) {
+                // The raid deck key as the raid deck screen leaves it (QuestConfirm parses it in a raid).
+                UnityEngine.PlayerPrefs.SetString("UcardRaidDeckCurrentKey", "9");
+                Assert.True(run.Tap("go_BtnStartBattle"));
+                Assert.True(run.Tap("HelperPrefab(Clone)"));
+                Assert.True(run.Tap("BtnSubmit"));
+                Assert.Contains("\"RaidBbKey\":\"rb1\"", run.Body("raid_boss/start"));
+                UnitStatus boss = NewQuestBattleMain.Instance.battle.EnemyUnitStatuses.Single();
+                Assert.Equal(3800, boss.Toughness);
+                Fight(run);
+                JsonNode log = JsonNode.Parse(run.Body("raid_boss/end"))["StageLog"];
+                Assert.Equal("rb1", (string)log["RaidBbKey"]);
+                Assert.InRange((int)log["RaidBbDamage"], 1, 3800);
+                Assert.Equal(3800 - boss.Toughness, (int)log["RaidBbDamage"]);
+                Assert.True(run.Paths.IndexOf("raid_boss/end") < run.Paths.IndexOf("raid_boss/get_reward"));
+                Assert.Contains("BossName: 大スライム", run.Screen);
+                Assert.Contains("ResultIndex/Contents/ExperienceGauge/ExperienceNum: 20", run.Screen);
+            }
+        }
+
         /// <summary>
         /// A run whose server answers user/get with the raid's battle points used up just now,
         /// the given cure items and coins (a data folder in front of the shipped one); the cure
