@@ -71,6 +71,9 @@ namespace Host
             { "AdminCsvStoryPlayer", "CSVParser AdminCsvStoryPlayerController" },
         };
 
+        static readonly (string, Func<int>)[] BattleParts = {
+            ("go_MainButtons", () => Models.UserBattleDeckStructure.GetDeckType().DeckPosKeys.Count + 1), ("go_LeaderSkillInfos", () => 2) };
+
         /// <summary>
         /// Parts of a scene file that the code reads by position, where the code or the master data
         /// states how many: a field of the scene's classes that is a list (that many blank
@@ -82,16 +85,13 @@ namespace Host
             // QuestConfirmController's MAX_LIST_ITEMS party pages (6 in a raid) and the pager's
             // dots, of which a raid hides the 7th and 8th.
             { "QuestConfirm", new (string, Func<int>)[] { ("UiGrid", () => Singleton<G>.Instance.Storage.Get<bool>("IsSceneOfRaid", false) ? 6 : 8), ("UIPager", () => 8) } },
-            // The battles' main buttons, one a deck position of the deck type in master data, and
-            // the two leader-skill panels (indexes 0 and 1).
+            // The battles' main buttons, one a deck position of the deck type in master data and one
+            // for the helper after them (QuestBattle.SetInitialOwn), and the two leader-skill panels.
             { "NewQuestBattle", BattleParts },
             { "TutorialBattle", BattleParts },
             // The trade popup's open and close tweens (GetComponents<TweenAlpha>()[0] and [1]).
             { "UItemCubeCompoundList", new (string, Func<int>)[] { ("Popup/Over:TweenAlpha", () => 2) } },
         };
-
-        static readonly (string, Func<int>)[] BattleParts = {
-            ("go_MainButtons", () => Models.UserBattleDeckStructure.GetDeckType().DeckPosKeys.Count), ("go_LeaderSkillInfos", () => 2) };
 
         /// <summary>Component classes of the game and the engine, for scene classes found by name.</summary>
         static readonly Type[] Components = typeof(G).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes())
