@@ -117,13 +117,14 @@ namespace UnityEngine
 		}
 
 		// A script's field of another script of its own code that its own object already holds is
-		// wired to that one (as the editor wires a script to its object's controller), not to a copy.
+		// wired to that one (as the editor wires a script to its object's controller), not to a copy;
+		// so is a field of the scene controller's script (a panel's field pointing back at its master).
 		static Component Wired(Type t, GameObject go, MonoBehaviour self)
 		{
 			if (!IsConcreteComponent(t) || t.Assembly != self.GetType().Assembly) return null;
 			foreach (Component c in go.components)
 				if (c != self && t.IsInstanceOfType(c)) return c;
-			return null;
+			return GameObject.SceneControllerOf(t);
 		}
 
 		static object MakeBlank(Type t, string name, GameObject go, int plainDepth)
