@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 
 namespace UnityEngine
 {
@@ -19,6 +20,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string), MethodInfo> lifeMethods = new Dictionary<(Type, string), MethodInfo>();
 		static readonly Dictionary<(Type, string), MethodInfo[]> messageMethods = new Dictionary<(Type, string), MethodInfo[]>();
 		static readonly Dictionary<Type, FieldInfo[]> serializedFields = new Dictionary<Type, FieldInfo[]>();
+		static readonly Dictionary<Type, HashSet<int>> madeFields = new Dictionary<Type, HashSet<int>>();
 		static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
 
 		// ---- making components ----
@@ -92,10 +94,71 @@ namespace UnityEngine
 						if (array.GetValue(i) == null) array.SetValue(MakeBlank(f.FieldType.GetElementType(), f.Name + i, go, 0), i);
 					continue;
 				}
-				if (current != null) continue;
+				if (current != null || MadeByCode(f)) continue;
 				object value = Wired(f.FieldType, go, mb) ?? MakeBlank(f.FieldType, f.Name, go, 0);
 				if (value is IList parts && !f.FieldType.IsArray && go.placeholder && !go.isAsset) FillParts(parts, f, go);
 				if (value != null) f.SetValue(mb, value);
+			}
+		}
+
+		// A field that its own script's code sets from Instantiate (a cut-in, a popup made when
+		// needed) is one the scene leaves empty: the code tells by null whether it has made one.
+		// Not when the copy is made from that field itself (a prefab the scene wires).
+		static bool MadeByCode(FieldInfo f)
+		{
+			if (f.FieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(f.FieldType)) return false;
+			lock (madeFields)
+			{
+				if (!madeFields.TryGetValue(f.DeclaringType, out HashSet<int> made))
+					madeFields[f.DeclaringType] = made = FieldsSetFromInstantiate(f.DeclaringType);
+				return made.Contains(f.MetadataToken);
+			}
+		}
+
+		static HashSet<int> FieldsSetFromInstantiate(Type type)
+		{
+			var made = new HashSet<int>();
+			var types = new List<Type> { type };
+			for (int n = 0; n < types.Count; n++) types.AddRange(types[n].GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public));
+			foreach (Type t in types)
+				foreach (MethodBase m in t.GetMethods(Declared).Cast<MethodBase>().Concat(t.GetConstructors(Declared)))
+				{
+					byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+					if (il == null) continue;
+					// Recent instructions: opcode and the member its operand names.
+					var recent = new List<(OpCode op, MemberInfo member)>();
+					for (int i = 0; i < il.Length;)
+					{
+						OpCode op = OpCodesByValue[il[i] == 0xFE ? (short)(0xFE00 | il[i + 1]) : il[i]];
+						i += op.Size;
+						MemberInfo member = null;
+						if (op.OperandType == OperandType.InlineMethod || op.OperandType == OperandType.InlineField)
+							try { member = m.Module.ResolveMember(BitConverter.ToInt32(il, i)); } catch (ArgumentException) { }
+						i += OperandSize(op, il, i);
+						recent.Add((op, member));
+						if (op != OpCodes.Stfld || !(member is FieldInfo set) || set.Module != type.Module) continue;
+						int call = recent.FindLastIndex(r => r.member is MethodInfo mi && mi.Name == "Instantiate" && mi.DeclaringType == typeof(Object));
+						if (call < recent.Count - 3 || call < 0) continue;
+						if (!recent.Skip(Math.Max(0, call - 6)).Take(Math.Min(call, 6)).Any(r => r.op == OpCodes.Ldfld && r.member is FieldInfo read && read.MetadataToken == set.MetadataToken))
+							made.Add(set.MetadataToken);
+					}
+				}
+			return made;
+		}
+
+		static readonly Dictionary<short, OpCode> OpCodesByValue = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
+			.Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
+
+		static int OperandSize(OpCode op, byte[] il, int at)
+		{
+			switch (op.OperandType)
+			{
+				case OperandType.InlineNone: return 0;
+				case OperandType.ShortInlineBrTarget: case OperandType.ShortInlineI: case OperandType.ShortInlineVar: return 1;
+				case OperandType.InlineVar: return 2;
+				case OperandType.InlineI8: case OperandType.InlineR: return 8;
+				case OperandType.InlineSwitch: return 4 + 4 * BitConverter.ToInt32(il, at);
+				default: return 4;
 			}
 		}
 
