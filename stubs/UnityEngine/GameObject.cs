@@ -141,8 +141,10 @@ namespace UnityEngine
 
 		public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
 
+		// A placeholder asked for its components of a kind it has none of gets one, as GetComponent.
 		public Component[] GetComponents(Type type)
 		{
+			if (FirstOf(type) == null && placeholder && !destroyed && Lifecycle.IsConcreteComponent(type)) GetComponent(type);
 			return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
 		}
 
