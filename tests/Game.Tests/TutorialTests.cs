@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using C.TutorialV2;
 using Utility;
 using UnityEngine;
@@ -10,34 +11,24 @@ namespace Game.Tests
     {
         const string Choice = "StoryPopupArea/Popup/Buttons/";
 
+        // A new user taps through the tutorial as it leads: the stories' lines and first choice, the
+        // start scene's skip, the first tutorial battle's story, the nickname, the quest screens and
+        // the second tutorial battle, whose free turn the player plays with a main button.
         [Fact]
-        public void NewUserIsLedIntoTheFirstStoryWithItsLinesAndChoice()
+        public void NewUserPlaysTheTutorialThroughItsBattlesUpToTheFlickLesson()
         {
             using (var run = new GameRun(tutorialUser: true).Start(null, "TapToStart", "BtnYes")) {
-                Assert.Equal("tutorialv2_1", TutorialV2Controller.Instance.CurrentStep.StepName);
                 Assert.Contains("MessageWindow/MessageParts: あれ、魔王さまだ……。", run.Screen);
-                Assert.Contains("MessageWindow/NameParts: [ffffff]？？？？", run.Screen);
-                run.Tap("MessageWindow");
-                run.Tap("MessageWindow");
-                Assert.Contains("BtnYes/Label: ……魔王？", run.Screen);
-                Assert.Contains("BtnNo/Label: ……誰？", run.Screen);
-                run.Tap(Choice + "BtnNo");
-                Assert.Contains("MessageWindow/MessageParts: ………？", run.Screen);
-            }
-        }
-
-        [Fact]
-        public void SkippingTheStartSceneStepsUpToTheNextStory()
-        {
-            using (var run = new GameRun(tutorialUser: true)) {
-                SaveStep(run, 1);
-                run.Start(null, "TapToStart", "BtnYes");
-                Assert.Equal("TutorialStart", SceneChangeManager.Instance.CurrentSceneName);
-                Assert.True(run.Tap("SkipBtn"));
-                Assert.Equal("Story", SceneChangeManager.Instance.CurrentSceneName);
-                Assert.Equal(2, PlayerPrefs.GetInt("CurrentTutorial2Index"));
-                Assert.Contains("MessageWindow/MessageParts: 何、今の光は……？", run.Screen);
-                Assert.Contains("MessageWindow/NameParts: [ffffff]アスモデウス", run.Screen);
+                // The first battle's story, to Asmodeus's awakening.
+                var scenes = PlayUntil(run, () => run.Screen.Contains("MessageParts: 覚悟しなさい！"));
+                Assert.Equal("TutorialStart Story TutorialBattle", scenes);
+                Assert.Contains("go_MainButtons5/Name: 覇の魔王", run.Screen);
+                Assert.Contains("EnemyGauge/EnemyName: スライム", run.Screen);
+                scenes = PlayUntil(run, () => TutorialV2Controller.Instance.InfoText.activeSelf && Step() == 10);
+                Assert.Equal("Story TutorialSetNickname TutorialQuestIndex TutorialQuestHelper TutorialQuestConfirm Story TutorialBattle", scenes);
+                Assert.Contains("\"TutorialStep\":\"TutorialSetNickname\"", run.Body("tutorial/put"));
+                Assert.Contains("quest/start", run.Paths);
+                Assert.Contains("InfoText/Label: 悪魔を長押ししてから\\nフリックしてみよう!", run.Screen);
             }
         }
 
@@ -74,28 +65,6 @@ namespace Game.Tests
                 run.Tap("BtnEnter");
                 Assert.Contains("Popup/Message: " + message, run.Screen);
                 Assert.DoesNotContain(run.Server.Requests, r => r.Key == "tutorial/put");
-            }
-        }
-
-        [Fact]
-        public void AfterTheNicknameTheQuestScreensOpenInTurnAndStartTheQuest()
-        {
-            using (var run = new GameRun(tutorialUser: true).Start(null, "TapToStart")) {
-                // The user as the nickname step leaves it (its scene has no controller in src/).
-                G.Instance.User.St.TutorialStep = "TutorialSetNickname";
-                PlayerPrefs.SetInt("CurrentTutorial2Index", 6);
-                run.Tap("BtnYes");
-                Assert.Contains("TutorialV2/MessageWindow/MessageParts: この魔王軍の名前を", run.Screen);
-                var scenes = new List<string> { SceneChangeManager.Instance.CurrentSceneName };
-                for (int i = 0; i < 20 && scenes[scenes.Count - 1] != "Story"; i++) {
-                    run.Tap("BaseObject/TutorialV2/MessageWindow");
-                    run.Tap("Arrow(Clone)");
-                    string scene = SceneChangeManager.Instance.CurrentSceneName;
-                    if (scene != scenes[scenes.Count - 1]) scenes.Add(scene);
-                }
-                Assert.Equal("TutorialQuestIndex TutorialQuestHelper TutorialQuestConfirm Story", string.Join(" ", scenes));
-                Assert.Contains("quest/start", run.Paths);
-                Assert.Equal("tutorialv2_5", TutorialV2Controller.Instance.CurrentStep.StepName);
             }
         }
 
@@ -170,6 +139,29 @@ namespace Game.Tests
             Assert.True(parser.process_end_flg);
             Assert.Equal(lines, lineCount);
             Assert.Equal(columns, string.Join("|", seen));
+        }
+
+        static int Step() { return TutorialV2Controller.Instance.CurrentStepIndex; }
+
+        // Taps what the tutorial shows (a choice, the start scene's skip, the nickname's buttons,
+        // the message window, the arrow; a main button when nothing shields the battle) until done;
+        // returns the scenes passed through.
+        static string PlayUntil(GameRun run, System.Func<bool> done)
+        {
+            var scenes = new List<string> { SceneChangeManager.Instance.CurrentSceneName };
+            for (int i = 0; i < 120 && !done(); i++) {
+                string scene = SceneChangeManager.Instance.CurrentSceneName;
+                if (scene != scenes[scenes.Count - 1]) scenes.Add(scene);
+                if (scene == "TutorialStart") run.Tap("SkipBtn");
+                else if (scene == "TutorialSetNickname") { if (!run.Tap("Popup/Buttons/BtnYes")) run.Tap("BtnEnter"); }
+                else if (scene == "TutorialBattle" && !TutorialV2Controller.Instance.NoTapShield.activeSelf) run.Tap("go_MainButtons5");
+                else if (!run.Tap(Choice + "BtnYes")) {
+                    run.Tap(scene == "Story" ? "SceneController/MessageWindow" : "TutorialV2/MessageWindow");
+                    run.Tap("Arrow(Clone)");
+                }
+            }
+            if (SceneChangeManager.Instance.CurrentSceneName != scenes[scenes.Count - 1]) scenes.Add(SceneChangeManager.Instance.CurrentSceneName);
+            return string.Join(" ", scenes.Skip(1));
         }
 
         static UIInput Nickname()
