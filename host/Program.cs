@@ -192,16 +192,20 @@ namespace Host
         /// <summary>
         /// Taps the first active object whose name or path is <paramref name="name"/> (with "#n" at
         /// the end: the n-th such object, from 1, for list cells of one name) the way a touch
-        /// reaches NGUI (press, release, click), then lets the game settle. False when none is found.
+        /// reaches NGUI (press, release, click; a flick moves the pointer between press and release
+        /// and makes no click), then lets the game settle. False when none is found.
         /// </summary>
         public static bool Tap(string name)
         {
+            // "Name>>" or "Name<<": a flick, the finger lifted a quarter of the screen to the right or left.
+            int flick = name.EndsWith(">>") ? 1 : name.EndsWith("<<") ? -1 : 0;
+            if (flick != 0) name = name.Remove(name.Length - 2);
             int mark = name.LastIndexOf('#'), nth = 1;
             string path = mark > 0 && int.TryParse(name.Substring(mark + 1), out nth) ? name.Substring(0, mark) : name;
             if (path == name) nth = 1;
             // A touch reaches no object whose collider is switched off.
             GameObject go = ActiveObjects().Where(o => o.Value == path || o.Value.EndsWith("/" + path))
-                .Select(o => o.Key).Where(o => o.GetComponents<Collider>().All(c => c.enabled)).Skip(nth - 1).FirstOrDefault();
+                .Select(o => o.Key).Where(o => o.GetComponents<Component>().OfType<Collider>().All(c => c.enabled)).Skip(nth - 1).FirstOrDefault();
             // "Method()": a button that the scene or prefab wires to that public method by name
             // sends it to the first active object whose script has it.
             if (go == null && name.EndsWith("()")) {
@@ -219,23 +223,31 @@ namespace Host
                 Debug.Log("[host] tap " + name + ": no such active object");
                 return false;
             }
-            Debug.Log("[host] tap " + name);
+            Debug.Log("[host] " + (flick == 0 ? "tap " : "flick ") + name);
+            EngineHost.Pointer = new Vector3(Screen.width / 2, Screen.height / 2, 0);
             go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+            if (flick != 0) {
+                EngineHost.RunFrame();
+                EngineHost.Pointer.x += flick * Screen.width / 4;
+            }
             go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-            go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+            if (flick == 0) go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
             Settle();
             return true;
         }
 
-        /// <summary>Each active label's text and sprite's name, one a line, by object path.</summary>
+        /// <summary>
+        /// Each active label's text and sprite's name, one a line, by object path (read from the
+        /// components an object holds: a placeholder asked for a kind would make one).
+        /// </summary>
         public static string ScreenText()
         {
             var text = new StringBuilder();
             foreach (var o in ActiveObjects()) {
-                foreach (UILabel label in o.Key.GetComponents<UILabel>())
+                foreach (UILabel label in o.Key.GetComponents<Component>().OfType<UILabel>())
                     if (label.enabled && !string.IsNullOrEmpty(label.text))
                         text.Append(o.Value).Append(": ").AppendLine(label.text.Replace("\n", "\\n"));
-                foreach (UISprite sprite in o.Key.GetComponents<UISprite>())
+                foreach (UISprite sprite in o.Key.GetComponents<Component>().OfType<UISprite>())
                     if (sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName))
                         text.Append(o.Value).Append(": [sprite] ").AppendLine(sprite.spriteName);
             }

@@ -48,6 +48,9 @@ namespace UnityEngine
 		/// <summary>Debug.isDebugBuild.</summary>
 		public static bool IsDebugBuild = true;
 
+		/// <summary>Where the start program's finger is on the screen (Input.mousePosition), in pixels.</summary>
+		public static Vector3 Pointer;
+
 		/// <summary>Application.persistentDataPath; PlayerPrefs are kept in a file there.</summary>
 		public static string PersistentDataPath
 		{

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Input and Touch. No device here: nothing is pressed and no finger
-// touches the screen (the start program taps objects by message instead).
+// touches the screen (the start program taps objects by message instead); the pointer is where the
+// start program's finger is (EngineHost.Pointer).
 using System;
 
 namespace UnityEngine
@@ -16,7 +17,7 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static Vector3 mousePosition { get { return EngineHost.Pointer; } }
 		public static int touchCount { get { return 0; } }
 		public static Touch[] touches { get { return new Touch[0]; } }
 
