@@ -71,27 +71,31 @@ namespace Host
             { "AdminCsvStoryPlayer", "CSVParser AdminCsvStoryPlayerController" },
         };
 
+        // The battles' main buttons, one a deck position of the deck type in master data and one
+        // for the helper, whom QuestBattle.SetInitialOwn places after them, and the two
+        // leader-skill panels (indexes 0 and 1). Set before SceneParts, whose entries hold it.
+        // The damage text prefab's two fades, GetComponents<TweenAlpha>()[0] for damage and [1] for healing.
+        static readonly (string, Func<int>)[] BattleParts = {
+            ("go_MainButtons", () => Models.UserBattleDeckStructure.GetDeckType().DeckPosKeys.Count + 1), ("go_LeaderSkillInfos", () => 2),
+            ("Prefab/NewQuestBattle/Object/DamageText:TweenAlpha", () => 2) };
+
         /// <summary>
         /// Parts of a scene file that the code reads by position, where the code or the master data
         /// states how many: a field of the scene's classes that is a list (that many blank
         /// placeholder objects) or an object (that many blank children, named by position as the
         /// code finds them), or "field/path:Class" (that many blank components of Class on the
-        /// object at that path). Nothing else of a scene is written.
+        /// object at that path, or on the prefab the code loads by that Resources path). Nothing
+        /// else of a scene is written.
         /// </summary>
         static readonly Dictionary<string, (string Part, Func<int> Count)[]> SceneParts = new Dictionary<string, (string, Func<int>)[]>(StringComparer.OrdinalIgnoreCase) {
             // QuestConfirmController's MAX_LIST_ITEMS party pages (6 in a raid) and the pager's
             // dots, of which a raid hides the 7th and 8th.
             { "QuestConfirm", new (string, Func<int>)[] { ("UiGrid", () => Singleton<G>.Instance.Storage.Get<bool>("IsSceneOfRaid", false) ? 6 : 8), ("UIPager", () => 8) } },
-            // The battles' main buttons, one a deck position of the deck type in master data, and
-            // the two leader-skill panels (indexes 0 and 1).
             { "NewQuestBattle", BattleParts },
             { "TutorialBattle", BattleParts },
             // The trade popup's open and close tweens (GetComponents<TweenAlpha>()[0] and [1]).
             { "UItemCubeCompoundList", new (string, Func<int>)[] { ("Popup/Over:TweenAlpha", () => 2) } },
         };
-
-        static readonly (string, Func<int>)[] BattleParts = {
-            ("go_MainButtons", () => Models.UserBattleDeckStructure.GetDeckType().DeckPosKeys.Count), ("go_LeaderSkillInfos", () => 2) };
 
         /// <summary>Component classes of the game and the engine, for scene classes found by name.</summary>
         static readonly Type[] Components = typeof(G).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes())
@@ -317,8 +321,9 @@ namespace Host
         static void AddParts(GameObject controller, string part, int count)
         {
             string[] path = part.Split(':')[0].Split(new[] { '/' }, 2);
-            var owner = controller.GetComponents<MonoBehaviour>().Select(c => new { c, f = c.GetType().GetField(path[0]) }).First(o => o.f != null);
-            object value = owner.f.GetValue(owner.c);
+            var owner = controller.GetComponents<MonoBehaviour>().Select(c => new { c, f = c.GetType().GetField(path[0]) }).FirstOrDefault(o => o.f != null);
+            // Not a field of the scene's classes: a prefab that the scene's code loads by that path.
+            object value = owner != null ? owner.f.GetValue(owner.c) : Resources.Load<GameObject>(part.Split(':')[0]);
             if (value is System.Collections.IList list) {
                 for (int i = 0; i < count; i++) {
                     GameObject item = (GameObject)Object.Instantiate(Resources.Load<GameObject>(path[0] + i));
@@ -329,7 +334,7 @@ namespace Host
                 return;
             }
             Transform at = value is Component ? ((Component)value).transform : ((GameObject)value).transform;
-            if (path.Length > 1) at = at.Find(path[1]);
+            if (owner != null && path.Length > 1) at = at.Find(path[1]);
             if (part.Contains(':')) {
                 Type type = Components.First(t => t.Name == part.Split(':')[1]);
                 for (int i = at.GetComponents(type).Length; i < count; i++) at.gameObject.AddComponent(type);

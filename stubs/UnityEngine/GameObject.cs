@@ -123,7 +123,7 @@ namespace UnityEngine
 
 		// A placeholder asked for the script of the scene's own controller stands for the scene
 		// controller object (a panel's field pointing back at its master): that one, not a second.
-		static Component SceneControllerOf(Type type)
+		internal static Component SceneControllerOf(Type type)
 		{
 			if (StandIns.Contains(type.Assembly.GetName().Name)) return null;
 			foreach (GameObject g in FindGameObjectsWithTag("SceneController"))

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 
 namespace UnityEngine
 {
@@ -20,6 +21,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string), MethodInfo[]> messageMethods = new Dictionary<(Type, string), MethodInfo[]>();
 		static readonly Dictionary<Type, FieldInfo[]> serializedFields = new Dictionary<Type, FieldInfo[]>();
 		static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
+		static readonly Dictionary<Type, HashSet<FieldInfo>> instantiatedFields = new Dictionary<Type, HashSet<FieldInfo>>();
 
 		// ---- making components ----
 		internal static Component Create(Type type, GameObject owner)
@@ -92,12 +94,62 @@ namespace UnityEngine
 						if (array.GetValue(i) == null) array.SetValue(MakeBlank(f.FieldType.GetElementType(), f.Name + i, go, 0), i);
 					continue;
 				}
-				if (current != null) continue;
-				object value = Wired(f.FieldType, go, mb) ?? MakeBlank(f.FieldType, f.Name, go, 0);
+				if (current != null || typeof(Object).IsAssignableFrom(f.FieldType) && InstantiatedFields(mb.GetType()).Contains(f)) continue;
+				// A field of the scene controller's script stands for that one, as GetComponent has it.
+				object value = Wired(f.FieldType, go, mb) ?? (object)GameObject.SceneControllerOf(f.FieldType) ?? MakeBlank(f.FieldType, f.Name, go, 0);
 				if (value is IList parts && !f.FieldType.IsArray && go.placeholder && !go.isAsset) FillParts(parts, f, go);
 				if (value != null) f.SetValue(mb, value);
 			}
 		}
+
+		// A field that the script's own code fills with a copy it instantiates (a holder of what the
+		// code makes, such as a cut-in it shows and destroys) is left empty, as the editor leaves it.
+		static HashSet<FieldInfo> InstantiatedFields(Type type)
+		{
+			lock (instantiatedFields)
+			{
+				if (instantiatedFields.TryGetValue(type, out HashSet<FieldInfo> cached)) return cached;
+				var set = new HashSet<FieldInfo>();
+				for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType) AddInstantiated(t, set);
+				return instantiatedFields[type] = set;
+			}
+		}
+
+		// The fields stored right after a call of Object.Instantiate (and a cast) in the IL of a
+		// type's methods, its iterators' and lambdas' included.
+		static void AddInstantiated(Type t, HashSet<FieldInfo> set)
+		{
+			foreach (MethodInfo m in t.GetMethods(Declared))
+			{
+				byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+				bool copy = false;
+				for (int i = 0; il != null && i < il.Length;)
+				{
+					OpCode op = OpCodesByValue[il[i] == 0xFE ? unchecked((short)(0xFE00 | il[i + 1])) : il[i]];
+					i += op.Size;
+					try {
+						if (op == OpCodes.Stfld && copy) set.Add(m.Module.ResolveField(BitConverter.ToInt32(il, i)));
+						if (op == OpCodes.Call || op == OpCodes.Callvirt) {
+							MethodBase called = m.Module.ResolveMethod(BitConverter.ToInt32(il, i));
+							copy = called.DeclaringType == typeof(Object) && called.Name == "Instantiate";
+						} else if (op != OpCodes.Castclass && op != OpCodes.Isinst) copy = false;
+					} catch (ArgumentException) { copy = false; }
+					i += op.OperandType switch
+					{
+						OperandType.InlineNone => 0,
+						OperandType.ShortInlineBrTarget or OperandType.ShortInlineI or OperandType.ShortInlineVar => 1,
+						OperandType.InlineVar => 2,
+						OperandType.InlineI8 or OperandType.InlineR => 8,
+						OperandType.InlineSwitch => 4 + 4 * BitConverter.ToInt32(il, i),
+						_ => 4,
+					};
+				}
+			}
+			foreach (Type nested in t.GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public)) AddInstantiated(nested, set);
+		}
+
+		static readonly Dictionary<short, OpCode> OpCodesByValue = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
+			.Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
 
 		// A list of a prefab's parts (scene objects) on a placeholder: the prefab lists its parts,
 		// one child each, named after the list's item ("Units" -> Unit1, Unit2...), numbered from 1.
