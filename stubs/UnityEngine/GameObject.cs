@@ -115,8 +115,19 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			Component c = FirstOf(type);
-			if (c == null && placeholder && !destroyed && Lifecycle.IsConcreteComponent(type)) c = SceneControllerOf(type) ?? AddComponent(type);
+			if (c == null && placeholder && !destroyed && Lifecycle.IsConcreteComponent(type) && !WidgetAskedForScript(type)) c = SceneControllerOf(type) ?? AddComponent(type);
 			return c;
+		}
+
+		// A placeholder that the code already uses as a widget (a label, a sprite) holds no script
+		// of the game's own: asked for one (to tell a list's cards from its labels), it has none.
+		bool WidgetAskedForScript(Type type)
+		{
+			if (StandIns.Contains(type.Assembly.GetName().Name)) return false;
+			foreach (Component c in components)
+				for (Type t = c.GetType(); t != null; t = t.BaseType)
+					if (t.Name == "UIWidget") return true;
+			return false;
 		}
 
 		static readonly string[] StandIns = { "UnityEngine", "NGUI", "Plugins" };
