@@ -21,8 +21,9 @@ namespace GameServer
 	/// <summary>
 	/// Answers "a/b" with the document "a/b.json" of the first data folder that has it (any other
 	/// existing file, such as a zip, is sent as it is). In a document, an object {"$file": "c/d"} is
-	/// replaced by the document of path c/d (its other fields, if any, replace that document's
-	/// fields, or patch a list by Id: {"$byId": {...}}), and the text "{base}" by the address the request came
+	/// replaced by the document of path c/d, of a later data folder when c/d is that document itself
+	/// (its other fields, if any, replace that document's fields, or patch a list by Id:
+	/// {"$byId": {...}}), and the text "{base}" by the address the request came
 	/// to. The answer to a form post starts from the request's own json_data (the client posts the
 	/// structure it maps the answer into), and the document's fields replace its fields; there the
 	/// text "{request:Name}" stands for the request's own field Name (null when it has none).
@@ -40,6 +41,8 @@ namespace GameServer
 		public static string DefaultDataDir => Path.Combine(AppContext.BaseDirectory, "data");
 		/// <summary>Only the files of the tutorial user; use it in front of DefaultDataDir.</summary>
 		public static string TutorialDataDir => Path.Combine(AppContext.BaseDirectory, "data-tutorial");
+		/// <summary>Only the master data of enemies that beat the default deck; use it in front of DefaultDataDir.</summary>
+		public static string LossDataDir => Path.Combine(AppContext.BaseDirectory, "data-loss");
 
 		/// <summary>Each request as (path, body), the body being the decoded json_data of a form.</summary>
 		public readonly ConcurrentQueue<KeyValuePair<string, string>> Requests = new ConcurrentQueue<KeyValuePair<string, string>>();
@@ -208,14 +211,14 @@ namespace GameServer
 			return text;
 		}
 
-		string Find(string path)
+		string Find(string path, ICollection<string> skip = null)
 		{
 			if (path.Length == 0 || path.Split('/').Contains("..")) {
 				return null;
 			}
 			foreach (string dir in dataDirs) {
 				foreach (string candidate in new[] { Path.Combine(dir, path + ".json"), Path.Combine(dir, path) }) {
-					if (File.Exists(candidate)) {
+					if (File.Exists(candidate) && (skip == null || !skip.Contains(candidate))) {
 						return candidate;
 					}
 				}
@@ -225,12 +228,13 @@ namespace GameServer
 
 		JsonNode Load(string path, string baseUrl, HashSet<string> loading)
 		{
-			string file = Find(path);
-			if (file == null || !file.EndsWith(".json", StringComparison.Ordinal) || !loading.Add(path)) {
+			// A document that includes its own path includes the one of a later data folder.
+			string file = Find(path, loading);
+			if (file == null || !file.EndsWith(".json", StringComparison.Ordinal) || !loading.Add(file)) {
 				throw new InvalidDataException("cannot include " + path);
 			}
 			JsonNode node = Expand(JsonNode.Parse(File.ReadAllText(file)), baseUrl, loading);
-			loading.Remove(path);
+			loading.Remove(file);
 			return node;
 		}
 

@@ -1,4 +1,6 @@
+using System.Linq;
 using C.NewQuestBattle.Model;
+using GameServer;
 using Models;
 using Xunit;
 
@@ -6,17 +8,50 @@ namespace Game.Tests
 {
     public class QuestTests
     {
-        // The quest map opens the user's areas and spots from the master data, an area lists
-        // its quests, and a quest lists the user's friends and helpers to take along.
-        [Fact]
-        public void QuestMapLeadsThroughAnAreaAndItsQuestToTheHelpers()
+        static readonly string[] MainButtons = { "go_MainButtons0", "go_MainButtons1", "go_MainButtons2", "go_MainButtons3", "go_MainButtons5" };
+
+        // Taps the deck's main buttons (and, once, the next-turn button) until the screen shows text.
+        static void FightUntil(GameRun run, string text)
         {
-            using (var run = new GameRun().Start("QuestIndex", "Base3", "QuestShowPrefab(Clone)")) {
-                string screen = run.Screen;
-                Assert.Contains("HeaderInner/QuestName/local: 古い砦", screen);
-                Assert.Contains("HeaderInner/QuestName/Name: 森の奥", screen);
-                Assert.Contains("HelperPrefab(Clone)/UserName: フレンドA", screen);
-                Assert.Contains("HelperPrefab(Clone)/UserName: 助っ人B", screen);
+            for (int i = 0; i < 80 && !run.Screen.Contains(text); i++) {
+                run.Tap(MainButtons[i % MainButtons.Length]);
+                if (i == MainButtons.Length - 1) run.Tap("go_NextTurnButton");
+            }
+            Assert.Contains(text, run.Screen);
+        }
+
+        // The deck beats the stage's enemies turn by turn; the battle's figures go to quest/end
+        // and the result shows the experience and gold.
+        [Fact]
+        public void TheDeckWinsTheQuestBattleAndTheResultShowsWhatItEarned()
+        {
+            using (var run = new GameRun()) {
+                run.Start("QuestIndex", "Base3", "QuestShowPrefab(Clone)");
+                Assert.Contains("HelperPrefab(Clone)/UserName: 助っ人B", run.Screen);
+                Assert.True(run.Tap("HelperPrefab(Clone)"));
+                Assert.Contains("Magiabreak/party_no: パーティ1", run.Screen);
+                Assert.True(run.Tap("BtnSubmit"));
+                Assert.Contains("go_MainButtons5/Name: 雷の騎士", run.Screen);
+                FightUntil(run, "Headline/Label: リザルト");
+                Assert.Equal(new[] { "quest/start", "quest/end" }, run.Paths.Where(p => p.StartsWith("quest/")));
+                Assert.Contains("\"QuestKey\":\"main1\"", run.Body("quest/end"));
+                Assert.Contains("\"StageClear\":true", run.Body("quest/end"));
+                Assert.Contains("ExperienceGauge/ExperienceNum: 20", run.Screen);
+                Assert.Contains("BonusParts/GoldNum: [ffff99]150", run.Screen);
+            }
+        }
+
+        // Enemies that beat the deck: the continue menu, then giving up sends a lost quest/end.
+        [Fact]
+        public void TheDeckLosesTheQuestBattleAndGivesUp()
+        {
+            using (var run = new GameRun(serverUp: false)) {
+                run.Server.Start(Host.Program.Server, StubServer.LossDataDir, StubServer.DefaultDataDir);
+                run.Start("QuestIndex", "Base3", "QuestShowPrefab(Clone)", "HelperPrefab(Clone)", "BtnSubmit");
+                FightUntil(run, "go_ContinuMenuArea/go_Label_Coin");
+                foreach (string tap in new[] { "go_Btn_ContinueNo", "Popup/Buttons/BtnYes", "Popup/Buttons/BtnEnter" }) Assert.True(run.Tap(tap));
+                Assert.Contains("\"StageClear\":false", run.Body("quest/end"));
+                Assert.Contains("QuestShowPrefab(Clone)/QuestName: 森の奥", run.Screen);
             }
         }
 
@@ -81,21 +116,6 @@ namespace Game.Tests
                 unit.InitToughness(280, 300);
                 Assert.Equal(20, cure.Process(battle, null).RealUpdateValue);
                 Assert.Equal(300, unit.Toughness);
-            }
-        }
-
-        // Each side's units act in turn: the deck and the helper, then the stage's enemies.
-        [Fact]
-        public void TheDeckAndTheStageEnemiesTakeTheirPlaces()
-        {
-            using (new GameRun().Start(null, "TapToStart")) {
-                QuestBattle battle = Battle();
-                Assert.Equal(4, battle.OwnUnitStatuses.Count);
-                Assert.Equal(new[] { 0, 1, 2, 3 }, battle.OwnUnitStatuses.ConvertAll(u => u.index).ToArray());
-                Assert.Equal(new[] { "ec1", "ec2" }, battle.EnemyUnitStatuses.ConvertAll(u => u.ucard.Id).ToArray());
-                Assert.False(battle.AllEnemyDead());
-                foreach (UnitStatus enemy in battle.EnemyUnitStatuses) enemy.UpdateToughness(-enemy.MaxToughness);
-                Assert.Empty(battle.GetAliveUnits(false, false));
             }
         }
     }
