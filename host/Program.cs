@@ -202,31 +202,31 @@ namespace Host
         {
             // "Name>>" or "Name<<": a flick, the finger lifted a quarter of the screen to the right or left.
             int flick = name.EndsWith(">>") ? 1 : name.EndsWith("<<") ? -1 : 0;
-            if (flick != 0) name = name.Remove(name.Length - 2);
-            int mark = name.LastIndexOf('#'), nth = 1;
-            string path = mark > 0 && int.TryParse(name.Substring(mark + 1), out nth) ? name.Substring(0, mark) : name;
-            if (path == name) nth = 1;
-            // A touch reaches no object whose collider is switched off.
-            GameObject go = ActiveObjects().Where(o => o.Value == path || o.Value.EndsWith("/" + path))
-                .Select(o => o.Key).Where(o => o.GetComponents<Component>().OfType<Collider>().All(c => c.enabled)).Skip(nth - 1).FirstOrDefault();
-            // "Method()": a button that the scene or prefab wires to that public method by name
-            // sends it to the first active object whose script has it.
-            if (go == null && name.EndsWith("()")) {
-                string method = name.Substring(0, name.Length - 2);
-                go = ActiveObjects().Select(o => o.Key).FirstOrDefault(o => o.GetComponents<MonoBehaviour>()
-                    .Any(c => c.GetType().GetMethod(method, Type.EmptyTypes) != null));
-                if (go != null) {
-                    Debug.Log("[host] tap " + name);
-                    go.SendMessage(method);
-                    Settle();
-                    return true;
-                }
+            string tap = flick != 0 ? name.Remove(name.Length - 2) : name;
+            // "Method()" or "Button:Method()": a button that the scene or prefab wires to a method of
+            // its scripts by name; it is sent to the first active object whose script has it, with the
+            // button as its argument, as NGUI's UIButtonMessage sends it.
+            string method = null;
+            if (tap.EndsWith("()")) {
+                int colon = tap.LastIndexOf(':');
+                method = tap.Substring(colon + 1, tap.Length - colon - 3);
+                tap = colon < 0 ? null : tap.Remove(colon);
             }
-            if (go == null) {
+            GameObject go = tap == null ? null : Find(tap);
+            GameObject target = method == null || (tap != null && go == null) ? null : ActiveObjects().Select(o => o.Key)
+                .FirstOrDefault(o => o.GetComponents<Component>().OfType<MonoBehaviour>().Any(c => c.GetType().GetMethod(method,
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null));
+            if (method != null ? target == null : go == null) {
                 // Nothing there to touch yet (a button still switched off): the game runs on meanwhile.
                 Debug.Log("[host] tap " + name + ": no such active object");
                 Settle();
                 return false;
+            }
+            if (method != null) {
+                Debug.Log("[host] tap " + name);
+                target.SendMessage(method, go);
+                Settle();
+                return true;
             }
             Debug.Log("[host] " + (flick == 0 ? "tap " : "flick ") + name);
             EngineHost.Pointer = new Vector3(Screen.width / 2, Screen.height / 2, 0);
@@ -239,6 +239,19 @@ namespace Host
             if (flick == 0) go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
             Settle();
             return true;
+        }
+
+        /// <summary>
+        /// The first active object whose name or path is path (with "#n" at the end: the n-th such
+        /// object, from 1), leaving out one whose collider is switched off (a touch can't reach it).
+        /// </summary>
+        static GameObject Find(string path)
+        {
+            int mark = path.LastIndexOf('#'), nth = 1;
+            if (mark > 0 && int.TryParse(path.Substring(mark + 1), out nth)) path = path.Remove(mark);
+            else nth = 1;
+            return ActiveObjects().Where(o => o.Value == path || o.Value.EndsWith("/" + path)).Select(o => o.Key)
+                .Where(o => o.GetComponents<Component>().OfType<Collider>().All(c => c.enabled)).Skip(nth - 1).FirstOrDefault();
         }
 
         /// <summary>

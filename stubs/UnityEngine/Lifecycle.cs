@@ -20,7 +20,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string), MethodInfo> lifeMethods = new Dictionary<(Type, string), MethodInfo>();
 		static readonly Dictionary<(Type, string), MethodInfo[]> messageMethods = new Dictionary<(Type, string), MethodInfo[]>();
 		static readonly Dictionary<Type, FieldInfo[]> serializedFields = new Dictionary<Type, FieldInfo[]>();
-		static readonly Dictionary<Type, HashSet<int>> madeFields = new Dictionary<Type, HashSet<int>>();
+		static readonly Dictionary<Module, HashSet<int>> madeFields = new Dictionary<Module, HashSet<int>>();
 		static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
 
 		// ---- making components ----
@@ -101,26 +101,25 @@ namespace UnityEngine
 			}
 		}
 
-		// A field that its own script's code sets from Instantiate (a cut-in, a popup made when
-		// needed) is one the scene leaves empty: the code tells by null whether it has made one.
-		// Not when the copy is made from that field itself (a prefab the scene wires).
+		// A field that the game's code sets from Instantiate (a cut-in, a popup made when needed),
+		// or sets after finding it null (a holder made on first use), is one the scene leaves
+		// empty: the code tells by null whether it has made one. Not when the copy is made from
+		// that field itself (a prefab the scene wires).
 		static bool MadeByCode(FieldInfo f)
 		{
 			if (f.FieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(f.FieldType)) return false;
 			lock (madeFields)
 			{
-				if (!madeFields.TryGetValue(f.DeclaringType, out HashSet<int> made))
-					madeFields[f.DeclaringType] = made = FieldsSetFromInstantiate(f.DeclaringType);
+				if (!madeFields.TryGetValue(f.Module, out HashSet<int> made))
+					madeFields[f.Module] = made = FieldsMadeByCode(f.Module);
 				return made.Contains(f.MetadataToken);
 			}
 		}
 
-		static HashSet<int> FieldsSetFromInstantiate(Type type)
+		static HashSet<int> FieldsMadeByCode(Module module)
 		{
 			var made = new HashSet<int>();
-			var types = new List<Type> { type };
-			for (int n = 0; n < types.Count; n++) types.AddRange(types[n].GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public));
-			foreach (Type t in types)
+			foreach (Type t in module.GetTypes())
 				foreach (MethodBase m in t.GetMethods(Declared).Cast<MethodBase>().Concat(t.GetConstructors(Declared)))
 				{
 					byte[] il = m.GetMethodBody()?.GetILAsByteArray();
@@ -136,11 +135,13 @@ namespace UnityEngine
 							try { member = m.Module.ResolveMember(BitConverter.ToInt32(il, i)); } catch (ArgumentException) { }
 						i += OperandSize(op, il, i);
 						recent.Add((op, member));
-						if (op != OpCodes.Stfld || !(member is FieldInfo set) || set.Module != type.Module) continue;
+						if (op != OpCodes.Stfld || !(member is FieldInfo set) || set.Module != module) continue;
+						Func<int, bool> reads = k => k >= 0 && recent[k].op == OpCodes.Ldfld && recent[k].member is FieldInfo read && read.MetadataToken == set.MetadataToken;
 						int call = recent.FindLastIndex(r => r.member is MethodInfo mi && mi.Name == "Instantiate" && mi.DeclaringType == typeof(Object));
-						if (call < recent.Count - 3 || call < 0) continue;
-						if (!recent.Skip(Math.Max(0, call - 6)).Take(Math.Min(call, 6)).Any(r => r.op == OpCodes.Ldfld && r.member is FieldInfo read && read.MetadataToken == set.MetadataToken))
-							made.Add(set.MetadataToken);
+						bool instantiated = call >= recent.Count - 3 && !Enumerable.Range(call - 6, 6).Any(reads);
+						bool foundNull = Enumerable.Range(0, recent.Count - 3).Any(k => reads(k) && recent[k + 1].op == OpCodes.Ldnull
+							&& recent[k + 2].member is MethodInfo eq && eq.Name == "op_Equality" && eq.DeclaringType == typeof(Object));
+						if (instantiated || foundNull) made.Add(set.MetadataToken);
 					}
 				}
 			return made;

@@ -30,7 +30,7 @@ namespace Game.Tests
                 Assert.True(run.Tap("Btn02"));
                 Assert.True(run.Tap("CardRowPrefab(Clone)"));
                 Assert.Contains("Contents/Overlay/CardId: cardId:" + Models.CardStructure.All()[0].Id, run.Screen);
-                Assert.Contains("go_Label_Pager: 1/1", run.Screen);
+                Assert.Contains("go_Pager/value: 1/1", run.Screen);
             }
         }
 
