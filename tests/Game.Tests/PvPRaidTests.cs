@@ -91,6 +91,10 @@ namespace Game.Tests
                 Assert.Contains("\"StageClear\":true", run.Body("pvp/end"));
                 Assert.Contains("QuestTitle/QuestLabel: 闘技場", run.Screen);
                 Assert.Contains("GoldParts/GoldNum: 124(+0%)", run.Screen);
+                // The windows' wired taps lead on through the missions to the event points.
+                Assert.True(run.Tap("ResultIndex/BoxCollider:NextWindow()"));
+                Assert.True(run.Tap("ResultMission/BoxCollider:NextWindow()"));
+                Assert.Contains("RewardTexts: 10 pt\\n120 pt", run.Screen);
             }
         }
 

@@ -38,6 +38,10 @@ namespace Game.Tests
                 Assert.Contains("\"StageClear\":true", run.Body("quest/end"));
                 Assert.Contains("ExperienceGauge/ExperienceNum: 20", run.Screen);
                 Assert.Contains("BonusParts/GoldNum: [ffff99]150", run.Screen);
+                // The windows' wired taps lead on through the missions to the dropped items.
+                Assert.True(run.Tap("ResultIndex/BoxCollider:NextWindow()"));
+                Assert.True(run.Tap("ResultMission/BoxCollider:NextWindow()"));
+                Assert.Contains("ResultItem/Contents/ScrollBox/PanelRoot/ItemPrefab(Clone)/Name: 回復薬", run.Screen);
             }
         }
 
