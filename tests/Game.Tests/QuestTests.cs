@@ -10,11 +10,13 @@ namespace Game.Tests
     {
         static readonly string[] MainButtons = { "go_MainButtons0", "go_MainButtons1", "go_MainButtons2", "go_MainButtons3", "go_MainButtons5" };
 
-        // Taps the deck's main buttons (and, once, the next-turn button) until the screen shows text.
+        // Taps the deck's main buttons (and, once, the next-turn button; dropped treasure boxes) until the screen shows text.
         static void FightUntil(GameRun run, string text)
         {
             for (int i = 0; i < 80 && !run.Screen.Contains(text); i++) {
                 run.Tap(MainButtons[i % MainButtons.Length]);
+                // A treasure box that an enemy dropped waits for the player's touch.
+                if (UnityEngine.GameObject.Find("DropTreasureBox(Clone)") != null) run.Tap("DropTreasureBox(Clone)");
                 if (i == MainButtons.Length - 1) run.Tap("go_NextTurnButton");
             }
             Assert.Contains(text, run.Screen);
