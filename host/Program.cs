@@ -377,7 +377,11 @@ namespace Host
             Make(Make(root, "Footer", "Footer"), "FooterInner", null, typeof(FooterController));
             Make(Make(root, "BackgroundDefault", "BgDefault"), "Image", null, typeof(UISprite));
             Make(Make(root, "MarqueeBg", "MarqueeBg"), "Image", null);
-            Make(root, "Camera", "MainCamera", typeof(Camera));
+            // The 2D UI's camera, as NGUI sets one up (orthographic, size 1): the code turns touches
+            // into world points through it.
+            Camera camera = Make(root, "Camera", "MainCamera", typeof(Camera)).GetComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = 1f;
             Make(root, "InfoNoticeManager", null, typeof(InfoNoticeManager));
             // The tutorial's story scripts load their atlases into UIAtlas components of its object.
             Make(root, "TutorialV2", null, typeof(UIAtlas), typeof(UIAtlas), typeof(UIAtlas), typeof(UIAtlas), typeof(UIAtlas), typeof(TutorialV2Controller));
