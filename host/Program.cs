@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using C.Footer;
 using C.Header;
@@ -203,18 +204,21 @@ namespace Host
             int mark = name.LastIndexOf('#'), nth = 1;
             string path = mark > 0 && int.TryParse(name.Substring(mark + 1), out nth) ? name.Substring(0, mark) : name;
             if (path == name) nth = 1;
+            Func<string, IEnumerable<GameObject>> named = n => ActiveObjects().Where(o => o.Value == n || o.Value.EndsWith("/" + n)).Select(o => o.Key);
             // A touch reaches no object whose collider is switched off.
-            GameObject go = ActiveObjects().Where(o => o.Value == path || o.Value.EndsWith("/" + path))
-                .Select(o => o.Key).Where(o => o.GetComponents<Component>().OfType<Collider>().All(c => c.enabled)).Skip(nth - 1).FirstOrDefault();
-            // "Method()": a button that the scene or prefab wires to that public method by name
-            // sends it to the first active object whose script has it.
+            GameObject go = named(path).Where(o => o.GetComponents<Component>().OfType<Collider>().All(c => c.enabled)).Skip(nth - 1).FirstOrDefault();
+            // "Method()": a button that the scene or prefab wires to that method by name sends it
+            // to the first active object whose script has it; "Button/Method()": the button (an
+            // active object of that name or path) sends itself along, as UIButtonMessage does.
             if (go == null && name.EndsWith("()")) {
-                string method = name.Substring(0, name.Length - 2);
+                int slash = name.LastIndexOf('/');
+                string method = name.Substring(slash + 1, name.Length - slash - 3);
+                GameObject button = slash < 0 ? null : named(name.Remove(slash)).FirstOrDefault();
                 go = ActiveObjects().Select(o => o.Key).FirstOrDefault(o => o.GetComponents<MonoBehaviour>()
-                    .Any(c => c.GetType().GetMethod(method, Type.EmptyTypes) != null));
-                if (go != null) {
+                    .Any(c => c.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Any(m => m.Name == method)));
+                if (go != null && (slash < 0 || button != null)) {
                     Debug.Log("[host] tap " + name);
-                    go.SendMessage(method);
+                    go.SendMessage(method, button);
                     Settle();
                     return true;
                 }

@@ -38,6 +38,7 @@ namespace UnityEngine
 
 		/// <summary>Called with the scene name whenever a scene is loaded.</summary>
 		public static Action<string> SceneBuilder;
+		internal static bool buildingScene;
 
 		/// <summary>Scene names by build index, for loads by number.</summary>
 		public static List<string> SceneList = new List<string>();
@@ -211,7 +212,9 @@ namespace UnityEngine
 						if (!root.dontDestroyOnLoad) Lifecycle.DestroyNow(root);
 					loadedLevelName = load.name;
 				}
-				if (SceneBuilder != null) SceneBuilder(load.name);
+				buildingScene = true;
+				try { if (SceneBuilder != null) SceneBuilder(load.name); }
+				finally { buildingScene = false; }
 				if (load.op != null) { load.op.progress = 1f; load.op.isDone = true; }
 			}
 		}

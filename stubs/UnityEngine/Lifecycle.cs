@@ -82,11 +82,15 @@ namespace UnityEngine
 		}
 
 		// ---- the generic rule (1): fill null serialized fields the way the editor leaves a scene object ----
+		// A script that the game's code adds to a real object at run time is no scene object: as in
+		// Unity, its fields of engine objects stay empty (only plain serialized values are made).
 		internal static void Fill(MonoBehaviour mb, GameObject go)
 		{
+			bool sceneObject = EngineHost.buildingScene || go.placeholder;
 			foreach (FieldInfo f in SerializedFields(mb.GetType()))
 			{
 				object current = f.GetValue(mb);
+				if (!sceneObject && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(Object).IsAssignableFrom(f.FieldType.GetElementType() ?? typeof(void)))) continue;
 				if (current is Array array && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
 				{
 					// An array the code sized itself: the editor leaves each slot wired, one object a slot.
