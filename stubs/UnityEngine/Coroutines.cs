@@ -29,6 +29,7 @@ namespace UnityEngine
 		internal double resumeAt;
 		internal int yieldFrame;
 		internal Func<bool> until;
+		internal Coroutine waitingOn;
 
 		internal Coroutine() { }
 	}
@@ -61,7 +62,7 @@ namespace UnityEngine
 		{
 			while (!c.done)
 			{
-				if (c.stack.Count == 0) { Finish(c); return; }
+				if (c.stack.Count == 0) { Finish(c); ResumeWaiters(c); return; }
 				IEnumerator top = c.stack.Peek();
 				bool more;
 				try { more = top.MoveNext(); }
@@ -71,16 +72,24 @@ namespace UnityEngine
 				object y = top.Current;
 				c.yieldFrame = EngineHost.frameIndex;
 				c.until = null;
+				c.waitingOn = null;
 				if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
 				if (y is WaitForSeconds w) { c.wait = Coroutine.Wait.Seconds; c.resumeAt = EngineHost.clock + w.seconds; return; }
 				if (y is WaitForEndOfFrame) { c.wait = Coroutine.Wait.EndOfFrame; return; }
 				c.wait = Coroutine.Wait.Until;
-				if (y is Coroutine other) c.until = () => other.done;
+				if (y is Coroutine other) { c.until = () => other.done; c.waitingOn = other; }
 				else if (y is WWW www) c.until = () => www.isDone;
 				else if (y is AsyncOperation op) c.until = () => op.isDone;
 				else c.wait = Coroutine.Wait.NextFrame;
 				return;
 			}
+		}
+
+		// As in Unity, a coroutine that waits on another one goes on in the frame that one ends.
+		static void ResumeWaiters(Coroutine ended)
+		{
+			foreach (Coroutine c in running.ToArray())
+				if (c.waitingOn == ended && !c.done && OwnerAlive(c.owner) && EngineHost.frameIndex > c.yieldFrame) Step(c);
 		}
 
 		static void Finish(Coroutine c)

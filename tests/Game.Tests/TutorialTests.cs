@@ -11,24 +11,24 @@ namespace Game.Tests
     {
         const string Choice = "StoryPopupArea/Popup/Buttons/";
 
-        // A new user taps through the tutorial as it leads: the stories' lines and first choice, the
-        // start scene's skip, the first tutorial battle's story, the nickname, the quest screens and
-        // the second tutorial battle, whose free turn the player plays with a main button.
+        // A new user taps through the tutorial as it leads: the stories, the first battle, the
+        // nickname, the quest screens, the second battle (its free turn and its flick lesson), the
+        // quest's result and the map's treasure, the forest quest, and the third battle's first turn
+        // up to its block lesson.
         [Fact]
-        public void NewUserPlaysTheTutorialThroughItsBattlesUpToTheFlickLesson()
+        public void NewUserPlaysTheTutorialThroughTwoBattlesIntoTheThirdsBlockLesson()
         {
             using (var run = new GameRun(tutorialUser: true).Start(null, "TapToStart", "BtnYes")) {
                 Assert.Contains("MessageWindow/MessageParts: あれ、魔王さまだ……。", run.Screen);
-                // The first battle's story, to Asmodeus's awakening.
-                var scenes = PlayUntil(run, () => run.Screen.Contains("MessageParts: 覚悟しなさい！"));
-                Assert.Equal("TutorialStart Story TutorialBattle", scenes);
-                Assert.Contains("go_MainButtons5/Name: 覇の魔王", run.Screen);
-                Assert.Contains("EnemyGauge/EnemyName: スライム", run.Screen);
-                scenes = PlayUntil(run, () => TutorialV2Controller.Instance.InfoText.activeSelf && Step() == 10);
-                Assert.Equal("Story TutorialSetNickname TutorialQuestIndex TutorialQuestHelper TutorialQuestConfirm Story TutorialBattle", scenes);
+                var scenes = PlayUntil(run, () => Step() == 10 && run.Screen.Contains("InfoText/Label: 悪魔を長押ししてから\\nフリックしてみよう!"));
+                Assert.Equal("TutorialStart Story TutorialBattle Story TutorialSetNickname TutorialQuestIndex TutorialQuestHelper TutorialQuestConfirm Story TutorialBattle", scenes);
                 Assert.Contains("\"TutorialStep\":\"TutorialSetNickname\"", run.Body("tutorial/put"));
-                Assert.Contains("quest/start", run.Paths);
-                Assert.Contains("InfoText/Label: 悪魔を長押ししてから\\nフリックしてみよう!", run.Screen);
+                Assert.Contains("\"QuestKey\":\"normal1\"", run.Body("quest/start"));
+                scenes = PlayUntil(run, () => Step() == 18 && run.Screen.Contains("InfoText/Label: 悪魔が白く光ったら"));
+                Assert.Equal("TutorialQuestResult Story TutorialQuestIndex TutorialQuestShow TutorialQuestHelper TutorialQuestConfirm Story TutorialBattle", scenes);
+                Assert.Contains("\"QuestKey\":\"normal1\"", run.Body("quest/end"));
+                Assert.Contains("\"QuestKey\":\"main0\"", run.Body("quest/start"));
+                Assert.Contains("go_MainButtons4/Name: マギ", run.Screen);
             }
         }
 
@@ -143,18 +143,28 @@ namespace Game.Tests
 
         static int Step() { return TutorialV2Controller.Instance.CurrentStepIndex; }
 
-        // Taps what the tutorial shows (a choice, the start scene's skip, the nickname's buttons,
-        // the message window, the arrow; a main button when nothing shields the battle) until done;
-        // returns the scenes passed through.
+        // Taps what the tutorial shows (a popup's OK, a choice, the start scene's skip, the
+        // nickname's buttons, the result's windows in turn, the message window, the arrow; in a
+        // battle that nothing shields, the first main button that takes a touch, flicked when the
+        // lesson asks for it, or the arrow, or else the battle plays on) until done; returns the
+        // scenes passed through.
         static string PlayUntil(GameRun run, System.Func<bool> done)
         {
             var scenes = new List<string> { SceneChangeManager.Instance.CurrentSceneName };
-            for (int i = 0; i < 120 && !done(); i++) {
+            string[] windows = { "ResultIndex", "ResultMission", "ResultItem", "ResultCard" };
+            int window = 0;
+            for (int i = 0; i < 300 && !done(); i++) {
                 string scene = SceneChangeManager.Instance.CurrentSceneName;
                 if (scene != scenes[scenes.Count - 1]) scenes.Add(scene);
+                if (run.Tap("Popup_gorgeous_pic/Buttons/BtnEnter")) continue;
                 if (scene == "TutorialStart") run.Tap("SkipBtn");
                 else if (scene == "TutorialSetNickname") { if (!run.Tap("Popup/Buttons/BtnYes")) run.Tap("BtnEnter"); }
-                else if (scene == "TutorialBattle" && !TutorialV2Controller.Instance.NoTapShield.activeSelf) run.Tap("go_MainButtons5");
+                else if (scene == "TutorialBattle" && !TutorialV2Controller.Instance.NoTapShield.activeSelf) {
+                    string flick = run.Screen.Contains("InfoText/Label: 悪魔を長押ししてから") ? ">>" : "";
+                    if (!Enumerable.Range(0, 6).Any(n => run.Tap("go_MainButtons" + (n + 5) % 6 + flick)) && !run.Tap("Arrow(Clone)")) Host.Program.Settle();
+                }
+                else if (scene == "TutorialQuestResult" && !TutorialV2Controller.Instance.MessageWindow.activeSelf)
+                    run.Tap(windows[window++ % windows.Length] + "/BoxCollider/NextWindow()");
                 else if (!run.Tap(Choice + "BtnYes")) {
                     run.Tap(scene == "Story" ? "SceneController/MessageWindow" : "TutorialV2/MessageWindow");
                     run.Tap("Arrow(Clone)");
