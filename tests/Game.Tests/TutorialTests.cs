@@ -156,22 +156,29 @@ namespace Game.Tests
             for (int i = 0; i < 300 && !done(); i++) {
                 string scene = SceneChangeManager.Instance.CurrentSceneName;
                 if (scene != scenes[scenes.Count - 1]) scenes.Add(scene);
-                if (run.Tap("Popup_gorgeous_pic/Buttons/BtnEnter")) continue;
-                if (scene == "TutorialStart") run.Tap("SkipBtn");
+                if (run.Screen.Contains("Popup_gorgeous_pic/")) run.Tap("Popup_gorgeous_pic/Buttons/BtnEnter");
+                else if (scene == "TutorialStart") run.Tap("SkipBtn");
                 else if (scene == "TutorialSetNickname") { if (!run.Tap("Popup/Buttons/BtnYes")) run.Tap("BtnEnter"); }
                 else if (scene == "TutorialBattle" && !TutorialV2Controller.Instance.NoTapShield.activeSelf) {
                     string flick = run.Screen.Contains("InfoText/Label: 悪魔を長押ししてから") ? ">>" : "";
-                    if (!Enumerable.Range(0, 6).Any(n => run.Tap("go_MainButtons" + (n + 5) % 6 + flick)) && !run.Tap("Arrow(Clone)")) Host.Program.Settle();
+                    string button = Enumerable.Range(0, 6).Select(n => "go_MainButtons" + (n + 5) % 6).FirstOrDefault(Touchable);
+                    run.Tap(button != null ? button + flick : "Arrow(Clone)");
                 }
                 else if (scene == "TutorialQuestResult" && !TutorialV2Controller.Instance.MessageWindow.activeSelf)
                     run.Tap(windows[window++ % windows.Length] + "/BoxCollider/NextWindow()");
                 else if (!run.Tap(Choice + "BtnYes")) {
                     run.Tap(scene == "Story" ? "SceneController/MessageWindow" : "TutorialV2/MessageWindow");
-                    run.Tap("Arrow(Clone)");
+                    if (Touchable("Arrow(Clone)")) run.Tap("Arrow(Clone)");
                 }
             }
             if (SceneChangeManager.Instance.CurrentSceneName != scenes[scenes.Count - 1]) scenes.Add(SceneChangeManager.Instance.CurrentSceneName);
             return string.Join(" ", scenes.Skip(1));
+        }
+
+        static bool Touchable(string name)
+        {
+            GameObject go = GameObject.Find(name);
+            return go != null && go.GetComponents<Collider>().All(c => c.enabled);
         }
 
         static UIInput Nickname()
