@@ -165,7 +165,7 @@ namespace Game.Tests
                     run.Tap(button != null ? button + flick : "Arrow(Clone)");
                 }
                 else if (scene == "TutorialQuestResult" && !TutorialV2Controller.Instance.MessageWindow.activeSelf)
-                    run.Tap(windows[window++ % windows.Length] + "/BoxCollider/NextWindow()");
+                    run.Tap(windows[window++ % windows.Length] + "/BoxCollider:NextWindow()");
                 else if (!run.Tap(Choice + "BtnYes")) {
                     run.Tap(scene == "Story" ? "SceneController/MessageWindow" : "TutorialV2/MessageWindow");
                     if (Touchable("Arrow(Clone)")) run.Tap("Arrow(Clone)");
