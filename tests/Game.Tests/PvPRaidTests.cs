@@ -76,6 +76,8 @@ namespace Game.Tests
             for (int i = 0; i < 60 && UnityEngine.Object.FindObjectOfType<NewQuestBattleMain>() != null; i++) {
                 bool tapped = false;
                 for (int b = 0; b < 6; b++) tapped |= run.Tap("go_MainButtons" + b);
+                // A treasure box that the opponent dropped waits for the player's touch.
+                if (UnityEngine.GameObject.Find("DropTreasureBox(Clone)") != null) tapped |= run.Tap("DropTreasureBox(Clone)");
                 if (!tapped && !run.Tap("ButtonSkip")) Host.Program.Settle();
             }
         }
