@@ -142,7 +142,7 @@ namespace UnityEngine
 						if (op != OpCodes.Stfld || !(member is FieldInfo set) || set.Module != module) continue;
 						Func<int, bool> reads = k => k >= 0 && recent[k].op == OpCodes.Ldfld && recent[k].member is FieldInfo read && read.MetadataToken == set.MetadataToken;
 						int call = recent.FindLastIndex(r => r.member is MethodInfo mi && mi.Name == "Instantiate" && mi.DeclaringType == typeof(Object));
-						bool instantiated = call >= recent.Count - 3 && !Enumerable.Range(call - 6, 6).Any(reads);
+						bool instantiated = call >= 0 && call >= recent.Count - 3 && !Enumerable.Range(call - 6, 6).Any(reads);
 						bool foundNull = Enumerable.Range(0, recent.Count - 3).Any(k => reads(k) && recent[k + 1].op == OpCodes.Ldnull
 							&& recent[k + 2].member is MethodInfo eq && eq.Name == "op_Equality" && eq.DeclaringType == typeof(Object));
 						if (instantiated || foundNull) made.Add(set.MetadataToken);
