@@ -243,7 +243,8 @@ namespace Host
 
         /// <summary>
         /// The first active object whose name or path is path (with "#n" at the end: the n-th such
-        /// object, from 1), leaving out one whose collider is switched off (a touch can't reach it).
+        /// object, from 1), leaving out one whose collider is switched off (a touch can't reach it),
+        /// and one with a collider before one with none (a touch reaches colliders).
         /// </summary>
         static GameObject Find(string path)
         {
@@ -251,7 +252,8 @@ namespace Host
             if (mark > 0 && int.TryParse(path.Substring(mark + 1), out nth)) path = path.Remove(mark);
             else nth = 1;
             return ActiveObjects().Where(o => o.Value == path || o.Value.EndsWith("/" + path)).Select(o => o.Key)
-                .Where(o => o.GetComponents<Component>().OfType<Collider>().All(c => c.enabled)).Skip(nth - 1).FirstOrDefault();
+                .Where(o => o.GetComponents<Component>().OfType<Collider>().All(c => c.enabled))
+                .OrderBy(o => o.GetComponents<Component>().OfType<Collider>().Any() ? 0 : 1).Skip(nth - 1).FirstOrDefault();
         }
 
         /// <summary>

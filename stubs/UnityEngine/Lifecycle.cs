@@ -205,7 +205,9 @@ namespace UnityEngine
 				if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
 				{
 					if (go == null || go.fillDepth >= MaxFillDepth) return null;
-					if (t != typeof(GameObject) && t != typeof(Transform) && (!IsConcreteComponent(t) || Recurs(t, go))) return null;
+					if (t != typeof(GameObject) && t != typeof(Transform) && !IsConcreteComponent(t)) return null;
+					Component above = t == typeof(GameObject) || t == typeof(Transform) ? null : Recurs(t, go);
+					if (above != null) return above;
 					var child = new GameObject(name, go.transform, true, go.isAsset, go.fillDepth + 1);
 					if (t == typeof(GameObject)) return child;
 					if (t == typeof(Transform)) return child.transform;
@@ -229,13 +231,14 @@ namespace UnityEngine
 		}
 
 		// A script whose filled parts would hold the same script again (directly or further down)
-		// is made once on a line of filled objects: the nesting stops where a type comes back.
-		static bool Recurs(Type t, GameObject go)
+		// is made once on a line of filled objects: the nesting stops where a type comes back, and
+		// the part's field is wired to that script above it (as a prefab's part points at its root).
+		static Component Recurs(Type t, GameObject go)
 		{
 			for (Transform p = go.transform; p != null && p.owner.fillDepth > 0; p = p.parent)
 				foreach (Component c in p.owner.components)
-					if (c.GetType() == t) return true;
-			return false;
+					if (c.GetType() == t) return c;
+			return null;
 		}
 
 		internal static bool IsConcreteComponent(Type t)

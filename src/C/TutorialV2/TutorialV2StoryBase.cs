@@ -160,7 +160,9 @@ namespace C.TutorialV2
 			}
 			if (backToTutorial) {
 				QuestBattleMain.TutorialNextChangeSceneState = QuestBattleSceneState.TutorialDefault;
-				while (DefaultSceneStateAction == null) {
+				// The state told to end above stays the running action until the next update, so
+				// this waits for the one that follows it.
+				while (DefaultSceneStateAction == null || DefaultSceneStateAction.CanEnd) {
 					yield return null;
 				}
 			}
