@@ -13,22 +13,25 @@ namespace Game.Tests
 
         // A new user taps through the tutorial as it leads: the stories, the first battle, the
         // nickname, the quest screens, the second battle (its free turn and its flick lesson), the
-        // quest's result and the map's treasure, the forest quest, and the third battle's first turn
-        // up to its block lesson.
+        // quest's result and the map's treasure, the forest quest, the third battle (its block
+        // lesson and the magia break that ends it), the summon and its newcomer, and the last map
+        // lesson, which tells the server the tutorial has ended.
         [Fact]
-        public void NewUserPlaysTheTutorialThroughTwoBattlesIntoTheThirdsBlockLesson()
+        public void NewUserPlaysTheTutorialToItsEnd()
         {
             using (var run = new GameRun(tutorialUser: true).Start(null, "TapToStart", "BtnYes")) {
                 Assert.Contains("MessageWindow/MessageParts: あれ、魔王さまだ……。", run.Screen);
-                var scenes = PlayUntil(run, () => Step() == 10 && run.Screen.Contains("InfoText/Label: 悪魔を長押ししてから\\nフリックしてみよう!"));
-                Assert.Equal("TutorialStart Story TutorialBattle Story TutorialSetNickname TutorialQuestIndex TutorialQuestHelper TutorialQuestConfirm Story TutorialBattle", scenes);
+                var scenes = PlayUntil(run, () => Step() == 18 && run.Screen.Contains("InfoText/Label: 悪魔が白く光ったら"));
+                Assert.Equal("TutorialStart Story TutorialBattle Story TutorialSetNickname TutorialQuestIndex TutorialQuestHelper TutorialQuestConfirm Story TutorialBattle TutorialQuestResult Story TutorialQuestIndex TutorialQuestShow TutorialQuestHelper TutorialQuestConfirm Story TutorialBattle", scenes);
                 Assert.Contains("\"TutorialStep\":\"TutorialSetNickname\"", run.Body("tutorial/put"));
-                Assert.Contains("\"QuestKey\":\"normal1\"", run.Body("quest/start"));
-                scenes = PlayUntil(run, () => Step() == 18 && run.Screen.Contains("InfoText/Label: 悪魔が白く光ったら"));
-                Assert.Equal("TutorialQuestResult Story TutorialQuestIndex TutorialQuestShow TutorialQuestHelper TutorialQuestConfirm Story TutorialBattle", scenes);
                 Assert.Contains("\"QuestKey\":\"normal1\"", run.Body("quest/end"));
                 Assert.Contains("\"QuestKey\":\"main0\"", run.Body("quest/start"));
-                Assert.Contains("go_MainButtons4/Name: マギ", run.Screen);
+                scenes = PlayUntil(run, () => G.Instance.User.St.EndTutorial);
+                Assert.Equal("TutorialQuestResult Story TutorialQuestIndex TutorialQuestShow TutorialGachaIndex TutorialGachaDo TutorialGachaNewcomer Story TutorialQuestIndex", scenes);
+                Assert.Contains("\"QuestKey\":\"main0\"", run.Body("quest/end"));
+                Assert.Contains("gacha/put", run.Paths);
+                Assert.Contains("\"TutorialStep\":\"end\"", run.Body("tutorial/put"));
+                Assert.Equal(27, Step());
             }
         }
 
@@ -144,16 +147,17 @@ namespace Game.Tests
         static int Step() { return TutorialV2Controller.Instance.CurrentStepIndex; }
 
         // Taps what the tutorial shows (a popup's OK, a choice, the start scene's skip, the
-        // nickname's buttons, the result's windows in turn, the message window, the arrow; in a
-        // battle that nothing shields, the first main button that takes a touch, flicked when the
-        // lesson asks for it, or the arrow, or else the battle plays on) until done; returns the
-        // scenes passed through.
+        // nickname's buttons, the result's windows in turn, the newcomer screen, the mini guide's
+        // window, the message window, the arrow; in a battle that nothing shields, the magia break
+        // game's target, a dropped treasure box, the first main button that takes a touch, flicked
+        // when the lesson asks for it, or the arrow, or else the battle plays on) until done;
+        // returns the scenes passed through.
         static string PlayUntil(GameRun run, System.Func<bool> done)
         {
             var scenes = new List<string> { SceneChangeManager.Instance.CurrentSceneName };
             string[] windows = { "ResultIndex", "ResultMission", "ResultItem", "ResultCard" };
             int window = 0;
-            for (int i = 0; i < 300 && !done(); i++) {
+            for (int i = 0; i < 400 && !done(); i++) {
                 string scene = SceneChangeManager.Instance.CurrentSceneName;
                 if (scene != scenes[scenes.Count - 1]) scenes.Add(scene);
                 if (run.Screen.Contains("Popup_gorgeous_pic/")) run.Tap("Popup_gorgeous_pic/Buttons/BtnEnter");
@@ -162,10 +166,12 @@ namespace Game.Tests
                 else if (scene == "TutorialBattle" && !TutorialV2Controller.Instance.NoTapShield.activeSelf) {
                     string flick = run.Screen.Contains("InfoText/Label: 悪魔を長押ししてから") ? ">>" : "";
                     string button = Enumerable.Range(0, 6).Select(n => "go_MainButtons" + (n + 5) % 6).FirstOrDefault(Touchable);
-                    run.Tap(button != null ? button + flick : "Arrow(Clone)");
+                    run.Tap(Pressable("go_BoxCollider") ? "go_BoxCollider" : Touchable("DropTreasureBox(Clone)") ? "DropTreasureBox(Clone)" : button != null ? button + flick : "Arrow(Clone)");
                 }
                 else if (scene == "TutorialQuestResult" && !TutorialV2Controller.Instance.MessageWindow.activeSelf)
                     run.Tap(windows[window++ % windows.Length] + "/BoxCollider:NextWindow()");
+                else if (scene == "TutorialGachaNewcomer") run.Tap("SceneController");
+                else if (Touchable("MiniRineMessageWindow(Clone)")) run.Tap("MiniRineMessageWindow(Clone)");
                 else if (!run.Tap(Choice + "BtnYes")) {
                     run.Tap(scene == "Story" ? "SceneController/MessageWindow" : "TutorialV2/MessageWindow");
                     if (Touchable("Arrow(Clone)")) run.Tap("Arrow(Clone)");
@@ -179,6 +185,11 @@ namespace Game.Tests
         {
             GameObject go = GameObject.Find(name);
             return go != null && go.GetComponents<Collider>().All(c => c.enabled);
+        }
+
+        static bool Pressable(string name)
+        {
+            return Object.FindObjectsOfType(typeof(Collider)).Cast<Collider>().Any(c => c.enabled && c.name == name && c.gameObject.activeInHierarchy);
         }
 
         static UIInput Nickname()
