@@ -166,7 +166,7 @@ namespace Game.Tests
                 else if (scene == "TutorialBattle" && !TutorialV2Controller.Instance.NoTapShield.activeSelf) {
                     string flick = run.Screen.Contains("InfoText/Label: 悪魔を長押ししてから") ? ">>" : "";
                     string button = Enumerable.Range(0, 6).Select(n => "go_MainButtons" + (n + 5) % 6).FirstOrDefault(Touchable);
-                    run.Tap(Pressable("go_BoxCollider") ? "go_BoxCollider" : Touchable("DropTreasureBox(Clone)") ? "DropTreasureBox(Clone)" : button != null ? button + flick : "Arrow(Clone)");
+                    run.Tap(Pressable("go_BoxCollider") ? "go_BoxCollider" : Touchable("TutorialDropTreasureBox(Clone)") ? "TutorialDropTreasureBox(Clone)" : button != null ? button + flick : "Arrow(Clone)");
                 }
                 else if (scene == "TutorialQuestResult" && !TutorialV2Controller.Instance.MessageWindow.activeSelf)
                     run.Tap(windows[window++ % windows.Length] + "/BoxCollider:NextWindow()");
