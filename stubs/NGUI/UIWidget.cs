@@ -44,10 +44,18 @@ public class UISprite : UIWidget
 	[SerializeField] string mSpriteName = "";
 
 	UIAtlas.Sprite mSprite;
+	UIAtlas mBlankAtlas;
 
+	// Missing art: a placeholder's sprite, whose atlas the prefab would give, has a blank atlas
+	// (no sprites), as long as the code sets none.
 	public UIAtlas atlas
 	{
-		get { return mAtlas as UIAtlas; }
+		get
+		{
+			if (mAtlas == null && gameObject.placeholder && mBlankAtlas == null)
+				mBlankAtlas = new GameObject("BlankAtlas", null, true, true, 0).AddComponent<UIAtlas>();
+			return (mAtlas as UIAtlas) ?? mBlankAtlas;
+		}
 		set
 		{
 			if (atlas == value) return;
@@ -86,7 +94,7 @@ public class UISprite : UIWidget
 	{
 		if (mSprite != null && mSprite.name == mSpriteName) return mSprite;
 		mSprite = null;
-		UIAtlas a = atlas;
+		UIAtlas a = mAtlas as UIAtlas;
 		// No atlas here stands for the scene's atlas asset, absent on these machines: a named
 		// sprite gets a blank entry of that name.
 		if (a == null) return string.IsNullOrEmpty(mSpriteName) ? null : (mSprite = new UIAtlas.Sprite { name = mSpriteName });
