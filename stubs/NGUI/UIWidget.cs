@@ -58,7 +58,7 @@ public class UISprite : UIWidget
 		}
 		set
 		{
-			if (atlas == value) return;
+			if (mAtlas == value) return;
 			mAtlas = value;
 			mSprite = null;
 			// As NGUI: a sprite given an atlas without a name shows the atlas's first sprite.
