@@ -214,7 +214,7 @@ namespace Host
             }
             GameObject go = tap == null ? null : Find(tap);
             GameObject target = method == null || (tap != null && go == null) ? null : ActiveObjects().Select(o => o.Key)
-                .FirstOrDefault(o => o.GetComponents<Component>().OfType<MonoBehaviour>().Any(c => c.GetType().GetMethod(method,
+                .FirstOrDefault(o => o.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(method,
                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null));
             if (method != null ? target == null : go == null) {
                 // Nothing there to touch yet (a button still switched off): the game runs on meanwhile.
