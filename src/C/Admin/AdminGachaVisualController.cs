@@ -114,9 +114,9 @@ namespace C.Admin
 				listPager.Init(count, perPage);
 				listPager.AssignSavedPage(SceneChangeManager.Instance.GetCurrentSceneName());
 				listPager.UpdateView();
-				// The handler is added on every menu entry and removed nowhere in this class, so
-				// returning to the menu and reopening a category subscribes setPageItems once
-				// more.
+				// The handler is removed before it is added on every menu entry, so returning to
+				// the menu and reopening a category keeps setPageItems subscribed only once.
+				listPager.updateListViewHandler -= setPageItems;
 				listPager.updateListViewHandler += setPageItems;
 
 				// A new FlickListManager is added on each menu entry; onClickBtnBack destroys it
@@ -399,10 +399,10 @@ namespace C.Admin
 									if (m.Success)
 									{
 										// For ".../Cards/123/x" the captured part has the path
-										// removed, leaving "/123/x"; item [1] is "123", so the
+										// removed, leaving "123/x"; item [0] is "123", so the
 										// folder name becomes the key.
 										string[] strs = m.Groups["fileName"].Value.Replace(path, string.Empty).Split('/');
-										string fileName = string.Format("@{0}@{1}", path, strs[1]);
+										string fileName = string.Format("@{0}@{1}", path, strs[0]);
 										if(!visualNames.Contains(fileName))
 										{
 											visualNames.Add(fileName);
