@@ -105,7 +105,7 @@ namespace C
         string MakeEffectDescription(double factor, int plus)
         {
             // 補正値
-            int adjust = (int)(factor * 100.0) - 100;
+            int adjust = (int)System.Math.Round(factor * 100.0) - 100;
             StringBuilder b = new StringBuilder();
             if (adjust > 0) {
                 b.AppendFormat("+{0}%", adjust);
