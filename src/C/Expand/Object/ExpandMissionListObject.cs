@@ -102,9 +102,10 @@ namespace C.Expand.Object
         public void RenderImage()
         {
             Models.AssetBundleInfoStructure abInfo = rewardObj.GetImageAssetBundleInfo();
-            if (abInfo == null) return;
+            if (abInfo == null) { noImage = true; return; }
             
             Texture2D texture = manager.GetTexture( abInfo.Id );
+            noImage = ( texture == null );
             // Fixed 45×45 thumbnail; texture is taken from the resource manager by asset-bundle
             // id.
             ThumbnailImage.transform.localScale = new Vector3 (45, 45, -10);;
