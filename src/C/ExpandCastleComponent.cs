@@ -518,9 +518,9 @@ namespace C
                 popup.RaiseCloseEvent -= _CloseHarvestPopupAndRequest;
             }
 
-            // Compares against the cached needGemNum even when the harvest time has already
-            // passed.
-            if (needGemNum > Singleton<G>.Instance.User.St.Gem)
+            // Compares against the cached needGemNum only while the harvest time has not yet
+            // arrived.
+            if (DateTime.Now < data.GetNextHarvestTime().GetDateTime() && needGemNum > Singleton<G>.Instance.User.St.Gem)
             {
                 PopupArea.Instance.Show(FormatText.EXPAND_LESS_JEM, null);
                 return;
