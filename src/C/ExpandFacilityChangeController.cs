@@ -170,9 +170,8 @@ namespace C
         public IEnumerator SendBeginBuild(FacilityListObject flo)
         {
             ExpandStart ExpandBuild = new ExpandStart();
-            // Sends the user facility id here, whereas the build popup sends the facility master
-            // id.
-            ExpandBuild.St.FacilityId = flo.UfStructure.Id;
+            // Sends the facility master id, as the build popup does.
+            ExpandBuild.St.FacilityId = flo.FStructure.Id;
             ExpandBuild.St.ConstructionId = flo.CnStructure.Id;
 
             yield return Singleton<G>.Instance.StartCoroutine(ExpandBuild.Process(delegate(bool result)
