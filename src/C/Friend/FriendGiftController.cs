@@ -29,6 +29,7 @@ namespace C.Friend
         public GameObject Overlay;
         
         private bool loading;
+        private int receivableGiftsVersion;
         public GameObject[] wantGiftImgGo = new GameObject[3];
         public GameObject[] wantGiftEmptyImgGo = new GameObject[3];
         public GameObject[] wantGiftBtnGo = new GameObject[3];
@@ -240,11 +241,13 @@ namespace C.Friend
         {
             // The list is cleared before rebuilding so that repeated UpdateView calls do not
             // duplicate rows. One row is built per frame to spread the instantiation cost.
+            int version = ++receivableGiftsVersion;
             listViewController.ClearGameObjects();
             List<UserGiftStructure> friendGifts = getReceivableGifts();
             
             foreach (UserGiftStructure friendGift in friendGifts)
             {
+                if (version != receivableGiftsVersion) { yield break; }
                 var go = GetInstantiate(FriendGiftPrefab);
                 listViewController.AddListGameObject(go);
                 FriendSummaryObject fgo = go.GetComponent<FriendSummaryObject>();
