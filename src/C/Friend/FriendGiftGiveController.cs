@@ -616,7 +616,7 @@ namespace C.Friend
 
         
         /// <summary>
-        /// The popup shows when any qualifying gift's posted start is at or before the stored
+        /// The popup shows when any qualifying gift's posted start is after the stored
         /// last-shown time, and then records now in ticks. With nothing stored, a fixed default
         /// time is used.
         /// </summary>
@@ -639,10 +639,10 @@ namespace C.Friend
             for(var i = 0; i < gifts.Count; i++)
             {
                 var g = gifts[i];
-                // Only gifts whose posted start year is below 2000 are checked.
-                if(g.PostedStartDt != null && g.PostedStartDt.year < 2000)
+                // Only gifts whose posted start year is 2000 or later are checked.
+                if(g.PostedStartDt != null && g.PostedStartDt.year >= 2000)
                 {
-                    if( (showDateTime - g.PostedStartDt.GetDateTime()).TotalMilliseconds >= 0)
+                    if( (showDateTime - g.PostedStartDt.GetDateTime()).TotalMilliseconds < 0)
                     {
                         flag = true;
                         break;
