@@ -39,7 +39,7 @@ namespace C.Gacha.Object
 			}
 			
 			var abinfo = Structure.GachaVisualAssetBundleInfo;
-			// With no bundle info, abRequest stays unset, and UpdateImage depends on it.
+			// With no bundle info, abRequest stays unset, and UpdateImage skips the load.
 			if (abinfo != null)
 			{
 				abRequest = new Utility.Server.AssetBundleRequestManager<Texture2D>(abinfo);
@@ -83,6 +83,7 @@ namespace C.Gacha.Object
 		
 		private IEnumerator requestAssetBundle()
 		{
+			if (abRequest == null) yield break;
 			yield return Singleton<G>.Instance.StartCoroutine(abRequest.Load(null,false,true));
 		}
 		
