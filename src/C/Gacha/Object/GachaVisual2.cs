@@ -92,6 +92,7 @@ namespace C.Gacha.Object
 		
 		private IEnumerator requestAssetBundle()
 		{
+			if (abRequest == null) yield break;
 			yield return Singleton<G>.Instance.StartCoroutine(abRequest.Load(null,false,true));
 		}
 		
