@@ -1040,8 +1040,10 @@ namespace C
 			int allDoCount = selectGachaStructure_.GetGachaType().GetRestDoCount(User.St);
 			if (allDoCount >= 2 && allDoCount <= 9) {
 				this.isHalvesRenGacha = true;
+				this.is10RenGacha = false;
 			} else {
 				this.is10RenGacha = true;
+				this.isHalvesRenGacha = false;
 			}
 			this.showPopup (go);
 		}
@@ -1097,7 +1099,7 @@ namespace C
 			if (is10RenGacha) {
 				confGachaNumText = string.Format("[deb887]{0}{1}[ffffff]で{2}回連続悪魔召喚!!\nガチャを1回引きますか？", usePrice, baseText, _gacha.MaxGachaCount.ToString());
 			} else if (isHalvesRenGacha) {
-				string restDoCountPlus = gachaDoNum;
+				string restDoCountPlus = restDoCount.ToString ();
 				// Partial price is the remaining count times the single price. For example, 4 left
 				// at 50 each costs 200.
 				usePrice = int.Parse(restDoCountPlus) * usePrice;

@@ -42,7 +42,11 @@ namespace Game.Tests
             using (var run = new GameRun().Start("GachaIndex")) {
                 Assert.Contains("PicUpArea/banner/text: 魔石召喚で仲間を呼ぼう", run.Screen);
                 Assert.Contains("CoinGachaBtn/BtnRenGacha/GachaCountText: 20", run.Screen);
-                foreach (string tap in new[] { "CoinGachaBtn/BtnRenGacha", "Popup/Buttons/Request", "go_BoxColider", "go_Result" })
+                Assert.True(run.Tap("CoinGachaBtn/BtnRenGacha"));
+                // 20 coins at 5 a draw leave four single draws: the multi draw offers those four.
+                Assert.Contains("Popup/Data/Desc: [deb887]20", run.Screen);
+                Assert.Contains("で4回連続", run.Screen);
+                foreach (string tap in new[] { "Popup/Buttons/Request", "go_BoxColider", "go_Result" })
                     Assert.True(run.Tap(tap), tap);
                 Assert.Contains("gacha/put", run.Paths);
                 Assert.Contains("Headline/Label: 召喚結果", run.Screen);
