@@ -149,6 +149,7 @@ namespace C {
             this.WallR = (0.52f - base.transform.position.x) / this.RootScale;
             this.makeItemNum_N = 0;
             this.makeItemNum_R = 0;
+            this.showStartCount = 0;
             this.popRunFrame = 0;
             this.allPopFlag = false;
             this.startTime = 0f;
@@ -339,9 +340,12 @@ namespace C {
         /// result is true only once both 1 and 0x10 have been received.
         /// </summary>
         public bool showStart(int type) {
+            int before = this.showStartCount;
             this.showStartCount |= type;
             if (this.showStartCount == 0x11) {
-                this.PopStart();
+                if (before != 0x11) {
+                    this.PopStart();
+                }
                 return true;
             }
             return false;
@@ -699,7 +703,11 @@ namespace C {
         /// A tap lowers the tapper's HP. At 0 its collider and movement stop and it fades out.
         /// </summary>
         private void playPushSe(GameObject go) {
-            int hp = this.chiroroHp[go.name] - 1;
+            int hp;
+            if (!this.chiroroHp.TryGetValue(go.name, out hp)) {
+                return;
+            }
+            hp -= 1;
             this.chiroroHp[go.name] = hp;
             if (hp > 0) {
                 SoundManager.Instance.PlaySE("SE018");
