@@ -327,11 +327,12 @@ namespace C.Info
                             addStageCount += 1;
                             if(stages[s].EndStory != null){
                                 this.addStory(storys[i + addStageCount], card, false, isCleard, questId);
+                                addStageCount += 1;
                             }
                         }
                         // Skips the entries this quest has consumed. With 2 stages and an end
-                        // story on only the first, addStageCount reaches 2 and i moves forward by
-                        // 1; the loop's own increment adds the rest.
+                        // story on only the first, addStageCount reaches 3 and i moves forward by
+                        // 2; the loop's own increment adds the rest.
                         i += addStageCount - 1;
                     }
                 }
