@@ -149,13 +149,13 @@ namespace C
             //戻るボタン
             SetButtonEvent(this.BtnBack, "OnClick", this.gameObject, "onClickBtnBack", true);
             //背景演出：ON
-            SetButtonEvent(this.go_CheckBox_BGEffectON, "OnClick", this.gameObject, "SwitchBgEffect", true);
+            SetButtonEvent(this.go_CheckBox_BGEffectON, "OnClick", this.gameObject, "BgEffectOn", true);
             //背景演出：OFF
-            SetButtonEvent(this.go_CheckBox_BGEffectOFF, "OnClick", this.gameObject, "SwitchBgEffect", true);
+            SetButtonEvent(this.go_CheckBox_BGEffectOFF, "OnClick", this.gameObject, "BgEffectOff", true);
             //バトル演出：ON
-            SetButtonEvent(this.go_CheckBox_BattleEffectON, "OnClick", this.gameObject, "SwitchEffect", true);
+            SetButtonEvent(this.go_CheckBox_BattleEffectON, "OnClick", this.gameObject, "EffectOn", true);
             //バトル演出：OFF
-            SetButtonEvent(this.go_CheckBox_BattleEffectOFF, "OnClick", this.gameObject, "SwitchEffect", true);
+            SetButtonEvent(this.go_CheckBox_BattleEffectOFF, "OnClick", this.gameObject, "EffectOff", true);
             //ヘルプボタン
             SetButtonEvent(this.HelpButton, "OnClick", this.gameObject, "showHelpWebView", true);
             //音量スライダー
@@ -290,6 +290,18 @@ namespace C
             }
         }
 
+        private void BgEffectOn()
+        {
+            EnviromentOption.GetInstance().BackEffectActive = false;
+            SwitchBgEffect();
+        }
+
+        private void BgEffectOff()
+        {
+            EnviromentOption.GetInstance().BackEffectActive = true;
+            SwitchBgEffect();
+        }
+
         /// <summary>
         /// バトル演出切り替え
         /// </summary>
@@ -309,6 +321,18 @@ namespace C
                 scriptOff.isChecked = false;
                 EnviromentOption.GetInstance().BattleEffectActive = true;
             }
+        }
+
+        private void EffectOn()
+        {
+            EnviromentOption.GetInstance().BattleEffectActive = false;
+            SwitchEffect();
+        }
+
+        private void EffectOff()
+        {
+            EnviromentOption.GetInstance().BattleEffectActive = true;
+            SwitchEffect();
         }
 
         /// <summary>

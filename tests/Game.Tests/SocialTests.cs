@@ -182,6 +182,10 @@ namespace Game.Tests
         {
             using (var run = new GameRun().Start("InfoIndex", "Btn04_Option", "go_CheckBox_BGEffectOFF")) {
                 Assert.Equal("false", PlayerPrefs.GetString("BackEffectKey"));
+                // Each box sets its own state: ON tapped while on keeps the effect on.
+                run.Tap("go_CheckBox_BGEffectON");
+                run.Tap("go_CheckBox_BGEffectON");
+                Assert.Equal("true", PlayerPrefs.GetString("BackEffectKey"));
                 run.Start("InfoIndex", "Btn01_UserHistory");
                 Assert.Contains("ScrollHistoryPrefab(Clone)/Detail: [ffff99]クエストクリア回数", run.Screen);
                 run.Start("InfoIndex", "Btn00_User", "BtnRename", "ChangeNicknameEnterBtn");

@@ -309,10 +309,10 @@ namespace C.NewQuestBattle.ViewModel {
 			this.SetButtonEvent(this.go_Btn_GiveupOk, "OnClick", this.gameObject, "giveupOk");
 			this.SetButtonEvent(this.go_Btn_GiveupNo, "OnClick", this.gameObject, "giveupNo");
 
-			this.SetButtonEvent(this.go_CheckBox_BGEffectON, "OnClick", this.gameObject, "SwitchBgEffect");
-			this.SetButtonEvent(this.go_CheckBox_BGEffectOFF, "OnClick", this.gameObject, "SwitchBgEffect");
-			this.SetButtonEvent(this.go_CheckBox_BattleEffectON, "OnClick", this.gameObject, "SwitchEffect");
-			this.SetButtonEvent(this.go_CheckBox_BattleEffectOFF, "OnClick", this.gameObject, "SwitchEffect");
+			this.SetButtonEvent(this.go_CheckBox_BGEffectON, "OnClick", this.gameObject, "BgEffectOn");
+			this.SetButtonEvent(this.go_CheckBox_BGEffectOFF, "OnClick", this.gameObject, "BgEffectOff");
+			this.SetButtonEvent(this.go_CheckBox_BattleEffectON, "OnClick", this.gameObject, "EffectOn");
+			this.SetButtonEvent(this.go_CheckBox_BattleEffectOFF, "OnClick", this.gameObject, "EffectOff");
 
 			this.SetButtonEvent(this.go_Slider_BGM, "OnPress", this.gameObject, "AreaSpread", false);
 			this.SetButtonEvent(this.go_Slider_SE, "OnPress", this.gameObject, "AreaSpread", false);
@@ -404,6 +404,30 @@ namespace C.NewQuestBattle.ViewModel {
 				uic_BattleEffectOFF.isChecked = false;
 				Models.EnviromentOption.GetInstance().BattleEffectActive = true;
 			}
+		}
+
+		private void BgEffectOn()
+		{
+			Models.EnviromentOption.GetInstance().BackEffectActive = false;
+			SwitchBgEffect();
+		}
+
+		private void BgEffectOff()
+		{
+			Models.EnviromentOption.GetInstance().BackEffectActive = true;
+			SwitchBgEffect();
+		}
+
+		private void EffectOn()
+		{
+			Models.EnviromentOption.GetInstance().BattleEffectActive = false;
+			SwitchEffect();
+		}
+
+		private void EffectOff()
+		{
+			Models.EnviromentOption.GetInstance().BattleEffectActive = true;
+			SwitchEffect();
 		}
 
 		//音量調節時に呼ばれる
