@@ -200,8 +200,10 @@ namespace C.Mypage
 			imageSprite.atlas = atlas;
 			imageSprite.spriteName = this.mypageCharacter.Sprite;
 			faceSprite.atlas = atlas;
-			// guideSt is null when no message is unlocked, which this line does not guard.
-			faceSprite.spriteName = this.guideSt.GuideFace;
+			// guideSt is null when no message is unlocked; the face is then left as it is.
+			if (this.guideSt != null) {
+				faceSprite.spriteName = this.guideSt.GuideFace;
+			}
 
 			// Face and body offsets depend on the character, so they are set after the sprites.
 			AdjustFaceOffset();
@@ -236,6 +238,7 @@ namespace C.Mypage
         /// </summary>
         private void guideFirstMessage()
         {
+            if (this.guideSt == null) return;
             this.messageObject.Show(this.guideSt.Message);
         }
 
@@ -290,8 +293,9 @@ namespace C.Mypage
         /// </summary>
         public void PushShowMessage()
         {
-            // Picks a new random unlocked line each push; null is not handled here.
+            // Picks a new random unlocked line each push; nothing is shown when none is unlocked.
             this.guideSt = this.detectFirstGuideMessage();
+            if (this.guideSt == null) return;
 
             this.guideVoice(this.guideSt.StoryVoiceId);
             this.faceSprite.spriteName = this.guideSt.GuideFace;
