@@ -82,6 +82,8 @@ namespace C
             alpha.Reset();
             alpha.enabled = false;
             this.go_CardDot.SetActive(false);
+            this.go_LoadImage.SetActive(!this.CardLoadOK);
+            this.go_CardObject.SetActive(true);
             alpha = this.go_CardObject.transform.GetComponent<TweenAlpha>();
             alpha.enabled = true;
             alpha.from = 1f;
@@ -403,12 +405,20 @@ namespace C
         /// </summary>
         public IEnumerator StartAnimation()
         {
-            while (!this.dotAbRequest.EndLoading || !this.cardAbRequest.EndLoading)
+            while (((this.dotAbRequest != null) && !this.dotAbRequest.EndLoading) || ((this.cardAbRequest != null) && !this.cardAbRequest.EndLoading))
             {
                 yield return null;
             }
+            if (this.tweenFinish)
+            {
+                yield break;
+            }
             this.go_Flash.SetActive(true);
             yield return new WaitForSeconds(0.3f);
+            if (this.tweenFinish)
+            {
+                yield break;
+            }
             this.go_Screen.SetActive(true);
             this.go_BG.SetActive(true);
             this.go_CardDot.SetActive(true);
@@ -416,19 +426,39 @@ namespace C
             this.go_LoadImage.SetActive(!this.CardLoadOK);
             this.go_CardObject.SetActive(true);
             yield return new WaitForSeconds(0.3f);
+            if (this.tweenFinish)
+            {
+                yield break;
+            }
             SoundManager.Instance.PlaySE("Jingle007");
             yield return new WaitForSeconds(1.5f);
+            if (this.tweenFinish)
+            {
+                yield break;
+            }
             if (this.gachaLogStructure.IsNewUcard())
             {
                 this.go_Newcomer.SetActive(true);
             }
             yield return new WaitForSeconds(0.5f);
+            if (this.tweenFinish)
+            {
+                yield break;
+            }
             this.go_EffectMagic.SetActive(true);
             this.startVoice();
             this.showCardRankView();
             yield return new WaitForSeconds(0.3f);
+            if (this.tweenFinish)
+            {
+                yield break;
+            }
             this.go_EffectGet.SetActive(true);
             yield return new WaitForSeconds(1.8f);
+            if (this.tweenFinish)
+            {
+                yield break;
+            }
             this.go_Touch.SetActive(true);
             this.tweenFinish = true;
             if (!this.cardLiberationPopFlg)

@@ -194,14 +194,20 @@ namespace C
 		
 		public IEnumerator StartAnimation(){
 			
-			// Waits for both asset loads to finish, successful or not, before any effect plays.
-			while( !this.dotAbRequest.EndLoading || !this.cardAbRequest.EndLoading ){
+			// Waits for each started asset load to finish, successful or not, before any effect plays.
+			while( ( this.dotAbRequest != null && !this.dotAbRequest.EndLoading ) || ( this.cardAbRequest != null && !this.cardAbRequest.EndLoading ) ){
 				yield return null;
+			}
+			if( this.tweenFinish ){
+				yield break;
 			}
 			
 			go_Flash.SetActive(true);
 
 			yield return new WaitForSeconds(0.3f);
+			if( this.tweenFinish ){
+				yield break;
+			}
 
 			go_Screen.SetActive(true);
 			go_BG.SetActive(true);
@@ -212,15 +218,24 @@ namespace C
 			go_CardObject.SetActive(true);
 			
 			yield return new WaitForSeconds(0.3f);
+			if( this.tweenFinish ){
+				yield break;
+			}
 			SoundManager.Instance.PlaySE("Jingle007");
 
 			yield return new WaitForSeconds(1.5f);
+			if( this.tweenFinish ){
+				yield break;
+			}
 			
 			if( this.gachaLogStructure.IsNewUcard() ){
 				go_Newcomer.SetActive(true);
 			}
 			
 			yield return new WaitForSeconds(0.5f);
+			if( this.tweenFinish ){
+				yield break;
+			}
 			
 			go_EffectMagic.SetActive(true);
 			
@@ -229,9 +244,15 @@ namespace C
 			this.showCardRankView();
 			
 			yield return new WaitForSeconds(0.3f);
+			if( this.tweenFinish ){
+				yield break;
+			}
 			go_EffectGet.SetActive(true);
 			
 			yield return new WaitForSeconds(1.8f);
+			if( this.tweenFinish ){
+				yield break;
+			}
 			go_Touch.SetActive(true);
 			
 			// After this point a tap leaves the scene instead of skipping.
@@ -413,6 +434,8 @@ namespace C
 			ScreenTween.enabled = false;
 			
 			go_CardDot.SetActive(false);
+			go_LoadImage.SetActive( ! this.CardLoadOK );
+			go_CardObject.SetActive(true);
 			
 			TweenAlpha CardObjTween = go_CardObject.transform.GetComponent< TweenAlpha >();
 			CardObjTween.enabled = true;
