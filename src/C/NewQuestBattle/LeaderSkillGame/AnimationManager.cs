@@ -264,9 +264,9 @@ public class AnimationManager
             }
             else {
                 targetX = (radiusX / 2) - CosWave(targetSpeed) * radiusX;
-                targetY = SinWave(enemySpeed) * radiusY;
+                targetY = SinWave(targetSpeed) * radiusY;
                 enemyX = -(radiusX / 2) + CosWave(- targetSpeed) * radiusX;
-                enemyY = SinWave(-targetSpeed) * radiusY;
+                enemyY = SinWave(-enemySpeed) * radiusY;
             }
             
             // z -10 keeps the target drawn in front of the enemy at z 0.
