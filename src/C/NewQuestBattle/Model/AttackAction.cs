@@ -559,11 +559,11 @@ namespace C.NewQuestBattle.Model
 						double RodamIns = Singleton<G>.Instance.RND.NextDouble();
                         if ((!target.HaveState<NoInstantDeath>()) && RodamIns <= battle.battleCond.InstantDeathRate) {
                             damageInt = 999999;
-                            // If the attacker's HP is above 999999, damage is set to the
-                            // attacker's HP instead.
-                            if (attacker.Toughness > 999999) {
+                            // If the target's HP is above 999999, damage is set to the
+                            // target's HP instead.
+                            if (target.Toughness > 999999) {
                                 ret.IsMissAttack = false;
-                                damageInt = attacker.Toughness;
+                                damageInt = target.Toughness;
                             }
                         }
                         else
