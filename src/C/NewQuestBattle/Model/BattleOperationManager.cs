@@ -301,7 +301,7 @@ namespace C.NewQuestBattle.Model
 			}
 			
 			//全回復でかつ回復条件を満たしていないときはnullを返す
-            if (attackAll || healSkill != null) {
+            if (attackAll) {
                 if (!healSelf) {
                     return null;
                 }
@@ -480,13 +480,13 @@ namespace C.NewQuestBattle.Model
 			double rnd = GetNextDouble (0, rate);
 			for (var i = 0; i < rates.Count; i++) {
 				
-				// The loop doesn't break, so every total at or above the draw overwrites
-				// foundSkill and the last matching index wins.
+				// The first running total at or above the draw picks the skill.
 				if (rnd <= rates [i]) {
 					if (i < actor.ucard.Uskills.Count)
                     {
 						foundSkill = actor.ucard.Uskills [i];
 					}
+					break;
 				}
 			}
 			
