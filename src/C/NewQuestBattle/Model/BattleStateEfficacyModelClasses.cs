@@ -195,7 +195,7 @@ namespace C.NewQuestBattle.Model
         //パワーアップ倍率
         public double PowerUpFactor { get { return effectFactor; } }
         //アニメーションリプレイ倍率
-        public double AnimationLoopUpFactor { get { return Double.Parse(effectOption); } }
+        public double AnimationLoopUpFactor { get { return Double.Parse(effectOption, System.Globalization.CultureInfo.InvariantCulture); } }
 
         public override string iconSpriteName { get { return "QuestStatusIcon02"; } }
         public override Color unitColor { get { return new Color(1.00f, 0.47f, 0.24f, 1.00f); } }
