@@ -1321,12 +1321,6 @@ namespace C.NewQuestBattle.Model
                     {
                         break;
                     }
-                    else
-                    {
-                        haveHpSpell.Add(unit);
-                        isHaveHpSpell = true;
-                        break;
-                    }
                 }
 
                 // スペル未所持
@@ -1611,9 +1605,8 @@ namespace C.NewQuestBattle.Model
         // Enemyのカード情報を取得
         public EnemyCardStructure GetEnemyCard(UnitStatus unitStatus)
         {
-            // Looks up the card in the current enemy group by the unit's compact index, not its
-            // deckPosition.
-            return this.CurrentEnemy.EnemyCards[unitStatus.index];
+            // Looks up the card in the current enemy group by the unit's deckPosition (slot).
+            return this.CurrentEnemy.EnemyCards[unitStatus.deckPosition];
         }
 
         // 攻撃アイテムのゲット
