@@ -420,8 +420,8 @@ namespace C.NewQuestBattle.Model
             }
             else
             {
-                // The upper bound is exclusive here as well: min 1, max 3 yields 1 or 2, never 3.
-                int result = G.Instance.RND.Next(ucard.ActionCountMin, ucard.ActionCountMax);
+                // The upper bound is exclusive, so one is added: min 1, max 3 yields 1, 2 or 3.
+                int result = G.Instance.RND.Next(ucard.ActionCountMin, ucard.ActionCountMax + 1);
 
                 return result;
             }
