@@ -28,6 +28,11 @@ namespace C.NewQuestBattle.SceneStateAction
         /// logs from one action raise the counters only once.
         /// </summary>
         private Dictionary<int, Dictionary<int, bool>> actionedMap;
+        /// <summary>
+        /// Keyed by attacker. Holds the targets whose targettingCount was raised in beforeAction,
+        /// so endAction lowers only those.
+        /// </summary>
+        private Dictionary<UnitStatus, List<UnitStatus>> countedTargetsMap = new Dictionary<UnitStatus, List<UnitStatus>>();
 
         public EnemyAttackSceneStateAction(NewQuestBattleMain context) : base(context)
         {
@@ -273,6 +278,8 @@ namespace C.NewQuestBattle.SceneStateAction
             Logger.Log("before enemy action");
             UnitStatus activeUnitStatus = unitObject.Structure;
             activeUnitStatus.ResetAttackReadyTime();
+            List<UnitStatus> countedTargets = new List<UnitStatus>();
+            countedTargetsMap[activeUnitStatus] = countedTargets;
             // Attack targets that can block get their block button enabled and are registered with
             // this attacker. targettingCount is paired with the decrement in endAction.
             if (isAttackAction)
@@ -297,6 +304,7 @@ namespace C.NewQuestBattle.SceneStateAction
                     }
                     unitStatus.SetBlockTarget(unitObject.Structure);
                     unitStatus.targettingCount++;
+                    countedTargets.Add(unitStatus);
                 }
             }
             else
@@ -323,9 +331,14 @@ namespace C.NewQuestBattle.SceneStateAction
         {
             Logger.Log("end enemy action");
             unitObject.IsMoving = false;
-            for (int i = 0; i < targetUnitObjects.Count; i++)
+            List<UnitStatus> countedTargets;
+            if (countedTargetsMap.TryGetValue(unitObject.Structure, out countedTargets))
             {
-                targetUnitObjects[i].Structure.targettingCount--;
+                for (int i = 0; i < countedTargets.Count; i++)
+                {
+                    countedTargets[i].targettingCount--;
+                }
+                countedTargetsMap.Remove(unitObject.Structure);
             }
         }
 
