@@ -180,6 +180,9 @@ namespace C.NewQuestBattle.SceneStateAction
 		public void SetMainButtonEvents (UnitStatus unitStatus)
 		{
 			MainButtonObject button = this.Quest.GetMainButtonObject (unitStatus);
+			button.clickHandler -= StartNormalAttack;
+			button.flickRightHandler -= StartSkill1;
+			button.flickLeftHandler -= StartSkill2;
 			button.clickHandler += StartNormalAttack;
 			button.flickRightHandler += StartSkill1;
 			button.flickLeftHandler += StartSkill2;
@@ -1030,7 +1033,7 @@ namespace C.NewQuestBattle.SceneStateAction
 			Type type = battleState.GetType ();
 			// When palsy or confusion is removed, the unit can act again, so its buttons are
 			// restored and an offered next-turn button is replaced by the turn skip.
-			if (type == typeof(Palsy) || type == typeof(Confusion)) {
+			if ((type == typeof(Palsy) || type == typeof(Confusion)) && !unitStatus.IsStartAction) {
 				SetMainButtonEvents (unitStatus);
 
 				BoxCollider next = this.Quest.go_NextTurnButton.GetComponent<BoxCollider> ();

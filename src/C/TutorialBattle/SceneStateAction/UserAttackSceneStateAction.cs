@@ -125,6 +125,9 @@ namespace C.TutorialBattle.SceneStateAction
 		}
 		public void SetMainButtonEvents(UnitStatus unitStatus) {
 			MainButtonObject mc = Quest.GetMainButtonObject( unitStatus );
+			mc.clickHandler -= StartNormalAttack;
+			mc.flickRightHandler -= StartSkill1;
+			mc.flickLeftHandler -= StartSkill2;
 			mc.clickHandler += StartNormalAttack;
 			mc.flickRightHandler += StartSkill1;
 			mc.flickLeftHandler += StartSkill2;
@@ -885,9 +888,9 @@ namespace C.TutorialBattle.SceneStateAction
 		/// <summary>ユニットの状態が消された時</summary>
 		public void OnDeleteBattleState( UnitStatus unitStatus, BattleStateBase battleState )
 		{
-			// Only the removal of paralysis re-enables a unit's buttons. Other removed states
-			// leave them as they are.
-			if( ( battleState != null ) && ( battleState.GetType() == typeof( Palsy ) ) )
+			// Only the removal of paralysis re-enables a unit's buttons, and only for a unit that
+			// has not acted yet this turn. Other removed states leave them as they are.
+			if( ( battleState != null ) && ( battleState.GetType() == typeof( Palsy ) ) && !unitStatus.IsStartAction )
 			{
 				SetMainButtonEvents( unitStatus );
 			}
