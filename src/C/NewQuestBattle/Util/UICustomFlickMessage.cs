@@ -103,6 +103,8 @@ namespace C.NewQuestBattle.Util
             }
 
 
+            collider.size = new Vector3(baseColliderSize.x, baseColliderSize.y, baseColliderSize.z);
+
             if (enable)
             {
                 Logger.Log("OnFlickEnd");

@@ -90,8 +90,8 @@ namespace C.TutorialBattle.Util {
 			if (Input.touchCount >= 2) {
 				IsFlick					= false;
 			}
+			collider.size			= new Vector3(baseColliderSize.x, baseColliderSize.y, baseColliderSize.z);
 			if (enable) {
-				collider.size			= new Vector3(baseColliderSize.x, baseColliderSize.y, baseColliderSize.z);
 				if (target == null) {
 					return;
 				}
