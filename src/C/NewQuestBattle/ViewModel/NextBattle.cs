@@ -74,7 +74,8 @@ namespace C.NewQuestBattle.ViewModel {
 			this.battle = Quest.battle;
 			resourceManager = QuestBattleResourceManager.GetInstance();
 
-			BattleSpace = go_PanelRoot.transform.FindChild("NextBattleBox").GetComponent<NextBattleBox>();
+			Transform boxTransform = go_PanelRoot.transform.FindChild("NextBattleBox");
+			BattleSpace = boxTransform != null ? boxTransform.GetComponent<NextBattleBox>() : null;
 			if (BattleSpace != null) {
 				// Running at 85% of the box speed makes every wait and tween here longer: a box
 				// speed of 1 gives 0.85, so a 2.0 s wait lasts about 2.35 s.
@@ -181,9 +182,9 @@ namespace C.NewQuestBattle.ViewModel {
 			if (battle.IsLastEnemy) {
 				/* 最終戦ではBGMが変わる */
 				if (string.IsNullOrEmpty(battle.currentStage.SpecialBGMName)) {
-					StartCoroutine(SoundManager.Instance.FadeInBGM("BossBattle"));
+					Quest.StartCoroutine(SoundManager.Instance.FadeInBGM("BossBattle"));
 				} else {
-					StartCoroutine(SoundManager.Instance.FadeInBGM(battle.currentStage.SpecialBGMName));
+					Quest.StartCoroutine(SoundManager.Instance.FadeInBGM(battle.currentStage.SpecialBGMName));
 				}
 
 				/* Boss文字を表示する */

@@ -63,9 +63,9 @@ namespace C.TutorialBattle.ViewModel
             Quest = go_Controller.GetComponent<TutorialBattleController> ();
             battle = Quest.battle;
             resourceManager = QuestBattleResourceManager.GetInstance ();
-            // Throws if the "NextBattleBox" child or its component is missing; Appear only checks
-            // for null when Init was never called.
-            BattleSpace = go_PanelRoot.transform.FindChild("NextBattleBox").GetComponent<NextBattleBox>();
+            // A missing "NextBattleBox" child or component leaves BattleSpace null, which Appear skips.
+            Transform boxTransform = go_PanelRoot.transform.FindChild("NextBattleBox");
+            BattleSpace = boxTransform != null ? boxTransform.GetComponent<NextBattleBox>() : null;
         }
 
         /// <summary>
