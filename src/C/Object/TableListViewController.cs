@@ -56,7 +56,7 @@ namespace C.Object
             {
                 viewBottomPos = 0;
             }
-            float viewTopPos = viewBottomPos + clipRange.z;
+            float viewTopPos = viewBottomPos + clipRange.w;
 
             // Extends the window by one row so the row just below the visible area is already
             // counted as viewable.

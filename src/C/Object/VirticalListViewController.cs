@@ -49,7 +49,7 @@ namespace C.Object
             {
                 viewBottomPos = 0;
             }
-            float viewTopPos = viewBottomPos + clipRange.z;
+            float viewTopPos = viewBottomPos + clipRange.w;
 
             // Widened by one item on both sides, so items just outside the clip area are counted
             // as viewable. The bounds are strict, unlike the table version.
