@@ -262,9 +262,11 @@ namespace C.Present
 			List<PresentStructure> presents = new List<PresentStructure>();
 			if (!isReceived) {
 				presents = getAndUpdatePresent.St.Presents;
-				// Returning here leaves onRendering true, so OnLoadAb stays true and later taps
-				// are ignored.
+				// Returning here clears onRendering and re-enables the panel collider, so later
+				// taps still work.
 				if (presents == null) {
+					go_BoxColider.GetComponent<BoxCollider> ().enabled = true;
+					onRendering = false;
 					yield break;
 				}
 				ChangeViewReceivedBtn.SetActive(true);
@@ -279,6 +281,8 @@ namespace C.Present
 			else {
 				presents = getAndUpdatePresent.St.ReceivedPresents;
 				if (presents == null) {
+					go_BoxColider.GetComponent<BoxCollider> ().enabled = true;
+					onRendering = false;
 					yield break;
 				}
 			}
