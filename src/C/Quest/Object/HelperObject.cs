@@ -29,6 +29,8 @@ namespace C.Quest.Object
         public GameObject SkillSlots;
         
         protected CachedUserStructure Structure;
+        private bool simpleLayoutShifted;
+        private int cardImageLoadSeq;
 				
 		/// <summary>
 		/// 初期化
@@ -167,8 +169,12 @@ namespace C.Quest.Object
             UcardLeaderSkillName.GetComponent<UILabel>().text = lName;
 
             // Moving the skill name, skill slots and frame right by 38 fills the space left by the
-            // hidden level and gacha points. This is not idempotent: calling this method twice on
-            // one row shifts them 76 units.
+            // hidden level and gacha points. The shift is applied only once per row.
+            if (simpleLayoutShifted)
+            {
+                return;
+            }
+            simpleLayoutShifted = true;
             Vector3 skillPos = UcardLeaderSkillName.transform.localPosition;
             skillPos.x += 38;
             UcardLeaderSkillName.transform.localPosition = skillPos;
@@ -183,6 +189,7 @@ namespace C.Quest.Object
         }
 
         private void loadCardImage() {
+        	int seq = ++cardImageLoadSeq;
         	AssetBundleInfoStructure abInfo = null;
 			abInfo = Structure.LeaderUcard.Card.Image128x128AbInfo;
 			// With no asset bundle info the old texture stays and the Loading indicator is never
@@ -193,7 +200,7 @@ namespace C.Quest.Object
 			AssetBundleRequestManager<Texture2D> req = new AssetBundleRequestManager<Texture2D>(abInfo);
 			req.SetCallback((texture) => {
 				// A failed load returns early, so the Loading indicator stays visible.
-				if (texture == null) {
+				if (texture == null || seq != cardImageLoadSeq) {
 					return;
 				}
 

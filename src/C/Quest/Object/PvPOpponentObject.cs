@@ -36,6 +36,7 @@ namespace C.Quest.Object
         public GameObject FriendBackground;
         public GameObject SkillSlots;
         protected Models.PvPCacheDataOpponentStructure Structure;
+        private bool simpleLayoutShifted;
 
         /******************************************************
          * メソッド
@@ -183,8 +184,14 @@ namespace C.Quest.Object
             }
             UcardLeaderSkillName.GetComponent<UILabel>().text = leaderSKillTitle;
 
+            // Adds 38 only on the first call, so a second call on the same object does not move
+            // these parts again.
+            if (simpleLayoutShifted)
+            {
+                return;
+            }
+            simpleLayoutShifted = true;
             Vector3 tmpPos = this.UcardLeaderSkillName.transform.localPosition;
-            // Adds 38 on every call, so a second call on the same object moves these parts again.
             tmpPos.x += 38;
             this.UcardLeaderSkillName.transform.localPosition = tmpPos;
 
