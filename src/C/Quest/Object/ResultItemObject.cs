@@ -66,9 +66,13 @@ namespace C.Quest.Object
 						GameObject sprite = this.transform.FindChild ("Thumb").gameObject;
 						sprite.SetActive (true);
 						AssetBundleInfoStructure infoSt = Structure.ImageAssetBundleInfo;
-						// A missing image returns early, so loadOK stays false and a later Open
-						// never shows the item.
+						// A missing image skips the load but still marks rendering as finished,
+						// so Open can show the item.
 						if (infoSt == null) {
+								if (openFlag) {
+										view ();
+								}
+								loadOK = true;
 								return;
 						}
 						AssetBundleRequestManager<Texture2D> abm = new AssetBundleRequestManager<Texture2D> (infoSt);
