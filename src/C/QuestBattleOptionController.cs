@@ -25,11 +25,11 @@ public class QuestBattleOptionController : drataLorBehaviour
 		this.SetButtonEvent(this.BackEffectOn, "OnClick", base.gameObject, "SetBackEffectOn", true);
 		this.SetButtonEvent(this.BackEffectOff, "OnClick", base.gameObject, "SetBackEffectOff", true);
 		
-		// A key that has never been saved reads as 0, so the sliders start at zero volume until
+		// A key that has never been saved reads as EnviromentOption's default volume until
 		// the player saves settings once.
-		this.BGMSlider.GetComponent<UISlider>().sliderValue = PlayerPrefs.GetFloat("BGM");
-		this.SESlider.GetComponent<UISlider>().sliderValue = PlayerPrefs.GetFloat("SE");
-		this.VoiceSlider.GetComponent<UISlider>().sliderValue = PlayerPrefs.GetFloat("Voice");
+		this.BGMSlider.GetComponent<UISlider>().sliderValue = EnviromentOption.GetInstance().BGMVolume;
+		this.SESlider.GetComponent<UISlider>().sliderValue = EnviromentOption.GetInstance().SEVolume;
+		this.VoiceSlider.GetComponent<UISlider>().sliderValue = EnviromentOption.GetInstance().VoiceVolume;
 		
 	}
 	
