@@ -811,7 +811,7 @@ namespace C
                 {
                     PopupArea.Instance.Show(FormatText.NOT_ENOUGH_QUEST_PT, resetTouchCancel);
                 }
-                else if (quest.QuestPt <= user.St.CurrentQuestPt+1)
+                else if (quest.QuestPt <= user.St.CurrentQuestPt)
                 {
                     StartCoroutine(onCheckpointQuest(go));
                 }
@@ -881,7 +881,8 @@ namespace C
                 }
             }));
 
-            // The loop waits until the request reports success; a failed result keeps it waiting.
+            // A failed result re-enables touch and ends here; the loop waits until the request reports success.
+            if (!requestSuccess) { resetTouchCancel(); yield break; }
             while (!requestSuccess) { yield return null; }
 
             RewardObject reward = getQuestSpotReward.St.RewardData.ToRewardObject();

@@ -780,8 +780,12 @@ namespace C
                                                                     }
                                                                 ));
 
-            // The request callback sets the flag only on success, so a failed request leaves this
-            // loop waiting on every frame with no way out.
+            // The request callback sets the flag only on success, so a failed request ends the
+            // coroutine here instead of leaving the loop below waiting on every frame.
+            if (!requestSuccess)
+            {
+                yield break;
+            }
             while (!requestSuccess)
             {
                 yield return null;
