@@ -712,7 +712,7 @@ namespace C
 			}
 			
 			//クエストptとかも計算する必要あり
-			if (quest.QuestPt <= user.St.CurrentQuestPt+1)
+			if (quest.QuestPt <= user.St.CurrentQuestPt)
 			{
 				//遷移
 				toNext(quest);
