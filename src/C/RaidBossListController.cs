@@ -257,6 +257,8 @@ namespace C
 			// The NEW mark appears only when the player is a member who has not attacked yet.
 			if (Member != null && Member.BattleCount == 0) { //父か旧データのパターンはここに来ないかもですが一応判定
 				go_NewParts.SetActive(true);
+			} else {
+				go_NewParts.SetActive(false);
 			}
 
 			var Boss = this.Structure.Boss;
