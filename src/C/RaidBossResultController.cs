@@ -98,7 +98,8 @@ namespace C
 		void OnDestroy()
 		{
 			// The deck key is written back on exit. When the raid flag was not set it is an empty
-			// string, and that empty key is written too.
+			// string, and nothing is written.
+			if(string.IsNullOrEmpty(currentDeckKey)) return;
 			user.St.CurrentDeckKey = currentDeckKey;
 			PlayerPrefs.SetString("UcardDeckCurrentKey", user.St.CurrentDeckKey);
 		}
