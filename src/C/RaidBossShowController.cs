@@ -1032,8 +1032,8 @@ namespace C
 					(result) =>
 					{
 
-						// On failure nothing further happens, so okCallback does not run and the
-						// attack does not start.
+						// On failure okCallback does not run and the attack does not start; the
+						// attack buttons are enabled again.
 						if (result)
 						{
 							// 回復SE再生
@@ -1043,6 +1043,10 @@ namespace C
 								FormatText.SHOP_CURE_RAID_ATTACK_PT,
 								okCallback
 							);
+						}
+						else
+						{
+							EnabledQuestBtns(true);
 						}
 					}
 				)
