@@ -122,7 +122,7 @@ namespace C
 
 			// If go was never registered, no buttons are shown, but the sound still plays and the
 			// menu still opens.
-			max = setMenuButton (go);
+			max = Math.Min (setMenuButton (go), MenuBtns.Count);
 			SoundManager.Instance.PlaySE("SE011");
 
 			gameObject.transform.position = posObj.transform.position;
