@@ -97,7 +97,7 @@ namespace C.Root.Object
         public void Redirect()
         {
             // Prepare runs first so the target scene finds its stored selection when it loads.
-            if (this.structure.Prepare != null)
+            if ((this.structure != null) && (this.structure.Prepare != null))
             {
                 this.detectPrepareFunc(this.structure.Prepare);
             }
