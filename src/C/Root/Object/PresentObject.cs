@@ -81,7 +81,7 @@ namespace C.Root.Object
 		/// </summary>
 		public void UpdateView(bool isReceived)
 		{
-			// Cleared first so the list waits on this row; only the image-load callback, or the
+			// Cleared first so the list waits on this row; only the image load, or the
 			// claimed-gift branch, sets it back to true.
 			EndLoadImage = false;
 			if (!isReceived) {
@@ -141,9 +141,10 @@ namespace C.Root.Object
 		private IEnumerator loadImage()
 		{
 			var abInfo = Structure.RewardObject.GetImageAssetBundleInfo();
-			// With no asset bundle info, EndLoadImage stays false and the list loop waiting on
-			// this row never moves on.
+			// With no asset bundle info there is nothing to load, so the row reports done at once
+			// and the list loop waiting on it moves on.
 			if (abInfo == null) {
+				EndLoadImage = true;
 				yield break;
 			}
 
