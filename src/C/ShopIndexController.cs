@@ -272,12 +272,11 @@ namespace C
             var sceneName = SceneChangeManager.Instance.GetBeforeSceneName();
             if (sceneName.Equals("ShopBuy"))
             {
-                // Pop is used only to test whether the flag was stored, and Get then reads its
-                // value.
+                // Pop both tests whether the flag was stored and yields its value.
                 var hasStack = Singleton<Utility.G>.Instance.Storage.Pop("PlayerComeToShopFromMyPage");
                 if (hasStack != null)
                 {
-                    var comeFromMypage = (bool)Singleton<Utility.G>.Instance.Storage.Get("PlayerComeToShopFromMyPage");
+                    var comeFromMypage = (bool)hasStack;
                     sceneName = comeFromMypage ? "Mypage" : "InfoIndex";
                 }
             }
@@ -428,8 +427,8 @@ namespace C
                 this.showPop("現在BP回復は\nご利用できません。", true);
                 return;
             }
-            // Still requires one stone even when the popup offers the cure item instead.
-            if (!user.St.IsConsumeMagicStone(1))
+            // Requires one stone only when the user holds none of the cure item.
+            if (user.St.GetUitem(user.St.RaidBoss.BpCureItem).Num <= 0 && !user.St.IsConsumeMagicStone(1))
             {
                 this.showPop("魔石が足りません。", true);
                 return;
