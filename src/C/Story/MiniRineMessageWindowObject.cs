@@ -146,6 +146,10 @@ namespace C.Story
         public void Jump(float height, float speed)
         {
             GameObject target = this.MiniRine;
+            if (!this.jumpCallBackData.ContainsKey("StartY"))
+            {
+                this.jumpCallBackData["StartY"] = target.transform.localPosition.y;
+            }
             this.jumpCallBackData["Height"] = height;
             this.jumpCallBackData["Speed"] = speed;
             iTween.MoveTo(target, iTween.Hash(new object[] { "y", height, "easeType", iTween.EaseType.linear, "islocal", true, "time", speed, "oncompletetarget", base.gameObject, "oncomplete", "JumpMoveCallBack" }));
@@ -153,9 +157,14 @@ namespace C.Story
 
         public void JumpMoveCallBack()
         {
-            // With "islocal" set, "y" is an absolute local coordinate, so this lands at -height,
-            // not back at the start. For example, a height of 10 ends at y = -10.
-            iTween.MoveTo(this.MiniRine, iTween.Hash(new object[] { "y", -(float) this.jumpCallBackData["Height"], "easeType", iTween.EaseType.linear, "islocal", true, "time", (float) this.jumpCallBackData["Speed"] }));
+            // With "islocal" set, "y" is an absolute local coordinate, so this lands back at the
+            // y recorded when the hop started.
+            iTween.MoveTo(this.MiniRine, iTween.Hash(new object[] { "y", (float) this.jumpCallBackData["StartY"], "easeType", iTween.EaseType.linear, "islocal", true, "time", (float) this.jumpCallBackData["Speed"], "oncompletetarget", base.gameObject, "oncomplete", "JumpEndCallBack" }));
+        }
+
+        private void JumpEndCallBack()
+        {
+            this.jumpCallBackData.Remove("StartY");
         }
 
         public Coroutine MoveOutLeft(float plusTime, bool isJump)
@@ -224,12 +233,14 @@ namespace C.Story
 
         public IEnumerator MoveToCenter(bool jump)
         {
+            iTween.Stop(base.gameObject, "move");
             this.SetFirstPosition();
             // This waits until the position set above takes effect, since an iTween still running
-            // may keep moving the object. It compares exact vectors, so if another tween keeps the
-            // position off it, this loops for ever.
+            // may keep moving the object. Running move tweens are stopped and the position is set
+            // again each frame until it holds.
             while (base.transform.localPosition != new Vector3(237f, 0f, -100f))
             {
+                this.SetFirstPosition();
                 yield return null;
             }
             yield return base.StartCoroutine(this.MoveToPoint(jump, new Vector2(0f, 0f), this.moveTime, 10f, 0.3f, 2));
@@ -300,6 +311,8 @@ namespace C.Story
         public void SetStoryIcon()
         {
             this.StoryIcon.SetActive(true);
+            this.StoryIcon.GetComponent<MeshRenderer>().enabled = true;
+            this.StoryIcon.GetComponent<SsSprite>().enabled = true;
         }
 
         /// <summary>

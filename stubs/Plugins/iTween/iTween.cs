@@ -117,6 +117,15 @@ public class iTween : MonoBehaviour
 		foreach (iTween item in target.GetComponents<iTween>()) item.Dispose();
 	}
 
+	/// <summary>Stops the object's tweens of the given type, such as "move".</summary>
+	public static void Stop(GameObject target, string type)
+	{
+		foreach (iTween item in target.GetComponents<iTween>())
+		{
+			if (item.type == type) item.Dispose();
+		}
+	}
+
 	public static void StopByName(GameObject target, string name)
 	{
 		foreach (iTween item in target.GetComponents<iTween>())
