@@ -1219,13 +1219,13 @@ namespace C
 			SoundManager.Instance.PlaySE("SE010");
 			// The scene change waits 0.3 s after the sound effect. The button is disabled first,
 			// so a second tap cannot start another scene change.
+			if( SkipBtn.GetComponent<UIButtonMessage>() != null ){
+				SkipBtn.GetComponent<UIButtonMessage>().enabled = false;
+			}
 			StartCoroutine( SetTimeout( () => {
 				Transform NoSkip = SkipBtn.transform.parent.transform.FindChild( "NoSkip" );
 				if( NoSkip != null ){
 					NoSkip.gameObject.SetActive( true );
-				}
-				if( SkipBtn.GetComponent<UIButtonMessage>() != null ){
-					SkipBtn.GetComponent<UIButtonMessage>().enabled = false;
 				}
 				GoNextScene();
 			} ,0.3f) );
@@ -1344,7 +1344,8 @@ namespace C
 			_emoticon.transform.localPosition = position;
 			_emoticon.transform.rotation = Quaternion.Euler( 0f, 0f, rotate );
 			if( animationType == "fadein" ){
-				iTween.FadeTo(
+				_emoticon.SetActive( true );
+				iTween.FadeFrom(
 					_emoticon,
 					iTween.Hash(
 						"alpha", 0,

@@ -95,8 +95,19 @@ public class iTween : MonoBehaviour
 		ColorTo(target, args);
 	}
 
+	/// <summary>Gives the object's renderer materials the given alpha at once and fades them back to their own.</summary>
+	public static void FadeFrom(GameObject target, Hashtable args)
+	{
+		args = CleanArgs(args);
+		if (args.Contains("amount")) args["a"] = args["amount"];
+		else if (args.Contains("alpha")) args["a"] = args["alpha"];
+		ColorTween(target, args, "from");
+	}
+
 	/// <summary>Tweens the colour of the object's renderer materials; children get their own tween, without callbacks.</summary>
-	public static void ColorTo(GameObject target, Hashtable args)
+	public static void ColorTo(GameObject target, Hashtable args) { ColorTween(target, args, "to"); }
+
+	static void ColorTween(GameObject target, Hashtable args, string method)
 	{
 		args = CleanArgs(args);
 		if (!args.Contains("includechildren") || (bool)args["includechildren"])
@@ -105,11 +116,11 @@ public class iTween : MonoBehaviour
 			{
 				Hashtable copy = (Hashtable)args.Clone();
 				copy["ischild"] = true;
-				ColorTo(child.gameObject, copy);
+				ColorTween(child.gameObject, copy, method);
 			}
 		}
 		if (!args.Contains("easetype")) args["easetype"] = EaseType.linear;
-		Launch(target, args, "color", "to");
+		Launch(target, args, "color", method);
 	}
 
 	public static void Stop(GameObject target)
@@ -309,6 +320,7 @@ public class iTween : MonoBehaviour
 				toValue = (float)args["to"];
 				break;
 			case "color.to":
+			case "color.from":
 				Renderer r = GetComponent<Renderer>();
 				renderers = r == null ? new Renderer[0] : new[] { r };
 				fromColors = new Color[renderers.Length];
@@ -322,6 +334,12 @@ public class iTween : MonoBehaviour
 					if (args.Contains("b")) c.b = (float)args["b"];
 					if (args.Contains("a")) c.a = (float)args["a"];
 					toColors[i] = c;
+				}
+				if (method == "from")
+				{
+					Color[] own = fromColors;
+					fromColors = toColors;
+					toColors = own;
 				}
 				break;
 		}
@@ -411,6 +429,7 @@ public class iTween : MonoBehaviour
 				args["onupdateparams"] = percentage == 1f ? toValue : Ease(fromValue, toValue, percentage);
 				break;
 			case "color.to":
+			case "color.from":
 				for (int i = 0; i < renderers.Length; i++)
 				{
 					Color from = fromColors[i], to = toColors[i];
