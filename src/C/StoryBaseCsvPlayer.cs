@@ -1379,21 +1379,21 @@ namespace C
 
         /// <summary>
         /// The scene change is delayed 0.3 seconds, which lets the sound effect play. The button's
-        /// message is disabled inside that delay, so later taps cannot call GoNextScene again.
+        /// message is disabled before that delay, so later taps cannot call GoNextScene again.
         /// </summary>
         public virtual void Skip(GameObject go)
         {
             SoundManager.Instance.PlaySE("SE010");
+            if (SkipBtn.GetComponent<UIButtonMessage>() != null)
+            {
+                SkipBtn.GetComponent<UIButtonMessage>().enabled = false;
+            }
             StartCoroutine(SetTimeout(() =>
             {
                 Transform NoSkip = SkipBtn.transform.parent.transform.FindChild("NoSkip");
                 if (NoSkip != null)
                 {
                     NoSkip.gameObject.SetActive(true);
-                }
-                if (SkipBtn.GetComponent<UIButtonMessage>() != null)
-                {
-                    SkipBtn.GetComponent<UIButtonMessage>().enabled = false;
                 }
                 this.GoNextScene();
             }, 0.3f));
@@ -1539,7 +1539,8 @@ namespace C
 
             if (animationType == "fadein")
             {
-                iTween.FadeTo(_emoticon, iTween.Hash("alpha", 0, "time", time));
+                _emoticon.SetActive(true);
+                iTween.FadeFrom(_emoticon, iTween.Hash("alpha", 0, "time", time));
                 yield return new WaitForSeconds(time);
             }
             else
