@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Models;
 
@@ -199,7 +200,7 @@ namespace C
             if (actStr.Length > 1)
             {
               y = float.Parse(actStr[0]);
-              time = float.Parse(actStr[1]);
+              time = float.Parse(actStr[1], CultureInfo.InvariantCulture);
               HideMessageWindow(iTween.Hash("y", y, "time", time, "islocal", true, "oncomplete", "EndMoveWindow", "oncompletetarget", this.gameObject));
             }
             else
@@ -233,7 +234,7 @@ namespace C
           {
             string[] actStr = scripts[index].Act.Split(',');
             height = float.Parse(actStr[0]);
-            speed = float.Parse(actStr[1]);
+            speed = float.Parse(actStr[1], CultureInfo.InvariantCulture);
           }
           Jump(scripts[index].Position, height, speed);
           break;
@@ -251,7 +252,7 @@ namespace C
             string[] actStr = scripts[index].Act.Split(',');
             posX = float.Parse(actStr[0]);
             posY = float.Parse(actStr[1]);
-            time = float.Parse(actStr[2]);
+            time = float.Parse(actStr[2], CultureInfo.InvariantCulture);
           }
           Shake(posX, posY, time);
           break;
@@ -297,7 +298,7 @@ namespace C
               {
                 string[] actStr = scripts[index].Act.Split(',');
                 size = int.Parse(actStr[0]);
-                time = float.Parse(actStr[1]);
+                time = float.Parse(actStr[1], CultureInfo.InvariantCulture);
               }
               else
               {
@@ -327,7 +328,7 @@ namespace C
               {
                 string[] actStr = scripts[index].Act.Split(',');
                 size = int.Parse(actStr[0]);
-                time = float.Parse(actStr[1]);
+                time = float.Parse(actStr[1], CultureInfo.InvariantCulture);
               }
               else
               {
@@ -352,7 +353,7 @@ namespace C
             time = 0.6f;
             if (actStr.Length > 1)
             {
-              time = float.Parse(actStr[1]);
+              time = float.Parse(actStr[1], CultureInfo.InvariantCulture);
             }
             yield return Animate(scripts[index].Position, actStr[0], time);
             break;
@@ -360,7 +361,7 @@ namespace C
 
         case "Wait":
           // Act is the wait in seconds.
-          time = float.Parse(scripts[index].Act);
+          time = float.Parse(scripts[index].Act, CultureInfo.InvariantCulture);
           yield return new WaitForSeconds(time);
           break;
 
@@ -444,21 +445,21 @@ namespace C
           break;
 
         case "FadeIn":
-          time = float.Parse(scripts[index].Act);
+          time = float.Parse(scripts[index].Act, CultureInfo.InvariantCulture);
           // Not awaited; the next row starts while the fade runs.
           StartCoroutine(FadeIn(time));
           break;
 
         case "FareOut":
-          time = float.Parse(scripts[index].Act);
+          time = float.Parse(scripts[index].Act, CultureInfo.InvariantCulture);
           StartCoroutine(FadeOut(time));
           break;
 
         case "Flash":
           // Act is "start,end", both required.
           string[] timeStr = scripts[index].Act.Split(',');
-          float startTime = float.Parse(timeStr[0]);
-          float endTime = float.Parse(timeStr[1]);
+          float startTime = float.Parse(timeStr[0], CultureInfo.InvariantCulture);
+          float endTime = float.Parse(timeStr[1], CultureInfo.InvariantCulture);
           yield return Flash(startTime, endTime);
           break;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Models;
 using UnityEngine;
 
@@ -182,7 +183,7 @@ namespace C
 					if (timeStr.Length > 1)
 					{
 						float y = float.Parse(timeStr[0]);
-						time = float.Parse(timeStr[1]);
+						time = float.Parse(timeStr[1], CultureInfo.InvariantCulture);
 						this.HideMessageWindow(iTween.Hash(new object[]
 						{
 							"y",
@@ -230,7 +231,7 @@ namespace C
 					// A non-empty Act must hold "height,speed"; the defaults of 10 and 0.1 apply
 					// only when Act is empty.
 					height = float.Parse(option[0]);
-					speed = float.Parse(option[1]);
+					speed = float.Parse(option[1], CultureInfo.InvariantCulture);
 				}
 				this.Jump(this.scripts[this.index].Position, height, speed);
 				break;
@@ -252,8 +253,8 @@ namespace C
 					// A non-empty Act must hold all three values, "amount,speed,time"; otherwise
 					// the defaults of 5, 5 and 0.6 apply.
 					amount = float.Parse(option2[0]);
-					speed2 = float.Parse(option2[1]);
-					time = float.Parse(option2[2]);
+					speed2 = float.Parse(option2[1], CultureInfo.InvariantCulture);
+					time = float.Parse(option2[2], CultureInfo.InvariantCulture);
 				}
 				this.Shake(amount, speed2, time);
 				break;
@@ -292,7 +293,7 @@ namespace C
 							','
 						});
 						size = int.Parse(actStr[0]);
-						time = float.Parse(actStr[1]);
+						time = float.Parse(actStr[1], CultureInfo.InvariantCulture);
 					}
 					else
 					{
@@ -324,7 +325,7 @@ namespace C
 							','
 						});
 						size = int.Parse(actStr2[0]);
-						time = float.Parse(actStr2[1]);
+						time = float.Parse(actStr2[1], CultureInfo.InvariantCulture);
 					}
 					else
 					{
@@ -352,13 +353,13 @@ namespace C
 				time = 0.6f;
 				if (actStr3.Length > 1)
 				{
-					time = float.Parse(actStr3[1]);
+					time = float.Parse(actStr3[1], CultureInfo.InvariantCulture);
 				}
 				yield return this.Animate(this.scripts[this.index].Position, actStr3[0], time);
 				break;
 			}
 			case "Wait":
-				time = float.Parse(this.scripts[this.index].Act);
+				time = float.Parse(this.scripts[this.index].Act, CultureInfo.InvariantCulture);
 				yield return new WaitForSeconds(time);
 				break;
 			case "ShowMessageWindow":
@@ -383,8 +384,8 @@ namespace C
 				// Consumes the rows that follow while ChoiceFlag is non-empty. Rows tagged "TRUE"
 				// run only when ChoiceFlg is set and rows tagged "FALSE" only when it is not.
 				// Images are still built for every row, so the cache stays complete. A choice on
-				// the last rows reads past the end of the list.
-				while (!string.IsNullOrEmpty(this.scripts[this.index + 1].ChoiceFlag))
+				// the last rows stops at the end of the list.
+				while (this.index + 1 < this.scripts.Count && !string.IsNullOrEmpty(this.scripts[this.index + 1].ChoiceFlag))
 				{
 					this.index++;
 					if (this.scripts[this.index].Command == "Show" || this.scripts[this.index].Command == "Scene")
@@ -433,11 +434,11 @@ namespace C
 				break;
 			}
 			case "FadeIn":
-				time = float.Parse(this.scripts[this.index].Act);
+				time = float.Parse(this.scripts[this.index].Act, CultureInfo.InvariantCulture);
 				base.StartCoroutine(this.FadeIn(time));
 				break;
 			case "FareOut":
-				time = float.Parse(this.scripts[this.index].Act);
+				time = float.Parse(this.scripts[this.index].Act, CultureInfo.InvariantCulture);
 				base.StartCoroutine(this.FadeOut(time));
 				break;
 			case "Flash":
@@ -446,8 +447,8 @@ namespace C
 				{
 					','
 				});
-				float startTime = float.Parse(timeStr2[0]);
-				float endTime = float.Parse(timeStr2[1]);
+				float startTime = float.Parse(timeStr2[0], CultureInfo.InvariantCulture);
+				float endTime = float.Parse(timeStr2[1], CultureInfo.InvariantCulture);
 				yield return this.Flash(startTime, endTime);
 				break;
 			}
