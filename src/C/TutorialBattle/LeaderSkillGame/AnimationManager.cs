@@ -299,9 +299,9 @@ namespace C.TutorialBattle.LeaderSkillGame
                 else
                 {
                     targetX = radiusX / 2 - leaderSkillGameModels.CosWave(targetSpeed) * radiusX;
-                    targetY = leaderSkillGameModels.SinWave(enemySpeed) * radiusY;
+                    targetY = leaderSkillGameModels.SinWave(targetSpeed) * radiusY;
                     enemyX = -(radiusX / 2) + leaderSkillGameModels.CosWave(-targetSpeed) * radiusX;
-                    enemyY = leaderSkillGameModels.SinWave(-targetSpeed) * radiusY;
+                    enemyY = leaderSkillGameModels.SinWave(-enemySpeed) * radiusY;
                 }
 
                 // The target is drawn at z = -10 so it appears in front of the enemy at z = 0.
