@@ -21,6 +21,7 @@ namespace C.TutorialBattle.SceneStateAction
         /// against a target only once per action.
         /// </summary>
         private Dictionary<int, Dictionary<int, bool>> actionedMap;
+        private Dictionary<UnitObject, List<UnitStatus>> countedTargets = new Dictionary<UnitObject, List<UnitStatus>>();
 
         public EnemyAttackSceneStateAction(TutorialBattleController context): base(context){}
 
@@ -146,6 +147,8 @@ namespace C.TutorialBattle.SceneStateAction
 
         public override void beforeAction(UnitObject unitObject, List<UnitObject> targetUnitObjects, UserCardSkillStructure uskill, LeaderCardSkillStructure leaderSkill, bool isAttackAction)
         {
+            List<UnitStatus> counted = new List<UnitStatus>();
+            countedTargets[unitObject] = counted;
             if (isAttackAction)
             {
                 for (int i = 0; i < targetUnitObjects.Count; i++)
@@ -165,6 +168,7 @@ namespace C.TutorialBattle.SceneStateAction
                     }
                     unitStatus.SetBlockTarget(unitObject.Structure);
                     unitStatus.targettingCount++;
+                    counted.Add(unitStatus);
                 }
             }
         }
@@ -172,9 +176,14 @@ namespace C.TutorialBattle.SceneStateAction
         public override void endAction(UnitObject unitObject, List<UnitObject> targetUnitObjects, UserCardSkillStructure uskill, LeaderCardSkillStructure leaderSkill)
         {
             unitObject.IsMoving = false;
-            for (int i = 0; i < targetUnitObjects.Count; i++)
+            List<UnitStatus> counted;
+            if (countedTargets.TryGetValue(unitObject, out counted))
             {
-                targetUnitObjects[i].Structure.targettingCount--;
+                for (int i = 0; i < counted.Count; i++)
+                {
+                    counted[i].targettingCount--;
+                }
+                countedTargets.Remove(unitObject);
             }
         }
 
