@@ -111,6 +111,7 @@ namespace C.TutorialBattle.SceneStateAction
 			for( int i = 0; i < Quest.battle.OwnUnitStatuses.Count; i++ )
 			{
 				UnitStatus unitStatus = Quest.battle.OwnUnitStatuses[i];
+				unitStatus.delBattleStateHandler -= OnDeleteBattleState;
 				unitStatus.delBattleStateHandler += OnDeleteBattleState;
 				// Units that cannot act, for example while paralysed, keep their buttons disabled.
 				// OnDeleteBattleState re-enables them once Palsy is removed mid-turn.
