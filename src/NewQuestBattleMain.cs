@@ -552,6 +552,8 @@ public class NewQuestBattleMain : drataLorSceneBehaviour
 		t.localScale = new Vector3 (320, 320, 1.0f);
 		t.localPosition = new Vector3 (0.0f, 80.0f, 1000);
 
+		if (this.battle.UseAttackPt <= 2 && battle.currentStage.BackgroundEffectPrefabKey == null)
+			return;
 		GameObject go_FieldEffect = null;
 		// A battle that spends more than 2 attack points uses the raid assault effect instead of
 		// the stage's own background effect.

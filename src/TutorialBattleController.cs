@@ -304,6 +304,7 @@ public class TutorialBattleController : C.drataLorSceneBehaviour
 		tBg.localScale = new Vector3 (320, 320, 1);
 		tBg.localPosition = new Vector3 (0, 80, 1000);
 		
+		if (battle.currentStage.BackgroundEffectPrefabKey == null) return;
 		GameObject BackgroundEffect = (GameObject)Instantiate (resourceManager.GetPrefab (battle.currentStage.BackgroundEffectPrefabKey));
 		BackgroundEffect.transform.parent = go_BattleArea.transform;
 		BackgroundEffect.transform.localScale = new Vector3 (2.4f, 2.4f, 2.4f);

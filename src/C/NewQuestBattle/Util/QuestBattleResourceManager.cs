@@ -215,13 +215,13 @@ namespace C.NewQuestBattle.Util
                                                     "QuestAttackEffect/AttackEffect_Water03"
                                                 };
 
-            // Only one field effect is preloaded: the raid one when more than 2 attack points are
-            // used, otherwise the stage's own background effect.
+            // At most one field effect is preloaded: the raid one when more than 2 attack points
+            // are used, otherwise the stage's own background effect if it has one.
             if (battle.UseAttackPt > 2)
             {
                 preloadPrefabNames.Add("FieldEffect/RaidAssaultEffect");
             }
-            else
+            else if (battle.currentStage.BackgroundEffectPrefabKey != null)
             {
                 preloadPrefabNames.Add(battle.currentStage.BackgroundEffectPrefabKey);
             }

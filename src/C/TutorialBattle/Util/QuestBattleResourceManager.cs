@@ -194,9 +194,10 @@ namespace C.TutorialBattle.Util {
 				"QuestAttackEffect/AttackEffect_Water02",
 				"QuestAttackEffect/AttackEffect_Water03"
 			};
-			// Added without a null check; a stage with no background effect key will make
-			// Resources.Load fail on this entry.
-			preloadPrefabNames.Add(battle.currentStage.BackgroundEffectPrefabKey);
+			// A stage with no background effect key adds no entry here.
+			if (battle.currentStage.BackgroundEffectPrefabKey != null) {
+				preloadPrefabNames.Add(battle.currentStage.BackgroundEffectPrefabKey);
+			}
 
 			List<AssetBundleInfoStructure> abRequestList = new List<AssetBundleInfoStructure> ();
 
