@@ -113,13 +113,9 @@ namespace C.NewQuestBattle.ViewModel
                 "islocal", true,
                 "time", 1.5f
                 ));
-            // The button is hidden only once it has reached exactly x = 80. A new tween that stops
-            // the move earlier leaves this loop waiting.
-            while (go_magi.transform.localPosition.x != 80)
-            {
-                yield return null;
-            }
-            go_magi.SetActive(false);
+            // Waits out the tween, then hides the button unless enableButton re-enabled its collider.
+            yield return new WaitForSeconds(1.5f);
+            if (!go_magi.GetComponent<BoxCollider>().enabled) go_magi.SetActive(false);
             yield return null;
         }
 

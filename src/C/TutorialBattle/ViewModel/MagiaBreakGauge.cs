@@ -114,11 +114,11 @@ namespace C.TutorialBattle.ViewModel
 				"islocal", true,
 				"time", 1.5f
 			));
-			// Waits until the tween ends exactly at 80 before hiding the button.
-			while(go_magi.transform.localPosition.x != 80){
-				yield return null;
+			// Waits out the tween, then hides the button unless enableButton re-enabled its collider.
+			yield return new WaitForSeconds(1.5f);
+			if(!go_magi.GetComponent<BoxCollider>().enabled){
+				go_magi.SetActive(false);
 			}
-			go_magi.SetActive(false);
 			yield return null;
 		}
 
