@@ -168,9 +168,9 @@ namespace C.TutorialBattle.ViewModel
             {
                 // An empty or null SpecialBGMName falls back to the "BossBattle" track.
                 if(string.IsNullOrEmpty(battle.currentStage.SpecialBGMName))
-                    StartCoroutine(SoundManager.Instance.FadeInBGM("BossBattle")); //마지막은 보스 전용BGM
+                    Quest.StartCoroutine(SoundManager.Instance.FadeInBGM("BossBattle")); //마지막은 보스 전용BGM
                 else
-                    StartCoroutine(SoundManager.Instance.FadeInBGM(battle.currentStage.SpecialBGMName));
+                    Quest.StartCoroutine(SoundManager.Instance.FadeInBGM(battle.currentStage.SpecialBGMName));
             }
             // Deactivating this object also stops coroutines started on it; none are still needed
             // at this point.
