@@ -153,9 +153,8 @@ namespace C.NewQuestBattle.ViewModel
             {
                 GameObject go = go_thumb.transform.FindChild("Image").gameObject;
                 SetUITexture(go, resourceManager.GetTexture(image640x158AbInfo.Id));
-                // The image is moved out from under go_thumb, so the later go_thumb alpha fade no
-                // longer covers it.
-                go.transform.parent = transform;
+                // The image stays under go_thumb, so go_thumb's clip mask and alpha fade apply to it.
+                go.transform.parent = go_thumb.transform;
                 go.transform.localScale = new Vector3(320, 79, 1);
                 go.transform.localPosition = new Vector3(0f, 0, 0);
             }

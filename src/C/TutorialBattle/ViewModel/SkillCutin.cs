@@ -127,9 +127,8 @@ namespace C.TutorialBattle.ViewModel
 			if (abInfo != null) {
 				GameObject go_image = go_thumb.transform.FindChild("Image").gameObject;
 				SetUITexture (go_image, resourceManager.GetTexture (abInfo.Id));
-				// The image is moved out from under the thumb, so the thumb's clip mask no longer
-				// applies to it.
-				go_image.transform.parent = this.transform;
+				// The image stays under the thumb, so the thumb's clip mask and fade apply to it.
+				go_image.transform.parent = go_thumb.transform;
 				go_image.transform.localScale = new Vector3 (320f, 79f, 1f);
 				go_image.transform.localPosition = new Vector3 (0f, 0f, 0f);
 			}
