@@ -504,7 +504,7 @@ namespace C
 			//配置中のパーティのドットイメージ表示処理
 			int ind = int.Parse(deck.Id) - 1;
 			if (ind >= 0 && ind < 5) {
-				Transform partyTransform = UiGrid.transform.FindChild(ind.ToString()).FindChild("Leader");
+				Transform partyTransform = UiGrid.transform.GetChild(0).FindChild("Leader");
 				GameObject go = GetInstantiate(partyTransform.FindChild("dot/Parent").gameObject);
 				Vector3 pos = go.transform.localPosition;
 				Vector3 scale = go.transform.localScale;
