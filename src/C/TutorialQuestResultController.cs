@@ -695,7 +695,7 @@ namespace C
 				Models.ItemStructure item = Models.ItemStructure.Get(itemId);
 				// Duplicate item ids are shown once; the count per item is restored later in
 				// SetItemList.
-				int num = list.FindIndex((Models.ItemStructure x) => x.Id == itemId);
+				int num = list.FindIndex((Models.ItemStructure x) => x != null && x.Id == itemId);
 				if (num == -1)
 				{
 					list.Add(item);
