@@ -422,6 +422,14 @@ namespace C
 		// The list is emptied before it is refetched and rebuilt, so rows are not duplicated.
 		this.uQuests = this.user.St.GetUQuests( this.area );
 		
+		// UpdateQuests skips the cleared quest, so its row is rebuilt with the result first.
+		if( this.questResultLog != null && this.questResultLog.StageClear ){
+			UserQuestStructure updateUQuest = user.St.GetUQuest(this.questResultLog.StageLog.QuestKey);
+			if( updateUQuest != null ){
+				UpdateQuest( updateUQuest, this.questResultLog );
+			}
+		}
+		
 		UpdateQuests();
 	}
 	
