@@ -39,6 +39,9 @@ namespace C.TutorialV2.StoryScript
 
 			// Set before the wait loop so the battle view does not end its own loading screen
 			// after init; this scene ends it itself.
+			while (QuestBattleMain == null) {
+				yield return null;
+			}
 			QuestBattleMain.endLoadingAfterInitView = false;
 
 			// Viewの初期化待ち

@@ -29,6 +29,9 @@ namespace C.TutorialV2.StoryScript
 			};
 
 
+			while (QuestBattleMain == null) {
+				yield return null;
+			}
 			// Set before waiting so this scene, not the battle view, decides when loading ends.
 			QuestBattleMain.endLoadingAfterInitView = false;
 			
