@@ -142,9 +142,8 @@ namespace C.UItem.Object
 			var lablesLength = lables.Length;
 			for(int i = 0; i < lablesLength; i++) {
 				var label = lables[i];
-				// Labels get a fixed 0.3 alpha whatever the flag, so enabling again does not
-				// restore them.
-				label.color = new Color(1, 1, 1, 0.3f);
+				// Labels get a 0.3 alpha when disabled and full alpha when enabled.
+				label.color = new Color(1, 1, 1, flag ? 1f : 0.3f);
 			}
 
 			var texturesLength = textures.Length;
