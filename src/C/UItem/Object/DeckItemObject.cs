@@ -21,6 +21,7 @@ namespace C.UItem.Object
 		public void Init(DeckItemStructure st)
 		{
 			Structure = st;
+			startLoadImage = false;
 		}
 
 		public DeckItemStructure GetStructure()
@@ -33,8 +34,8 @@ namespace C.UItem.Object
 			if(Structure != null) {
 				ItemName.GetComponent<UILabel>().text = Structure.Item.Name;
 				ItemNum.GetComponent<UILabel>().text = string.Format("×{0}", Structure.ItemNum);
-				// The image is requested only once per object, so a later Init with another item
-				// keeps the first thumbnail.
+				// The image is requested once per Init, so a later Init with another item
+				// loads that item's thumbnail.
 				if(!startLoadImage) {
 					loadImage();
 				}
