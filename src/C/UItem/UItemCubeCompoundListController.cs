@@ -272,11 +272,11 @@ namespace C.UItem
 		private IEnumerator _setHelpViewPosition(int index)
 		{
 			Transform baseTransform = this.UIInner.transform;
-			// Whenever the child count is at least index, the last child's index is used instead.
-			if(baseTransform.childCount >= index) {
-				index = baseTransform.childCount - 1;
+			// When the child count is less than index, the child count is used instead.
+			if(baseTransform.childCount < index) {
+				index = baseTransform.childCount;
 			}
-			Vector3 lastObjectPosition = baseTransform.GetChild(index).transform.localPosition;
+			Vector3 lastObjectPosition = (index > 0) ? baseTransform.GetChild(index - 1).transform.localPosition : Vector3.zero;
 
 			//--- リストの高さ + 設定で調整した分
 			float y = this.listviewController.InitialY + (this.listviewController.ObjectHeight * index);
