@@ -83,6 +83,7 @@ namespace C
         {
             this.user = G.Instance.User;
             this.currentSceneName = SceneChangeManager.Instance.CurrentSceneName;
+            this.masterController = goMaster.GetComponent<UItemOrganizeController>();
 
             ItemStructure item = this.updateDeckItem.SelectedItem;
             UserItemStructure uitem = this.user.St.GetUitem(item.Id);
@@ -98,7 +99,6 @@ namespace C
 
             this.initSliderViewAndControl();
             this.UpdateView();
-            this.masterController = goMaster.GetComponent<UItemOrganizeController>();
             
             // The Enter button is turned back on here because processSetDeckItem disables it to
             // block a double submit.
