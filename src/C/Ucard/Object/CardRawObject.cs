@@ -191,9 +191,12 @@ namespace C.Ucard.Object
             AssetBundleInfoStructure abInfo = Structure.Image128x128AbInfo;
             if (abInfo == null) { yield break; }
 
-            abRequest = new AssetBundleRequestManager<Texture2D>(abInfo);
+            var request = new AssetBundleRequestManager<Texture2D>(abInfo);
+            abRequest = request;
             abRequest.SetCallback((Texture2D texture)=>
             {
+                // A callback from a request that is no longer current is ignored.
+                if (abRequest != request) { return; }
                 // A null texture clears isLoading but leaves the tile in its loading state.
                 this.isLoading = false;
                 if (texture == null) { return; }
