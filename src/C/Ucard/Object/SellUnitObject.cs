@@ -76,7 +76,7 @@ namespace C.Ucard.Object
 		}
 
 		/// <summary>
-		/// Column is PositionKey, with multiples of 6 pulled back by UcardWidthCount. Example: key
+		/// Column is PositionKey, pulled back by UcardWidthCount until it fits in a row. Example: key
 		/// 6 gives -180 + 60 * 1 = -120.
 		/// </summary>
 		public float PositionX
@@ -86,7 +86,7 @@ namespace C.Ucard.Object
 				float gapX = 60f;
 				int column = this.PositionKey;
 				int rowBreak = 6;
-				if (this.PositionKey % rowBreak == 0) {
+				while (column >= rowBreak) {
 					column -= this.UcardWidthCount;
 				}
 				return originX + gapX * column;
