@@ -82,7 +82,7 @@ namespace C.Ucard.Object
             Vector3 scale = base.transform.localScale;
             base.transform.parent = parentTransform;
             base.transform.localScale = scale;
-            base.transform.localPosition = new Vector3(0f, PositionY, 0f);
+            base.transform.localPosition = new Vector3(PositionX, PositionY, 0f);
         }
 
         /// <summary>
