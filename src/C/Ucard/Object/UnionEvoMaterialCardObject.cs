@@ -24,6 +24,18 @@ namespace C.Ucard.Object
 		/// </summary>
 		private string baseId ;
 
+		private System.Collections.IEnumerator pendingLoad ;
+
+		private void OnEnable()
+		{
+			if( pendingLoad != null )
+			{
+				System.Collections.IEnumerator load = pendingLoad ;
+				pendingLoad = null ;
+				StartCoroutine(load) ;
+			}
+		}
+
 		public UnionEvoMaterialCardObject() {
 		}
 
@@ -152,11 +164,19 @@ namespace C.Ucard.Object
 			//2016/02/01 多分直前に非アクティブにするオブジェクトが存在するのでアクティブにして
 			//コルーチンを呼ぶ 時間がないので強引にオブジェクトのステートを退避して強引に処置する
 			bool active = this.gameObject.activeSelf;
-			// StartCoroutine needs an active object, so it is turned on just long enough to start
-			// the load and then restored to its saved state.
+			pendingLoad = null ;
+			// StartCoroutine needs an active object; if it is not active in the hierarchy the load
+			// waits until it is enabled. Its saved state is put back afterwards.
 			this.gameObject.SetActive(true);
 			// 画像読み込み開始
-			StartCoroutine(abRequest.Load());
+			if( this.gameObject.activeInHierarchy && active )
+			{
+				StartCoroutine(abRequest.Load());
+			}
+			else
+			{
+				pendingLoad = abRequest.Load();
+			}
 			this.gameObject.SetActive(active);
 		}
 		

@@ -15,6 +15,18 @@ namespace C.Ucard.Object
 
 		private UserCardStructure structure ;
 
+		private System.Collections.IEnumerator pendingLoad ;
+
+		private void OnEnable()
+		{
+			if( pendingLoad != null )
+			{
+				System.Collections.IEnumerator load = pendingLoad ;
+				pendingLoad = null ;
+				StartCoroutine(load) ;
+			}
+		}
+
 		public UnionMaterialCardObject() {
 		}
 
@@ -149,11 +161,19 @@ namespace C.Ucard.Object
 			//2016/02/01 多分直前に非アクティブにするオブジェクトが存在するのでアクティブにして
 			//コルーチンを呼ぶ 時間がないので強引にオブジェクトのステートを退避して強引に処置する
 			bool active = this.gameObject.activeSelf;
-			// StartCoroutine needs the object active; its saved state is put back right after the
-			// load starts.
+			pendingLoad = null ;
+			// StartCoroutine needs the object active; if it is not active in the hierarchy the load
+			// waits until it is enabled. Its saved state is put back afterwards.
 			this.gameObject.SetActive(true);
 			// 画像読み込み開始
-			StartCoroutine(abRequest.Load());
+			if( this.gameObject.activeInHierarchy && active )
+			{
+				StartCoroutine(abRequest.Load());
+			}
+			else
+			{
+				pendingLoad = abRequest.Load();
+			}
 			this.gameObject.SetActive(active);
 		}
 		
