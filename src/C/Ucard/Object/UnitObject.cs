@@ -595,11 +595,9 @@ namespace C.Ucard.Object
 		public void SetCountLabelActive(int index)
 		{
 			
-			// The counter is only shown when its text actually changed.
-			if (setCountText(index.ToString()))
-			{
-				SetCountLabelVisible(true);
-			}
+			// The text is only reassigned when it changed; the counter is always shown.
+			setCountText(index.ToString());
+			SetCountLabelVisible(true);
 			
 		}
 		
