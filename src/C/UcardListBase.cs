@@ -560,6 +560,7 @@ namespace C
 					oldViewKey = ViewKey;
 					
 					Background.SetActive(true);
+					ModeSelectButtons.SetActive(true);
 					
 					if (true == SortSelect) {
 						ShowSortButtons ();
@@ -629,6 +630,11 @@ namespace C
 						
 						if (oldIsAsc != IsAsc || oldViewKey != ViewKey) {
 							UpdateViewForSort ();
+						}
+						
+						if (null != ViewValueTypes)
+						{
+							ViewValueTypes.SetActive(btnState);
 						}
 	
 						for (int i = 0; i < sortSprites.Count; i++) {
