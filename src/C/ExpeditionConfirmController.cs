@@ -824,6 +824,8 @@ namespace C
 					}else if(couterUp(7*param) == ii){
 						vec = 320*6*param;
 						flg = false;
+					}else if(couterUp(0) == ii){
+						vec = -320*param;
 					}
 
 					Vector3 nowMove = go.transform.localPosition;

@@ -1421,11 +1421,12 @@ namespace C
 					} else if (couterUp(5 * param) == i) {
 						DeckObjectPosX = 1280 * param;
 						Temp = false;
+					} else if (couterUp(0) == i) {
+						DeckObjectPosX = -320 * param;
 					}
 				} else {
-					// The page leaving the centre matches no offset here, so it keeps Temp = true
-					// with x = 320 * param. It then slides from 640 * param out to 320 * param and
-					// is deactivated in changeOK.
+					// The page leaving the centre keeps Temp = true with x = -320 * param, so it
+					// slides from 0 out to -320 * param and is deactivated in changeOK.
 					if (couterUp (1 * param) == i) {
 						DeckObjectPosX = 0;
 						Temp = true;
@@ -1448,6 +1449,8 @@ namespace C
 					} else if (couterUp(7 * param) == i) {
 						DeckObjectPosX = 1920 * param;
 						Temp = false;
+					} else if (couterUp(0) == i) {
+						DeckObjectPosX = -320 * param;
 					}
 				}
 				Vector3 Pos = deckObj.transform.localPosition;

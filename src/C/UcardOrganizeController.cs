@@ -1084,6 +1084,8 @@ namespace C
 				} else if (couterUp(3 * param) == pNo) {
 					posVal = 640f * param;
 					isView = false;
+				} else if (couterUp(0) == pNo) {
+					posVal = 320f * param * (-1);
 				}
 				
 				Vector3 pos = DeckParent.transform.localPosition;

@@ -1067,6 +1067,10 @@ namespace C
                     setX = (2 * MAX_DISPLAY_DISTANCE) * param;
                     moveFlag = false;
                 }
+                else if (couterUp(0) == index)
+                {
+                    setX = -MAX_DISPLAY_DISTANCE * param;
+                }
                 Vector3 localPos = go.transform.localPosition;
                 if (moveFlag)
                 {
