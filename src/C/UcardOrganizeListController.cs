@@ -28,6 +28,8 @@ public class UcardOrganizeListController : UcardListBase {
 	public UserBattleDeckStructure deck;
 	public Object.TableListViewController listViewController;
 
+	Coroutine fillRoutine;
+
 	private UpdateDeck updateDeck
 	{
 		get{
@@ -84,7 +86,7 @@ public class UcardOrganizeListController : UcardListBase {
 		setupSortButtonObjects();
 		
 		// ユニットボタン（カード情報）描画
-		StartCoroutine( setUcards());
+		fillRoutine = StartCoroutine( setUcards());
 		
 		// ソート状態に応じて、ソートボタンのイメージ変更
 		updateSortSelectImage(SortKey);
@@ -105,6 +107,8 @@ public class UcardOrganizeListController : UcardListBase {
 	{
 		// Waits a frame before filling, the same as setUcards.
 		yield return null;
+		// Waits until setUcards has created every row.
+		if(fillRoutine != null){ yield return fillRoutine; }
 		
 		var ucards = User.St.GetSortedUcards(SortKey, IsAsc);
 
