@@ -805,13 +805,28 @@ namespace C
         }
 
         /// <summary>
-        /// The drag-and-drop path goes straight to swapPTCard without the expedition or facility
-        /// checks of the tap path.
+        /// The drag-and-drop path applies the same expedition and facility checks as the tap path
+        /// before calling swapPTCard.
         /// </summary>
         private void onClickDeckUnit(GameObject go, int idx)
         {
             var uo = go.GetComponent<GeneralCardObject>();
             var inCard = uo.UCardStructure;
+            if (this.getUser.St.HasDeckGoneToExpedition(this.getUserDeck.Id))
+            {
+                PopupArea.Instance.Show(FormatText.DECK_HAS_GONE_TO_EXPEDITION);
+                return;
+            }
+            if (this.getUser.St.HasCardGoneToExpedition(inCard.Id))
+            {
+                PopupArea.Instance.Show(FormatText.UCARD_GONE_TO_EXPEDITION);
+                return;
+            }
+            if (facilityOwnerCardIds.Contains(inCard.Id))
+            {
+                PopupArea.Instance.Show(FormatText.UCARD_ASSIGNED_TO_FACILITY);
+                return;
+            }
             var OutCard = getUserDeck.GetUcardByPosKey(idx);
 
             this.swapPTCard(idx, inCard, OutCard);
@@ -832,9 +847,9 @@ namespace C
             else
             {
                 if (posIndex != 999) return;
-                // When filling an empty slot the outgoing points are set equal to the incoming
-                // ones, so the limit check reduces to the current total compared with DeckPt.
-                OutPt = inCard.BattlePt;
+                // When filling an empty slot nothing goes out, so the incoming points are added
+                // to the current total and compared with DeckPt.
+                OutPt = 0;
             }
             int totalPT = getUserDeck.TotalBattlePt();
             var over = this.checkReplaceBattlePTOver(totalPT, OutPt, inCard.BattlePt);

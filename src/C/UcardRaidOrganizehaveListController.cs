@@ -972,6 +972,21 @@ namespace C
         {
             GeneralCardObject uo = go.GetComponent<GeneralCardObject>();
             UserCardStructure currentCard = uo.UCardStructure;
+            if (this.getUser.St.HasDeckGoneToExpedition(this.getUserDeck.Id))
+            {
+                PopupArea.Instance.Show(FormatText.DECK_HAS_GONE_TO_EXPEDITION);
+                return;
+            }
+            if (this.getUser.St.HasCardGoneToExpedition(currentCard.Id))
+            {
+                PopupArea.Instance.Show(FormatText.UCARD_GONE_TO_EXPEDITION);
+                return;
+            }
+            if (facilityOwnerCardIds.Contains(currentCard.Id))
+            {
+                PopupArea.Instance.Show(FormatText.UCARD_ASSIGNED_TO_FACILITY);
+                return;
+            }
             UserCardStructure beforeCard = this.getUserDeck.GetUcardByPosKey(idx);
 
             swapPTCard(idx, currentCard, beforeCard);
