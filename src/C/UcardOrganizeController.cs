@@ -275,6 +275,7 @@ namespace C
 				
 				// pt over deck 1st change.
 				deck = deckPtOverDeck.First();
+				changeDeckIndex();
 				
 				User.St.UpdateCurrentDeckKey(deck.Id);
 			}

@@ -241,6 +241,7 @@ namespace C
                 }
                 PopupArea.Instance.Show(msg);
                 deck = deckPtOverDeck[0];
+                changeDeckIndex();
                 PlayerPrefs.SetString("UcardRaidDeckCurrentKey", deck.Id);
             }
 
@@ -260,6 +261,7 @@ namespace C
             deckPtOverDeck = G.Instance.User.St.GetDeckPtOverFromAllDecks();
             if (deckPtOverDeck.Count == 0) return;
             deck = deckPtOverDeck[0];
+            changeDeckIndex();
             PlayerPrefs.SetString("UcardRaidDeckCurrentKey", deck.Id);
         }
 
