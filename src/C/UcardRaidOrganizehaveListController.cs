@@ -1016,10 +1016,9 @@ namespace C
                 {
                     return;
                 }
-                // With nothing in the target slot, the incoming card's own Pt is used as the
-                // outgoing amount, so the cap test reduces to the current total alone; 40 against
-                // a cap of 45 passes whatever the new card costs.
-                OutBattlePt = inCard.BattlePt;
+                // With nothing in the target slot, nothing goes out, so the cap test adds the
+                // incoming card's Pt to the current total.
+                OutBattlePt = 0;
             }
 
             int totalDeckPt = this.getUserDeck.TotalBattlePt();
