@@ -97,6 +97,12 @@ namespace C
             foreach (UserCardStructure ucard in ucards)
             {
                 GameObject go = listViewController.GetGameObjectByIndex(index);
+                // Entries still being built by SetUcards are waited for, then rebound in the new order.
+                while (go == null)
+                {
+                    yield return null;
+                    go = listViewController.GetGameObjectByIndex(index);
+                }
 
                 UnitObject uo = go.GetComponent<UnitObject>();
                 uo.Init(ucard);
