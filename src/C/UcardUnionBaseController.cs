@@ -864,6 +864,7 @@ namespace C
                 }
             }
 
+			nextStep = false;
 			// リミットブレイク素材時の処理
 			if (checkLimitBreakCard(doUnion.GetMaterialUcards(false)))
 			{

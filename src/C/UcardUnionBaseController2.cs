@@ -1753,6 +1753,7 @@ namespace C
                 }
             }
             
+            nextStep = false;
             if (GetSkillExpButSkillLevelIsMax()) {
                 PopupArea.Instance.Show2(FormatText.UCARD_UNION_CANT_UNION_SKILLMAX, "はい", () => {
                     nextStep = true;
@@ -1769,6 +1770,7 @@ namespace C
                 }
             }
             
+            nextStep = false;
             if (checkLimitBreakCard(doUnion.GetMaterialUcards(false))) {
                 PopupArea.Instance.Show2(FormatText.UCARD_UNION_ALEART_LIMITBREAK, "はい", () => {
                     nextStep = true;
