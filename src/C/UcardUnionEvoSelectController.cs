@@ -32,8 +32,8 @@ namespace C
 			setupSortButtonObjects();
 			sceneStartAnimation ();
 			updateSortSelectImage(SortKey);
-			// Evolvable cards are fetched once here; the page count and the empty-list popup both
-			// come from this count.
+			// Evolvable cards are fetched here and again when the sort key changes; the page count
+			// and the empty-list popup both come from this count.
 			evoUserCard = Models.CardEvolutionStructure.GetHaveBaseCards2(User.St,SortKey);
 			maxNum = evoUserCard.Count;
 			SetUcardCountLabel(User.St.MaxUcardCount, maxNum);
@@ -66,6 +66,7 @@ namespace C
 		}
 
 		public override void UpdateViewForSort(){
+			evoUserCard = Models.CardEvolutionStructure.GetHaveBaseCards2(User.St,SortKey);
 			StartCoroutine (listPager.UpdatePage(1));
 		}
 		
