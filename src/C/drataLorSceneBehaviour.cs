@@ -26,9 +26,10 @@ namespace C
 
 		public virtual void UpdateHeaderView()
 		{
-			// FindWithTag returns null when no object has the tag, and GetComponent would then
-			// throw before the null check is reached.
-			SceneController component = GameObject.FindWithTag("SceneController").GetComponent<SceneController>();
+			// FindWithTag returns null when no object has the tag, so that case is checked
+			// before GetComponent is called.
+			GameObject tagObj = GameObject.FindWithTag("SceneController");
+			SceneController component = (tagObj != null) ? tagObj.GetComponent<SceneController>() : null;
 			if (component == null)
 			{
 				return;
