@@ -101,6 +101,7 @@ public static class Extensions
 			tp.from = _from;
 			tp.to = _to;
 			tp.style = style;
+			tp.duration = _duration;
 			tp.enabled = true;
 		}
 		else
@@ -150,6 +151,7 @@ public static class Extensions
 			ta.from = _from;
 			ta.to = _to;
 			ta.style = style;
+			ta.duration = _duration;
 			ta.enabled = true;
 		}
 		else
@@ -197,6 +199,7 @@ public static class Extensions
 			ts.from = _from;
 			ts.to = _to;
 			ts.style = style;
+			ts.duration = _duration;
 			ts.enabled = true;
 		}
 		else
@@ -244,6 +247,7 @@ public static class Extensions
 			tr.from = _from;
 			tr.to = _to;
 			tr.style = style;
+			tr.duration = _duration;
 			tr.enabled = true;
 		}
 		else
