@@ -47,8 +47,9 @@ public class ImagePopup : UIScripts.CommonParts.Popup.PopupBase
   {
     if (abInfo == null)
     {
-      // With null abInfo no manager is created here, so the later wait reads a missing or old
-      // abRequestManager.
+      // With null abInfo no manager is created here, and the field is cleared so the later wait
+      // does not poll an old abRequestManager.
+      abRequestManager = null;
       return;
     }
 
@@ -148,7 +149,7 @@ public class ImagePopup : UIScripts.CommonParts.Popup.PopupBase
     SetAssetBundleImage(abInfo, go_visual);
 
     // If the load never sets EndLoading, this loop waits forever and the popup never appears.
-    while (!abRequestManager.EndLoading)
+    while (abRequestManager != null && !abRequestManager.EndLoading)
     {
       yield return null;
     }
