@@ -609,8 +609,8 @@ namespace Models {
 		public int GetLevelUpGold() {
 			ConstructionLevelTableStructure s = GetRequisitesForLevelUp();
 			if(s == null) {
-				// When no level row exists, the gold cost is 0, so CanLevelUp then checks only the
-				// materials.
+				// When no level row exists, the gold cost is 0. CanLevelUp treats a missing row as
+				// not levelable.
 				return 0;
 			}
 			return s.Gold;
@@ -647,7 +647,7 @@ namespace Models {
 			}
 			
 			// お金が足りない
-			if(user.Gold < GetLevelUpGold()) {
+			if(GetRequisitesForLevelUp() == null || user.Gold < GetLevelUpGold()) {
 				return false;
 			}
 			return true;
