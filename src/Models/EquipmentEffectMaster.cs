@@ -39,22 +39,22 @@ namespace Models
         /// </summary>
         public int GetLifeEffect(int originalValue)
         {
-            return LifePlus + (int)(((double)LifeFactor - 1) * (double)originalValue);
+            return LifePlus + (int)(((decimal)LifeFactor - 1) * (decimal)originalValue);
         }
 
         public int GetAttackEffect(int originalValue)
         {
-            return AttackPlus + (int)(((double)AttackFactor - 1) * (double)originalValue);
+            return AttackPlus + (int)(((decimal)AttackFactor - 1) * (decimal)originalValue);
         }
 
         public int GetDefenseEffect(int originalValue)
         {
-            return DefensePlus + (int)(((double)DefenseFactor - 1) * (double)originalValue);
+            return DefensePlus + (int)(((decimal)DefenseFactor - 1) * (decimal)originalValue);
         }
 
         public int GetHealEffect(int originalValue)
         {
-            return HealPlus + (int)(((double)HealFactor - 1) * (double)originalValue);
+            return HealPlus + (int)(((decimal)HealFactor - 1) * (decimal)originalValue);
         }
 
         /// <summary>
