@@ -380,7 +380,7 @@ namespace Models
 		
 		public static List<GachaStructure> FindAvailableAsDefaultStructure(UserStructure user)
 		{
-			List<GachaStructure> gachas = GachaStructure.All();
+			List<GachaStructure> gachas = new List<GachaStructure>(GachaStructure.All());
 			// The result of this OrderBy is discarded, so this line has no effect. Sorting happens
 			// at the end.
 			gachas.OrderBy((GachaStructure gacha) => { return gacha.Order; });
@@ -393,8 +393,8 @@ namespace Models
 					continue;
 				}
 				// A gacha that is not yet open is still shown if an uncleared timer restriction
-				// exists. It is swapped for its default version, and the swap also overwrites the
-				// user's live list returned by All().
+				// exists. It is swapped for its default version in a local copy of the list
+				// returned by All().
 				if (!gachas[i].AllRestrictionIsCleared(user))
 				{
 					List<RestrictionData> restrictionDatas = gachas[i].Restrictions;
