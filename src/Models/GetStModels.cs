@@ -616,9 +616,10 @@ namespace Models
         }
         public void Clear ()
         {
-            // Leaves AssetBundleVersions null, so GetEntry, UpdateEntry and AddEntry fail until
-            // the list is set again.
+            // Leaves AssetBundleVersions as an empty list, so GetEntry, UpdateEntry and AddEntry
+            // work on no entries until new ones are added.
             St = LitJson.JsonMapper.ToObject<AssetBundleVersionsStructure>("{}");
+            St.AssetBundleVersions = new List<AssetBundleVersionStructure>();
         }
         public void Save()
         {
