@@ -178,7 +178,7 @@ namespace Models
 		public static GuideMessageStructure GetAvailableExpandGuideMessage()
 		{
 			//拡張ガイドメッセージの取得
-			List<GuideMessageStructure> guideMessageList = GuideMessageStructure.All();
+			List<GuideMessageStructure> guideMessageList = new List<GuideMessageStructure>(GuideMessageStructure.All());
 			//Order順にソート
 			guideMessageList.Sort((a, b) => a.Order - b.Order);
 
