@@ -250,10 +250,10 @@ namespace Models
             ClearLatestExtractedZipFileName();
             Server = ServerHelper.GetServer(GetZipFileUrl());
             yield return Singleton<G>.Instance.StartCoroutine(Server.GetData(() => {
-                if (St.Error != null) {
-                    Logger.Log(St.Error.ToString());
+                if (!string.IsNullOrEmpty(Server.www.error)) {
+                    Logger.Log(Server.www.error);
                     // On error, the popup's retry runs the whole download again.
-                    PopupArea.Instance.Show(St.Error.Message, () => 
+                    PopupArea.Instance.Show(Server.www.error, () => 
                         Singleton<G>.Instance.StartCoroutine(DownloadData())
                     );
                 } else {
