@@ -119,7 +119,11 @@ namespace Models
 		public static MypageBannerStructure Get (string Id)
 		{
 			// Linear search; the first banner with a matching Id wins.
-			foreach (MypageBannerStructure a in MypageBannerStructure.All()) {
+			List<MypageBannerStructure> all = MypageBannerStructure.All ();
+			if (all == null) {
+				return null;
+			}
+			foreach (MypageBannerStructure a in all) {
 				if (a.Id == Id) {
 					return a;
 				}
