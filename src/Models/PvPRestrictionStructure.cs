@@ -27,9 +27,13 @@ public class PvPRestrictionStructure : BaseStructure
 	
 	public static List<PvPRestrictionStructure> All()
 	{
-		// Unlike PvPMissionStructure.All, this does not check PvP for null, so Get throws when PvP
+		// Like PvPMissionStructure.All, this checks PvP for null, so Get returns null when PvP
 		// data is absent.
-		return Utility.Singleton<Utility.G>.Instance.User.St.PvP.PvPRestriction;
+		var pvp = Utility.Singleton<Utility.G>.Instance.User.St.PvP;
+		if (pvp == null) {
+			return new List<PvPRestrictionStructure>();
+		}
+		return pvp.PvPRestriction;
     }
 	#endregion
 	
