@@ -82,7 +82,7 @@ namespace Models
 		/// <returns></returns>
 		public static bool SameValue( RewardData x , RewardData y )
 		{
-			// Equal when both are null. equipment_id and equipment_num are not compared.
+			// Equal when both are null.
 			if( x == null && y == null )
 			{
 				return	true;
@@ -124,6 +124,14 @@ namespace Models
 				return	false;
 			}
 			if( x.gem != y.gem )
+			{
+				return	false;
+			}
+			if( x.equipment_id != y.equipment_id )
+			{
+				return	false;
+			}
+			if( x.equipment_num != y.equipment_num )
 			{
 				return	false;
 			}
