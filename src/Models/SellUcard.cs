@@ -178,8 +178,8 @@ namespace Models
 
         /// <summary>
         /// Applies the sale locally before the server reply. Gold is totalled first because
-        /// removing the cards afterwards would leave GetSellUcards unable to find them. Each slot
-        /// is then copied into the request list (empty slots as null) and cleared.
+        /// removing the cards afterwards would leave GetSellUcards unable to find them. Each filled
+        /// slot is then copied into the request list (empty slots are skipped) and every slot cleared.
         /// </summary>
         public void ProcessOnApp()
         {
@@ -195,7 +195,10 @@ namespace Models
 
             for (int i = 0; i < UcardKeys.Count; i++)
             {
-                St.UcardKeys.Add(UcardKeys[i]);
+                if (!string.IsNullOrEmpty(UcardKeys[i]))
+                {
+                    St.UcardKeys.Add(UcardKeys[i]);
+                }
                 UcardKeys[i] = null;
             }
         }
