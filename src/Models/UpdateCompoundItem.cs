@@ -76,7 +76,7 @@ namespace Models
         {
 
             // Every required material must be held in at least the required amount. GetUitem
-            // returning null for an item the player has never held is not handled here.
+            // returns a zero-count entry for a known item the player has never held, never null.
             foreach (UserItemStructure element in SelectedItem.CompoundElements)
             {
                 UserItemStructure userItem = Utility.Singleton<G>.Instance.User.St.GetUitem(element.Item.Id);
