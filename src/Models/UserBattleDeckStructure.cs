@@ -189,6 +189,10 @@ namespace Models {
 			//編成可能ポイントに収まっていない場合は失敗
 			var currentUcard = GetUcardByPosKey(posKey);
 			var currentPt = this.TotalBattlePt() - (currentUcard != null? currentUcard.BattlePt: 0);
+			var placedPosKey = GetUcardPosKey(ucard);
+			if (placedPosKey != null && placedPosKey != posKey) {
+				currentPt -= ucard.BattlePt;
+			}
 			if (currentPt + ucard.BattlePt > this.DeckPt) {
 				return (false);
 			}
