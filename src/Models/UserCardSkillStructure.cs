@@ -76,8 +76,8 @@ namespace Models
             if(Keiken < 0) Keiken = 0;
             Keiken += keiken;
             int levelups = 0;
-            // CanLevelup only stops above MaxLevel, while DoLevelup clamps at MaxLevel, so ending
-            // the loop depends on the level table's value at MaxLevel.
+            // CanLevelup stops at MaxLevel, where DoLevelup clamps, so the loop ends there at the
+            // latest.
             while (CanLevelup)
             {
                 ++levelups;
@@ -118,14 +118,13 @@ namespace Models
         public int NextKeiken { get { if (Level >= MaxLevel) return 0; return GetLevelKeiken(Level); } }
 
         [LitJson.NoExport]
-        public bool CanLevelup { get { if (Level > MaxLevel) return false; return Keiken >= GetLevelKeiken(Level); } }
+        public bool CanLevelup { get { if (Level >= MaxLevel) return false; return Keiken >= GetLevelKeiken(Level); } }
 
         /// <summary>
-        /// Percent toward the next level; at MaxLevel NextKeiken is 0, so this becomes integer
-        /// division by zero.
+        /// Percent toward the next level; at MaxLevel NextKeiken is 0, so the gauge reads zero.
         /// </summary>
         [LitJson.NoExport]
-        public int KeikenGauge { get  { return (int)(100.0 * CurrentKeiken / NextKeiken); } }
+        public int KeikenGauge { get  { int next = NextKeiken; if (next == 0) return 0; return (int)(100.0 * CurrentKeiken / next); } }
 
         [LitJson.NoExport]
         public String Desc { get
