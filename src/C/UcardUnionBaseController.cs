@@ -308,7 +308,7 @@ namespace C
             int nextLv = ucardSt.Level + levelUp;
             // The previewed level is capped at MaxLevel and the bar is shown full, however many
             // level-ups the experience would buy.
-            if (nextLv > ucardSt.MaxLevel)
+            if (nextLv >= ucardSt.MaxLevel)
             {
                 nextLv = ucardSt.MaxLevel;
                 barLevel = 1.0f;

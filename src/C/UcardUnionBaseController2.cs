@@ -1265,9 +1265,9 @@ namespace C
 
             var preLevel = mainCard.Level;
             var nextLevel = preLevel + levelUp;
-            // The level is capped at MaxLevel and a capped level shows a full bar. Without the
-            // cap, the preview could show a level above the card's maximum.
-            if (nextLevel > mainCard.MaxLevel) {
+            // The level is capped at MaxLevel and a capped level shows a full bar, since the
+            // preview reports 0 of 0 exp at the cap.
+            if (nextLevel >= mainCard.MaxLevel) {
                 nextLevel = mainCard.MaxLevel;
                 barVal = 1.0f;
             }

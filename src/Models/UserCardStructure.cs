@@ -304,6 +304,10 @@ namespace Models
         /// </summary>
         public double GetCurrentValueByType(int type, double v)
         {
+            if (type != 2 && v > 1.0)
+            {
+                v = 1.0;
+            }
             if (type == 1)
             {
                 double n = 0.9;
@@ -377,8 +381,8 @@ namespace Models
             #endregion
 
             // This uses the card's MaxLevel, not this card's limit-break MaxLevel, so levels past
-            // it give v above 1 and stats beyond max. It also avoids dividing by zero when
-            // MaxLevel is 1.
+            // it give v above 1; linear growth then gives stats beyond max, other types stay at
+            // max. It also avoids dividing by zero when MaxLevel is 1.
             int maxLevel = card.MaxLevel;
             if (maxLevel == 1)
             {
@@ -554,9 +558,7 @@ namespace Models
 
             int levelup = 0;
 
-            // CanLevelup still passes at MaxLevel, and DoLevelup clamps the level, so at the cap
-            // each pass just drains experience. This loop only ends if the level table returns a
-            // positive cost.
+            // CanLevelup fails at MaxLevel, so the loop stops at the cap.
             while (this.CanLevelup)
             {
                 levelup++;
@@ -622,8 +624,8 @@ namespace Models
         {
             get
             {
-                // Uses > rather than >=, so a card exactly at MaxLevel can still take this branch.
-                if (this.Level > this.MaxLevel)
+                // A card at or above MaxLevel cannot level up.
+                if (this.Level >= this.MaxLevel)
                 {
                     return false;
                 }
