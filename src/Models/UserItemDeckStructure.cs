@@ -188,11 +188,9 @@ namespace Models
             get
             {
                 int allCount = 0;
-                // Reads the string keys "1" through DeckData.Count - 1. Each of these keys must be
-                // present in DeckData.
-                for ( int i = 1, size = DeckData.Count; i < size; ++i )
+                // Counts every filled entry in DeckData.
+                foreach ( var deckItem in DeckData.Values )
                 {
-                    var deckItem = DeckData[( i ).ToString()];
                     if ( deckItem == null ) { continue; }
                     allCount++;
                 }
