@@ -115,19 +115,19 @@ namespace Models
 		
 		public void UpdateDailyCount(int count)
 		{
-			// The key is the local date, for example 251231 for the last day of a year. The key
-			// must already exist, because += on a missing key throws KeyNotFoundException.
+			// The key is the local date, for example 251231 for the last day of a year. A
+			// missing key starts from zero.
 			DateTime now = DateTime.Now;
 			string key = now.ToString("yyMMdd");
-			DailyCount[key] += count;
+			DailyCount[key] = (DailyCount.ContainsKey(key) ? DailyCount[key] : 0) + count;
 		}
 		
 		public int GetDailyCount()
 		{
 			DateTime now = DateTime.Now;
 			string key = now.ToString("yyMMdd");
-			// Throws on a day that has no entry yet, including right after CreateFromQuest.
-			return DailyCount[key];
+			// Returns zero on a day that has no entry yet, including right after CreateFromQuest.
+			return DailyCount.ContainsKey(key) ? DailyCount[key] : 0;
 		}
 	}
 }
