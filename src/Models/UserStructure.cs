@@ -1155,7 +1155,10 @@ namespace Models
 					if (filterTypes != null && filterTypes.Count > 0 && !filterTypes.Contains (quest.QuestType)) {
 						continue;
 					}
-					if (!questGroupByArea.ContainsKey (queueArea.Id) && this.CanDebugQuestOpen (quest)) {
+					if (!this.CanDebugQuestOpen (quest)) {
+						continue;
+					}
+					if (!questGroupByArea.ContainsKey (queueArea.Id)) {
 						questGroupByArea.Add (queueArea.Id, new List<UserQuestStructure> ());
 					}
 					questGroupByArea [queueArea.Id].Add (uquest);
@@ -1698,15 +1701,24 @@ namespace Models
 		public void GetUpdateKeikenLevelup (int update, ref int levelup
 		                                    , ref int currentKeiken, ref int nextKeiken)
 		{
-			// This simulates a gain by applying it and then restoring Keiken and Level. Only those
-			// two fields are put back.
+			// This simulates a gain by applying it and then restoring Keiken, Level, quest pt,
+			// arena pt and the update timestamps.
 			int level = this.Level;
 			int keiken = this.Keiken;
+			int questPt = this.QuestPt;
+			int arenaPt = this.ArenaPt;
+			Dictionary<string, UtilTime> updateDatetime = new Dictionary<string, UtilTime> (this.UpdateDatetime);
 			levelup = this.UpdateKeiken (update);
 			currentKeiken = this.CurrentKeiken;
 			nextKeiken = this.NextKeiken;
 			this.Keiken = keiken;
 			this.Level = level;
+			this.QuestPt = questPt;
+			this.ArenaPt = arenaPt;
+			this.UpdateDatetime.Clear ();
+			foreach (KeyValuePair<string, UtilTime> pair in updateDatetime) {
+				this.UpdateDatetime [pair.Key] = pair.Value;
+			}
 		}
 
 		/// <summary>
@@ -1745,7 +1757,7 @@ namespace Models
 		/// <value><c>true</c> if this instance can levelup; otherwise, <c>false</c>.</value>
 		public bool CanLevelup {
 			get {
-				if (Level > MaxLevel) {
+				if (Level >= MaxLevel) {
 					return false;
 				}
 				if (this.Keiken >= this.GetLevelKeiken (this.Level)) {
@@ -2359,9 +2371,12 @@ namespace Models
 		public bool AddUcard (CardStructure card)
 		{
 			UserCardStructure newUcard = UserCardStructure.Create (card, 1);
-			// The new Id is the list count plus one. For example, with 4 cards the new card gets
-			// "5". The "get" sort parses these Ids as integers.
-			newUcard.Id = (this.Ucards.Count () + 1).ToString ();
+			// The new Id is the highest numeric Id plus one. For example, with Ids 1, 2, 3 and 5
+			// the new card gets "6". The "get" sort parses these Ids as integers.
+			newUcard.Id = (this.Ucards.Select (x => {
+				int n;
+				return int.TryParse (x.Id, out n) ? n : 0;
+			}).DefaultIfEmpty (0).Max () + 1).ToString ();
 			this.Ucards.Add (newUcard);
 			return true;
 		}
