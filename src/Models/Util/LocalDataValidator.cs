@@ -52,6 +52,10 @@ namespace Models.Util {
                     return false;
                 }
                 return true;
+            } else if (first is IDictionary) {
+                return CheckDictionary((IDictionary)first, (IDictionary)second);
+            } else if (first is IList) {
+                return CheckList((IList)first, (IList)second);
             } else {
                 /* 参照型 */
                 FieldInfo[] firstFields = firstType.GetFields();
@@ -79,6 +83,10 @@ namespace Models.Util {
                     continue;
                 }
                 Type propertyType = propertyInfo.PropertyType;
+                // A struct member of its own type (e.g. DateTime.Date) would recurse without end.
+                if (propertyType.IsValueType && propertyType == first.GetType()) {
+                    continue;
+                }
                 ParameterInfo[] parameterInfos = propertyInfo.GetIndexParameters();
                 // Indexers cannot be read without arguments, so they are skipped.
                 if (parameterInfos.Length > 0) {
@@ -156,7 +164,7 @@ namespace Models.Util {
         private static bool CheckDictionary(
             IDictionary first,
             IDictionary second) {
-            if (first.Count != second.Count) {
+            if (second == null || first.Count != second.Count) {
                 return false;
             }
             // A key missing from the second dictionary throws for Dictionary<K,V>; for a Hashtable
@@ -176,7 +184,7 @@ namespace Models.Util {
         private static bool CheckList(
             IList first,
             IList second) {
-            if (first.Count != second.Count) {
+            if (second == null || first.Count != second.Count) {
                 return false;
             }
             // Lists compare by position, so the same items in a different order are unequal.
@@ -201,6 +209,10 @@ namespace Models.Util {
                     continue;
                 }
                 Type fieldType = fieldInfo.FieldType;
+                // A struct member of its own type (e.g. DateTime.MinValue) would recurse without end.
+                if (fieldType.IsValueType && fieldType == first.GetType()) {
+                    continue;
+                }
                 System.Object fFirst = fieldInfo.GetValue(first);
                 System.Object fSecond = fieldInfo.GetValue(second);
                 if (fFirst == null) {
