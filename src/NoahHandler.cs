@@ -50,11 +50,12 @@ public class NoahHandler : MonoBehaviour, NoahHandlerInterface {
 
 	/// <summary>
 	/// Pausing closes the banner and suspends the session. Resuming reconnects, so OnConnect and
-	/// then OnGUID run again. Because alreadyShowBanner stays true, the banner is not shown again.
+	/// then OnGUID run again. Because alreadyShowBanner is cleared on pause, the banner is shown again.
 	/// </summary>
 	public void OnApplicationPause(bool flag) {
 		if(flag) {
 			Noah.Instance.CloseBanner();
+			alreadyShowBanner = false;
 			Noah.Instance.Suspend();
 		} else {
 			Noah.Instance.Resume();
@@ -188,8 +189,8 @@ public class NoahHandler : MonoBehaviour, NoahHandlerInterface {
                 // 960*2/1920 = 1.0, sizeY = 2*150/1920 ≈ 0.16.
                 box.center = new Vector3(0, posY, 0);
                 box.size = new Vector3(sizeX, sizeY, 1);
-                // This is set only after a display, so later OnGUID calls in BaseScene never show
-                // a second banner.
+                // This is set only after a display, so later OnGUID calls in BaseScene show no
+                // second banner until a pause closes this one.
                 alreadyShowBanner = true;
             }
 			break;
