@@ -1256,33 +1256,41 @@ public class PopupArea : C.drataLorBehaviour
 		}
 		
 		// The root is deactivated before the callbacks run, so a callback that opens another popup
-		// re-activates it with its own state; callbacks are nulled before firing only after they
-		// return, and the click flags are cleared last.
+		// re-activates it with its own state; callbacks are taken and nulled before firing, and the
+		// target, method names and click flags are cleared last only if no popup was opened.
 		this.gameObject.SetActive(false);
+		bool okClicked = isOkClick;
+		bool ngClicked = isNgClick;
+		GameObject target = CallbackTarget;
+		string okMethod = OkCallbackMethod;
+		string ngMethod = NgCallbackMethod;
+		System.Action okAction = okCallback;
+		System.Action ngAction = ngCallback;
+		okCallback = null;
+		ngCallback = null;
 		
 		// OK and NG are mutually exclusive because setIsOkClickStatus and setIsNgClickStatus each
 		// clear the other flag; a close-button dismissal sets neither, so no callback fires.
-		if (isOkClick) {
-			if (CallbackTarget != null) {
+		if (okClicked) {
+			if (target != null) {
 				// SendMessage with DontRequireReceiver means a missing or null method name on the
 				// target is ignored rather than logged as an error.
-				CallbackTarget.SendMessage(OkCallbackMethod, null, SendMessageOptions.DontRequireReceiver);
+				target.SendMessage(okMethod, null, SendMessageOptions.DontRequireReceiver);
 			}
-			if (okCallback != null) {
-				okCallback();
-				okCallback = null;
+			if (okAction != null) {
+				okAction();
 			}
 		}
-		if (isNgClick) {
-			if (CallbackTarget != null) {
-				CallbackTarget.SendMessage(NgCallbackMethod, null, SendMessageOptions.DontRequireReceiver);
+		if (ngClicked) {
+			if (target != null) {
+				target.SendMessage(ngMethod, null, SendMessageOptions.DontRequireReceiver);
 			}
-			if (ngCallback != null) {
-				ngCallback();
-				ngCallback = null;
+			if (ngAction != null) {
+				ngAction();
 			}
 		}
 		
+		if (!this.gameObject.activeSelf) {
 		CallbackTarget = null;
 		
 		OkCallbackMethod = null;
@@ -1290,6 +1298,7 @@ public class PopupArea : C.drataLorBehaviour
 		NgCallbackMethod = null;
 
 		resetIsClickStatus ();
+		}
 	}
 	
 	// キャッシュにはマテリアル込みでのキャッシュなのでそれでやるしかない
