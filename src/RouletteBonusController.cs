@@ -77,8 +77,8 @@ public class RouletteBonusController : C.drataLorSceneBehaviour
 
     private System.Collections.IEnumerator rouletteStart()
     {
-        // Blocks taps for the whole spin; it is only lifted in openConfirmMsgBox, so a failed
-        // request leaves it active.
+        // Blocks taps for the whole spin; it is lifted in openConfirmMsgBox, or at once when the
+        // request fails.
         DisableTapBoxObj.SetActive(true);
 
         // RouletteList must already be set by makeRouletteList; if no roulette passed its
@@ -106,6 +106,10 @@ public class RouletteBonusController : C.drataLorSceneBehaviour
                    // RouletteRewardDatas, so it must lie in 0..7.
                    selecterMove(System.Convert.ToInt32(doRouletteBonus.St.LuckyNumber));
                    countDraw();
+               }
+               else
+               {
+                   DisableTapBoxObj.SetActive(false);
                }
            }
           )
