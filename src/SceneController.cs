@@ -145,8 +145,8 @@ public class SceneController : C.drataLorBehaviour {
 
 	public void UpdateView ()
 	{
-		// HeaderInner is null when no Header-tagged object exists, so this throws in such scenes.
-		if (HeaderInner.activeSelf) {
+		// HeaderInner is null when no Header-tagged object exists.
+		if (HeaderInner != null && HeaderInner.activeSelf) {
 			UpdateHeaderView();
 		}
 	}
