@@ -27,6 +27,7 @@ public class StoryPopupArea : C.drataLorBehaviour
 
 	private string okBtnLabel { get; set; }
 	private string ngBtnLabel { get; set; }
+	private int showCount = 0;
 	
 
 	protected static PopupArea instance;
@@ -63,6 +64,7 @@ public class StoryPopupArea : C.drataLorBehaviour
 		// zeroes them after every close.
 		Height = DefaultHeight;
 		NoNg = false;
+		showCount++;
 		this.okCallback = okCallback;
 		this.ngCallback = ngCallback;
 
@@ -176,14 +178,18 @@ public class StoryPopupArea : C.drataLorBehaviour
 			// method is ignored.
 			CallbackTarget.SendMessage(OkCallbackMethod, null, SendMessageOptions.DontRequireReceiver);
 		}
+		int shownBefore = showCount;
 		if (okCallback != null)
 		{
-			okCallback ();
+			System.Action cb = okCallback;
 
 			// クリックコールバックを毎度初期化
 			okCallback = null;
+			cb ();
 		}
-		fadeOutAnimation ();
+		if (showCount == shownBefore) {
+			fadeOutAnimation ();
+		}
 	}
 
 	void ngClick (GameObject go)
