@@ -43,7 +43,7 @@ public class TutorialStartAnimation : drataLorSceneBehaviour {
 	public IEnumerator AnimationEnd(){
 		yield return new WaitForSeconds(1.0f);
 		G.Instance.Storage.Pop("TutorialV2NoChangeScene");
-		StartCoroutine(AnimationEnd());
+		yield break;
 	}
 	//アニメーション開始
 	public IEnumerator TutorialAnimation(){
