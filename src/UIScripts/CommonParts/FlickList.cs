@@ -245,6 +245,7 @@ namespace UIScripts.CommonParts
             else if (this.index >= 0)
             {
                 this.Pager.NextPage();
+                this.Pager.BackPage();
             }
             else
             {
@@ -412,6 +413,7 @@ namespace UIScripts.CommonParts
                 // Each child both starts a press and saves the current page when tapped.
                 var childChild = panelRoot.transform.GetChild(i).gameObject;
                 SetButtonEvent(childChild, "OnPress", this.gameObject, "TouchStart", false);
+                SetButtonEvent(childChild, "OnRelease", this.gameObject, "TouchEnd", false);
                 SetButtonEvent(childChild, "OnClick", this.gameObject, "saveBeforeIndex", false);
             }
 
