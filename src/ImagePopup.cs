@@ -97,6 +97,10 @@ public class ImagePopup : UIScripts.CommonParts.Popup.PopupBase
   }
   protected IEnumerator _Show(AssetBundleInfoStructure abInfo, string message, string yesLabel, System.Action yesCallback, int height)
   {
+    while (NewPopup.Instance.isRunningPopup)
+    {
+      yield return null;
+    }
     okCallback = yesCallback;
 
     yield return G.Instance.StartCoroutine(RenderView(abInfo, height, message, yesLabel));
@@ -119,6 +123,10 @@ public class ImagePopup : UIScripts.CommonParts.Popup.PopupBase
   }
   protected IEnumerator _Confirm(AssetBundleInfoStructure abInfo, string message, string yesLabel, System.Action yesCallback, string noLabel, System.Action noCallback, int height)
   {
+    while (NewPopup.Instance.isRunningPopup)
+    {
+      yield return null;
+    }
     okCallback = yesCallback;
     this.noCallback = noCallback;
 

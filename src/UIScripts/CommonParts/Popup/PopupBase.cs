@@ -167,14 +167,10 @@ namespace UIScripts.CommonParts.Popup
       NewPopup.Instance.isRunningPopup = false;
 
       DeActiveAllPopup();
-      // The callback runs after every popup is hidden, so a callback that opens a new popup is not
-      // hidden straight away.
-      callBackAction();
       destroyTween();
-      // The callbacks are cleared after they run so they cannot fire again when the popup is used
-      // a second time.
-      okCallback = null;
-      noCallback = null;
+      // The callback runs after every popup is hidden and the old tweens are removed, so a callback
+      // that opens a new popup is not hidden or reset straight away.
+      callBackAction();
     }
 
     private void destroyTween()
@@ -186,25 +182,31 @@ namespace UIScripts.CommonParts.Popup
 
       if (self != null)
       {
-        Destroy(self);
+        DestroyImmediate(self);
       }
       if (target != null)
       {
-        Destroy(target);
+        DestroyImmediate(target);
       }
     }
 
     private void callBackAction()
     {
+      // The callbacks are cleared before they run so they cannot fire again when the popup is used
+      // a second time, and a popup opened from a callback keeps its own.
+      var ok = okCallback;
+      var no = noCallback;
+      okCallback = null;
+      noCallback = null;
       if (isClickOkBtn)
       {
         // RenderView replaces a null callback with an empty action, so neither call here meets
         // null after a normal show.
-        okCallback();
+        ok();
       }
       else
       {
-        noCallback();
+        no();
       }
     }
 
@@ -243,8 +245,12 @@ namespace UIScripts.CommonParts.Popup
     }
     protected IEnumerator _Show(string message, string yesLabel, System.Action yesCallback, int height)
     {
-      // The callback is stored before RenderView, which waits while another popup is running, so a
-      // second call made during that wait replaces it.
+      // The callback is stored only once no other popup is running, so a second call made while one
+      // is open does not replace its callback.
+      while (NewPopup.Instance.isRunningPopup)
+      {
+        yield return null;
+      }
       okCallback = yesCallback;
       yield return G.Instance.StartCoroutine(RenderView(height, message, yesLabel));
     }
@@ -266,6 +272,10 @@ namespace UIScripts.CommonParts.Popup
     }
     protected IEnumerator _Confirm(string message, string yesLabel, System.Action yesCallback, string noLabel, System.Action noCallback, int height)
     {
+      while (NewPopup.Instance.isRunningPopup)
+      {
+        yield return null;
+      }
       // The no callback is stored in the field here so that a null value is replaced with an empty
       // action later in RenderView.
       okCallback = yesCallback;
