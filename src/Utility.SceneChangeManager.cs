@@ -336,20 +336,20 @@ public class SceneChangeManager : drataLorBehaviour
         }
 
         // The raid name is used only if some scene lists it as BGM; otherwise the scene's own
-        // entry applies.
+        // entry applies; a scene with no entry keeps the current BGM, as SetSceneBGM does.
         var bgmInfoList = SceneInfoStructure.All();
         foreach (var bgmInfo in bgmInfoList) {
             if (bgm == bgmInfo.BGM) {
                 return bgm;
             }
         }
-        return sceneInfo.BGM;
+        return sceneInfo != null ? sceneInfo.BGM : SoundManager.Instance.GetCurrentBGM();
     }
 
     private bool isRaidBGMScene(string sceneName)
     {
         if (IsSceneOfRaid) {
-            var raidBgmSceneList = new List<string> { "QuestHelper", "QuestConfirm", "NewQuestBattle", "RaidBossResult", "FriendShow", "UcardOrganize", "UItemOrganize" };
+            var raidBgmSceneList = new List<string> { "QuestHelper", "QuestConfirm", "NewQuestBattle", "RaidBossResult", "FriendShow", "UcardOrganize", "UcardRaidOrganize", "UItemOrganize" };
             if (raidBgmSceneList.Contains(sceneName)) return true;
         }
         return false;
