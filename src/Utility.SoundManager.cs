@@ -196,8 +196,17 @@ public class SoundManager : MonoBehaviour
 
     public void StopBGM()
     {
+        StartCoroutine(_StopBGM());
+    }
+
+    private IEnumerator _StopBGM()
+    {
+        while (onChangeBGMVolume) {
+            yield return null;
+        }
+
         if (BGMsource == null || BGMsource.clip == null) {
-            return;
+            yield break;
         }
 
         onChangeBGMVolume = true;
