@@ -209,10 +209,10 @@ public class WebViewManager : drataLorBehaviour {
     }
 
     /// <summary>
-    /// Returns empty when the id is null, but throws if the user state itself is null.
+    /// Returns empty when the user state or its id is null.
     /// </summary>
     public string GetUserDataJson() {
-        if (G.Instance.User.St.Id == null) {
+        if (G.Instance.User.St == null || G.Instance.User.St.Id == null) {
             return string.Empty;
         }
 
@@ -436,12 +436,12 @@ public class WebViewManager : drataLorBehaviour {
     }
 
     /// <summary>
-    /// Lets the platform close the view itself; only clearing the field skips closeWebView, so the
-    /// game view stays hidden.
+    /// Lets the platform close the view itself; closeWebView runs first so handlers are removed and
+    /// the game view is restored.
     /// </summary>
     public bool OnWebViewShouldClose(UniWebView webView) {
         if (webView == _webView) {
-            _webView = null;
+            closeWebView();
             return true;
         }
         return false;
