@@ -26,16 +26,18 @@ public class drataLorTestBaseBehaviour : C.drataLorBehaviour {
 	/// </summary>
 	public IEnumerator InitTestData(string testKey, bool tearDown = false) {
 
-		// The wait below ends only on a true result. A false result leaves it yielding every
-		// frame.
+		// The wait below ends on any result. A false result reports the test as failed.
 		bool endRequest = false;
 
 		Models.GetTestData getTestData = new Models.GetTestData();
 		getTestData.St.TestKey = testKey;
 		getTestData.St.TearDown = tearDown;
 		StartCoroutine(getTestData.Process((result) => {
+			endRequest = true;
+			if (!result) {
+				IntegrationTest.Fail(gameObject);
+			}
 			if (result) {
-				endRequest = true;
 				if (getTestData.St.TestUser != null) {
 					// The global user is replaced only when the response carries a test user.
 					// testParams always takes the response value.

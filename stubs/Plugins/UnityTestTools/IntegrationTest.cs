@@ -34,6 +34,12 @@ public static class IntegrationTest
 		Debug.Log("IntegrationTest Pass: " + go.name);
 	}
 
+	/// <summary>The test run by this object has failed.</summary>
+	public static void Fail(GameObject go)
+	{
+		Fail(go, null);
+	}
+
 	/// <summary>The test run by this object has failed, for the given reason.</summary>
 	public static void Fail(GameObject go, string reason)
 	{
