@@ -148,8 +148,8 @@ namespace C
 			Models.AreaStructure area = quest.Area;
 			if (area != null)
 			{
-				GameObject obj2 = QuestTitle.transform.FindChild("AreaLabel").gameObject;
-				UpdateText(obj2, area.Name);
+				GameObject areaLabel = QuestTitle.transform.FindChild("AreaLabel").gameObject;
+				UpdateText(areaLabel, area.Name);
 			}
 		}
 
@@ -224,8 +224,8 @@ namespace C
 				// Each cleared mission adds 2 to num, so the divisor is (10 + num) / 10. For
 				// example, with two missions cleared and Gold 168, the divisor is 1.4 and
 				// normalGold is 120. This recovers the gold before the bonus.
-				float num2 = (float)(10 + num) / 10f;
-				normalGold = (int)((float)questResult.Gold / num2);
+				float goldDivisor = (float)(10 + num) / 10f;
+				normalGold = (int)((float)questResult.Gold / goldDivisor);
 			}
 			GameObject obj = BonusParts.transform.FindChild("GoldNum").gameObject;
 			UpdateText(obj, string.Format("{0}{1}", (num > 0) ? "[ffff99]" : string.Empty, questResult.Gold));
@@ -242,10 +242,10 @@ namespace C
 			UpMag %= 10;
 			// After the modulo, UpMag 6 gives a factor of 1.6. With normalGold 120 that shows 192
 			// and the label "+60%", because the literal 0 is added after the digit.
-			float num2 = (float)(UpMag + 10) / 10f;
-			int num3 = (int)((float)normalGold * num2);
+			float bonusFactor = (float)(UpMag + 10) / 10f;
+			int bonusGold = (int)((float)normalGold * bonusFactor);
 			GameObject gameObject = GoldParts.transform.FindChild("GoldNum").gameObject;
-			UpdateText(gameObject, string.Format("[ffff99]{0}(+{1}0%)", num3, UpMag));
+			UpdateText(gameObject, string.Format("[ffff99]{0}(+{1}0%)", bonusGold, UpMag));
 			TweenScale component = gameObject.GetComponent<TweenScale>();
 			// Turning the tween off, resetting it and turning it back on replays the pulse from
 			// the start for each stamp, even if the previous one is still running.
@@ -278,33 +278,33 @@ namespace C
 			GameObject gameObject3 = gameObject.transform.FindChild("ExperienceGauge/NextLevel/ExpLabel").gameObject;
 			UpdateText(gameObject3, Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken.ToString());
 			GameObject gameObject4 = gameObject.transform.FindChild("ExperienceGauge").gameObject;
-			float num7 = 0f;
+			float expRatio = 0f;
 			if (Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken > 0 && Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken <= Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken)
 			{
-				num7 = (float)Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken / (float)Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken;
+				expRatio = (float)Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken / (float)Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken;
 			}
 			if (!lvp)
 			{
 				// This is the experience before the quest within the current level. If it comes
 				// out negative it is clamped to 0, so the bar then starts from empty.
-				int num8 = Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken - questResult.UpdateUserKeiken;
-				if (num8 < 0)
+				int prevKeiken = Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken - questResult.UpdateUserKeiken;
+				if (prevKeiken < 0)
 				{
-					num8 = 0;
+					prevKeiken = 0;
 				}
 				GameObject gameObject5 = gameObject4.transform.FindChild("Bar").gameObject;
 				Vector3 localScale = gameObject5.transform.localScale;
-				float num9 = 0f;
+				float startWidth = 0f;
 				// When the value is 0 or above NextKeiken, the start width stays 0 rather than
 				// overflowing maxGaugeWidth.
-				if (num8 > 0 && num8 <= Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken)
+				if (prevKeiken > 0 && prevKeiken <= Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken)
 				{
-					num9 = maxGaugeWidth * ((float)num8 / (float)Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken);
+					startWidth = maxGaugeWidth * ((float)prevKeiken / (float)Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken);
 				}
-				float num10 = maxGaugeWidth * num7;
-				gameObject5.transform.localScale = new Vector3(num9, localScale.y, localScale.z);
-				TweenScale begin = TweenScale.Begin(gameObject5, 1.5f, new Vector3(num10, localScale.y, localScale.z));
-				begin.from = new Vector3(num9, localScale.y, localScale.z);
+				float endWidth = maxGaugeWidth * expRatio;
+				gameObject5.transform.localScale = new Vector3(startWidth, localScale.y, localScale.z);
+				TweenScale begin = TweenScale.Begin(gameObject5, 1.5f, new Vector3(endWidth, localScale.y, localScale.z));
+				begin.from = new Vector3(startWidth, localScale.y, localScale.z);
 			}
 			else
 			{
@@ -313,27 +313,26 @@ namespace C
 				// gaugeMovStart.
 				int num = user.St.Level - questResult.UpdateUserLevel;
 				int keiken = Models.UserLevelTableStructure.GetByLevel(num).Keiken;
-				// num2 is the experience that spilled into the new level. For example, with keiken
-				// 100, UpdateUserKeiken 70 and CurrentKeiken 30, num2 is 40 and the bar starts at
+				// overflowKeiken is the experience that spilled into the new level. For example, with keiken
+				// 100, UpdateUserKeiken 70 and CurrentKeiken 30, overflowKeiken is 40 and the bar starts at
 				// 60/100 of full width.
-				int num2 = questResult.UpdateUserKeiken - user.St.CurrentKeiken;
-				int num3 = keiken - num2;
-				int num4 = num3;
-				if (num4 < 0)
+				int overflowKeiken = questResult.UpdateUserKeiken - user.St.CurrentKeiken;
+				int startKeiken = keiken - overflowKeiken;
+				if (startKeiken < 0)
 				{
-					num4 = 0;
+					startKeiken = 0;
 				}
 				GameObject gameObject6 = gameObject4.transform.FindChild("Bar").gameObject;
 				Vector3 localScale2 = gameObject6.transform.localScale;
-				float num5 = 0f;
-				if (num4 > 0 && num4 <= keiken)
+				float startWidth = 0f;
+				if (startKeiken > 0 && startKeiken <= keiken)
 				{
-					num5 = maxGaugeWidth * ((float)num4 / (float)keiken);
+					startWidth = maxGaugeWidth * ((float)startKeiken / (float)keiken);
 				}
-				float num6 = maxGaugeWidth;
-				gameObject6.transform.localScale = new Vector3(num5, localScale2.y, localScale2.z);
-				TweenScale begin2 = TweenScale.Begin(gameObject6, 1.5f, new Vector3(num6, localScale2.y, localScale2.z));
-				begin2.from = new Vector3(num5, localScale2.y, localScale2.z);
+				float endWidth = maxGaugeWidth;
+				gameObject6.transform.localScale = new Vector3(startWidth, localScale2.y, localScale2.z);
+				TweenScale begin2 = TweenScale.Begin(gameObject6, 1.5f, new Vector3(endWidth, localScale2.y, localScale2.z));
+				begin2.from = new Vector3(startWidth, localScale2.y, localScale2.z);
 			}
 		}
 
@@ -349,11 +348,11 @@ namespace C
 			{
 				num = (float)Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken / (float)Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken;
 			}
-			float num2 = 0f;
-			float num3 = maxGaugeWidth * num;
-			gameObject3.transform.localScale = new Vector3(num2, localScale.y, localScale.z);
-			TweenScale begin = TweenScale.Begin(gameObject3, 1.5f, new Vector3(num3, localScale.y, localScale.z));
-			begin.from = new Vector3(num2, localScale.y, localScale.z);
+			float startWidth = 0f;
+			float endWidth = maxGaugeWidth * num;
+			gameObject3.transform.localScale = new Vector3(startWidth, localScale.y, localScale.z);
+			TweenScale begin = TweenScale.Begin(gameObject3, 1.5f, new Vector3(endWidth, localScale.y, localScale.z));
+			begin.from = new Vector3(startWidth, localScale.y, localScale.z);
 		}
 
 		private void renderResultItem(GameObject go)
@@ -1006,8 +1005,7 @@ namespace C
 					// the same length.
 					num--;
 				}
-				int num2 = num + 1;
-				num = num2;
+				num = num + 1;
 			}
 		}
 
@@ -1148,8 +1146,7 @@ namespace C
 							component2.Reset();
 							list.Add(num);
 						}
-						int num2 = num + 1;
-						num = num2;
+						num = num + 1;
 					}
 					if (list.Count > 0)
 					{
