@@ -276,9 +276,9 @@ namespace C {
             int num = list.Count;
             while (num > 1) {
                 num--;
-                int num2 = Singleton<G>.Instance.RND.Next(num + 1);
-                T temp = list[num2];
-                list[num2] = list[num];
+                int swapIndex = Singleton<G>.Instance.RND.Next(num + 1);
+                T temp = list[swapIndex];
+                list[swapIndex] = list[num];
                 list[num] = temp;
             }
         }
@@ -776,7 +776,7 @@ namespace C {
         /// </summary>
         public void waitRarePopShow() {
             float num = 1f;
-            float num2 = 1.5f;
+            float effectTime = 1.5f;
             Hashtable hashtable = new Hashtable(this.DefaultValueTable);
             hashtable.Add("oncomplete", "cloneWaitEffect");
             hashtable.Add("time", num);
@@ -784,11 +784,11 @@ namespace C {
             Hashtable hashtable2 = new Hashtable(this.DefaultValueTable);
             hashtable2.Add("oncomplete", "deleteWaitEffect");
             hashtable2.Add("delay", num);
-            hashtable2.Add("time", num2);
+            hashtable2.Add("time", effectTime);
             this.setValueTo(hashtable2);
             Hashtable hashtable3 = new Hashtable(this.DefaultValueTable);
             hashtable3.Add("oncomplete", "rarePop");
-            hashtable3.Add("time", (float) (num + num2));
+            hashtable3.Add("time", num + effectTime);
             this.setValueTo(hashtable3);
         }
 
