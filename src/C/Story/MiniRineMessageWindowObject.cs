@@ -328,13 +328,13 @@ namespace C.Story
             string[] strArray = this.messageText.Split(separator);
             for (int i = 0; i < strArray.Length; i++)
             {
-                int num2 = this.messageText.IndexOf(string.Format("[{0}", strArray[i]));
-                if (num2 != -1)
+                int foundIndex = this.messageText.IndexOf(string.Format("[{0}", strArray[i]));
+                if (foundIndex != -1)
                 {
-                    int num3 = num2;
-                    if (!item.Contains(num3))
+                    int tagIndex = foundIndex;
+                    if (!item.Contains(tagIndex))
                     {
-                        item.Add(num3);
+                        item.Add(tagIndex);
                     }
                 }
             }
