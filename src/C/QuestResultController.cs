@@ -588,10 +588,10 @@ namespace C
 
 				if (bldisabled) {
 					obj = (conten.FindChild("Buttons/BtnEnter").gameObject);
-					GameObject obj2 = (conten.FindChild("text/Excuse").gameObject);
+					GameObject excuseText = (conten.FindChild("text/Excuse").gameObject);
 					SetButtonEvent(obj, "OnClick", this.gameObject, "friendPopEnd", true);
 					obj.SetActive(true);
-					obj2.SetActive(false);
+					excuseText.SetActive(false);
 				} else {
 					GameObject yes, no;
 					obj = (conten.FindChild("Buttons/BtnYes").gameObject);
