@@ -157,8 +157,8 @@ namespace C
         /// </summary>
         public string GetNextScene()
         {
-            object obj2 = G.Instance.Storage.Get("NewCommerNextSceneName");
-            if (obj2 == null)
+            object nextSceneName = G.Instance.Storage.Get("NewCommerNextSceneName");
+            if (nextSceneName == null)
             {
                 return "GachaIndex";
             }
@@ -169,7 +169,7 @@ namespace C
             // The footer's draw-point count is redrawn only when leaving the sequence. This needs
             // a "Footer"-tagged object to exist.
             GameObject.FindWithTag("Footer").transform.FindChild("FooterInner").gameObject.GetComponent<FooterController>().drawFriendGachaPtCount();
-            return (string) obj2;
+            return (string) nextSceneName;
         }
 
         public override void AfterInit()
