@@ -134,10 +134,10 @@ namespace C
                 return;
             }
 
-            var text2 = damageBonus.FindChild("Text2");
-            if (text2 != null)
+            var damageFactorLabel = damageBonus.FindChild("Text2");
+            if (damageFactorLabel != null)
             {
-                UpdateText(text2.gameObject, ((int)st.PvP.EventUser.DamageFactor).ToString());
+                UpdateText(damageFactorLabel.gameObject, ((int)st.PvP.EventUser.DamageFactor).ToString());
             }
             damageBonus.gameObject.SetActive(st.PvP.EventUser.IsDamageBonusChance);
         }
