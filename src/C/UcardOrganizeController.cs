@@ -535,7 +535,7 @@ namespace C
 				RaidDeckBG.SetActive(false);
 			}
 
-			var text2 = PartyNo.transform.FindChild("PartyImage/cost").gameObject;
+			var costLabel = PartyNo.transform.FindChild("PartyImage/cost").gameObject;
 			var Colo = new UnityEngine.Color(0.94f, 0.9f, 0.55f, 1f);
 			// The cost label turns red and shakes once the total reaches the limit, not only when
 			// it goes over it.
@@ -544,8 +544,8 @@ namespace C
 				Colo = new UnityEngine.Color(1f , 0.14f, 0.14f, 1f);
 				Cost_purupuru();
 			}
-			text2.GetComponent<UILabel>().text = "コスト：" + deck.TotalBattlePt().ToString() + "/" + deck.DeckPt.ToString();
-			text2.GetComponent<UILabel>().color = Colo;
+			costLabel.GetComponent<UILabel>().text = "コスト：" + deck.TotalBattlePt().ToString() + "/" + deck.DeckPt.ToString();
+			costLabel.GetComponent<UILabel>().color = Colo;
 		}
 		
 		public void Cost_purupuru()
