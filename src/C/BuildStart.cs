@@ -93,14 +93,14 @@ namespace C
 			if (this.checkSmokeAnimeEnd)
 			{
 				UISprite component = this.EffectMaster.transform.FindChild("smoke01").GetComponent<UISprite>();
-				UISpriteAnimation component2 = this.EffectMaster.transform.FindChild("smoke01").GetComponent<UISpriteAnimation>();
+				UISpriteAnimation smokeAnimation = this.EffectMaster.transform.FindChild("smoke01").GetComponent<UISpriteAnimation>();
 				// This fires on every frame that shows frame 03; the activeSelf check in
 				// DrawMessage makes the swap and the sound happen only once.
 				if (component.spriteName == "SmokePuf03")
 				{
 					this.DrawMessage();
 				}
-				if (!component2.isPlaying)
+				if (!smokeAnimation.isPlaying)
 				{
 					this.checkSmokeAnimeEnd = false;
 					this.EffectMaster.transform.FindChild("smoke01").gameObject.SetActive(false);
