@@ -573,8 +573,8 @@ namespace C
 				tp.from = this.selectSpotIcons.transform.localPosition;
 			}
 			for (int i = 0; i < this.selectSpotIcons.transform.childCount; i++) {
-				GameObject go02 = this.selectSpotIcons.transform.GetChild (i).gameObject;
-				int gacha_id = int.Parse (go02.name);
+				GameObject spotIcon = this.selectSpotIcons.transform.GetChild (i).gameObject;
+				int gacha_id = int.Parse (spotIcon.name);
 				bool onColor = false;
 				Vector3 target_scale = new Vector3 (0.8f, 0.8f, 1);
 				Color target_color = new Color (0.5f, 0.5f, 0.5f, 0.5f);
@@ -590,7 +590,7 @@ namespace C
 				}
 				
 				if (onColor && selectGachaChange) {
-					GameObject obj = go02.transform.FindChild ("Object").gameObject;
+					GameObject obj = spotIcon.transform.FindChild ("Object").gameObject;
 					TweenScale ts = obj.GetComponent<TweenScale> ();
 					if (ts) {
 						ts.enabled = false;
@@ -713,10 +713,10 @@ namespace C
 
 			GameObject e_renGacha = go.transform.FindChild ("BtnGacha").gameObject;
 			GameObject tmp = e_renGacha.transform.FindChild ("BtnGacha").gameObject;
-			GachaType type1 = selectGachaStructure_.GetGachaType ();
+			GachaType singleType = selectGachaStructure_.GetGachaType ();
 			//doGacha可能回数を取得
-			int allDoCount = type1.GetRestDoCount (this.User.St);
-			UpdateText (e_renGacha.transform.FindChild ("GachaCountText").gameObject, type1.GetPullValue ().ToString ());
+			int allDoCount = singleType.GetRestDoCount (this.User.St);
+			UpdateText (e_renGacha.transform.FindChild ("GachaCountText").gameObject, singleType.GetPullValue ().ToString ());
 			// Single draw is enabled only when at least one draw is possible and the caller allows
 			// it.
 			if (allDoCount >= 1 && selectOK) {
@@ -728,14 +728,14 @@ namespace C
 			}
 
 			if (allDoCount > 0) {
-				UpdateText (e_renGacha.transform.FindChild ("DoNum/DoNumText").gameObject, type1.GetRestDoCountPlus (allDoCount));
+				UpdateText (e_renGacha.transform.FindChild ("DoNum/DoNumText").gameObject, singleType.GetRestDoCountPlus (allDoCount));
 				e_renGacha.transform.FindChild ("DoNum").gameObject.SetActive (true);
 			} else {
 				e_renGacha.transform.FindChild ("DoNum").gameObject.SetActive (false);
 			}
 
 			GameObject e_gacha = go.transform.FindChild ("BtnRenGacha").gameObject;
-			GameObject tmp1 = e_gacha.transform.FindChild ("BtnGacha").gameObject;
+			GameObject renBtnGacha = e_gacha.transform.FindChild ("BtnGacha").gameObject;
 			GachaType type = selectGachaStructure.Get10RenGachaType ();//ゲームが持つガチャ情報を取り出す
 			int renDoCount = type.GetRestDoCount (this.User.St);//ガチャを引ける回数を取得
 			int num = type.GetPullValue ();
@@ -750,7 +750,7 @@ namespace C
 				e_gacha.GetComponent<BoxCollider> ().enabled = true;
 
 			} else {
-				int prevNum = type1.GetPullValue() * allDoCount;
+				int prevNum = singleType.GetPullValue() * allDoCount;
 				int doCount = allDoCount;
 				
 				if (doCount>=2 && doCount<=9) {
@@ -1072,12 +1072,12 @@ namespace C
 			string gachaDoNum = string.Empty;
 			string baseText = _gacha.GetGachaType().GetText();
 
-			GachaType gachaType1 = _gacha.GetGachaType();
+			GachaType gachaType = _gacha.GetGachaType();
 			if (is10RenGacha) {
-				gachaType1 = _gacha.Get10RenGachaType();
+				gachaType = _gacha.Get10RenGachaType();
 			}
-			restDoCount = gachaType1.GetRestDoCount (this.User.St);
-			usePrice = gachaType1.GetPullValue ();
+			restDoCount = gachaType.GetRestDoCount (this.User.St);
+			usePrice = gachaType.GetPullValue ();
 			// Stops when no draws remain, except for a partial multi, whose availability was
 			// already checked through single draws.
 			if (restDoCount <= 0 && !isHalvesRenGacha) {
@@ -1087,7 +1087,7 @@ namespace C
 			if (isHalvesRenGacha) {
 				gachaDoNum = "1";
 			} else {
-				gachaDoNum = gachaType1.GetRestDoCountPlus (restDoCount);
+				gachaDoNum = gachaType.GetRestDoCountPlus (restDoCount);
 			}
 			GameObject gachaInfo = this.GachaConfirmArea.transform.FindChild ("Popup/Data").gameObject;
 			GameObject title = gachaInfo.transform.FindChild("Title").gameObject;
@@ -1332,14 +1332,14 @@ namespace C
 		/// </summary>
 		private void addBtnMsgTouch (GameObject go1)
 		{
-			UIButtonMessage ubm1 = go1.AddComponent<UIButtonMessage> ();
-			ubm1.target = this.gameObject;
-			ubm1.functionName = "TouchStart";
-			ubm1.trigger = UIButtonMessage.Trigger.OnPress;
-			UIButtonMessage ubm2 = go1.AddComponent<UIButtonMessage> ();
-			ubm2.target = this.gameObject;
-			ubm2.functionName = "TouchRemove";
-			ubm2.trigger = UIButtonMessage.Trigger.OnRelease;
+			UIButtonMessage pressMessage = go1.AddComponent<UIButtonMessage> ();
+			pressMessage.target = this.gameObject;
+			pressMessage.functionName = "TouchStart";
+			pressMessage.trigger = UIButtonMessage.Trigger.OnPress;
+			UIButtonMessage releaseMessage = go1.AddComponent<UIButtonMessage> ();
+			releaseMessage.target = this.gameObject;
+			releaseMessage.functionName = "TouchRemove";
+			releaseMessage.trigger = UIButtonMessage.Trigger.OnRelease;
 		}
 
 		public void TouchStart ()
@@ -1617,18 +1617,18 @@ namespace C
 			TweenScale tween = Gauge.GetComponent<TweenScale> ();
 			Vector3 temp = Gauge.transform.localScale;
 			temp.x = 262f;
-			Vector3 temp2 = temp;
-			temp2.x = 0;
+			Vector3 endScale = temp;
+			endScale.x = 0;
 			if (tween) {
 				tween.enabled = false;
 				tween.Reset();
 				tween.from = temp;
-				tween.to = temp2;
+				tween.to = endScale;
 				tween.callWhenFinished = "RsetAutoChange";
 				tween.eventReceiver = gameObject;
 				tween.enabled = true;
 			} else {
-				tween = TweenScale.Begin (Gauge, 20f, temp2);
+				tween = TweenScale.Begin (Gauge, 20f, endScale);
 				tween.from = temp;
 				tween.callWhenFinished = "RsetAutoChange";
 				tween.eventReceiver = gameObject;
