@@ -194,8 +194,8 @@ namespace C
                     string ucardKey = this.gachaLogStructure.GetUcardKeyByIndex(this.gachaLogStructure.viewIndex);
                     if (ucardKey != null)
                     {
-                        UserCardStructure structure2 = this.User.St.GetUcard(ucardKey);
-                        this.uCardStructure = structure2;
+                        UserCardStructure ucard = this.User.St.GetUcard(ucardKey);
+                        this.uCardStructure = ucard;
                         this.isUseCard = true;
                     }
                     this.appearCardImage();
@@ -273,7 +273,7 @@ namespace C
         private IEnumerator showNewQuests()
         {
             QuestStructure structure;
-            WorldStatusStructure structure2;
+            WorldStatusStructure worldStatus;
             this.cardLiberationPopFlg = true;
             if (this.gachaLogStructure.IsNewUcard())
             {
@@ -304,14 +304,14 @@ namespace C
                             {
                                 flag = false;
                             }
-                            structure2 = this.User.St.GetWorldStatus(world.Id);
+                            worldStatus = this.User.St.GetWorldStatus(world.Id);
                             // A quest whose world is not available, or whose area is not opened
                             // yet, gets a "play the main quest" notice. Otherwise it is announced
                             // as open.
-                            if (!flag || ((structure2 != null) && !structure2.IsOpenedArea(area)))
+                            if (!flag || ((worldStatus != null) && !worldStatus.IsOpenedArea(area)))
                             {
-                                string str3 = FormatText.NEW_CARD_QUEST + "\n" + string.Format(FormatText.ADD_CARD_QUEST, questName, areaName) + "\n" + FormatText.LET_PLAY_MAIN_QUEST;
-                                PopupArea.Instance.Show(str3, null);
+                                string notice = FormatText.NEW_CARD_QUEST + "\n" + string.Format(FormatText.ADD_CARD_QUEST, questName, areaName) + "\n" + FormatText.LET_PLAY_MAIN_QUEST;
+                                PopupArea.Instance.Show(notice, null);
                             }
                             else
                             {
