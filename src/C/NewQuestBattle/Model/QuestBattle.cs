@@ -510,8 +510,8 @@ namespace C.NewQuestBattle.Model
                     if (this.quest.QuestType == "pvp")
                     {
                         // PVPの初期化
-                        int index2 = Singleton<G>.Instance.RND.Next(Singleton<G>.Instance.User.St.PvP.EventUser.BattleOperationDatas.Count);
-                        status.InitializePvPBattleOperationSetting(Singleton<G>.Instance.User.St.PvP.EventUser.BattleOperationDatas[index2].Operations);
+                        int operationIndex = Singleton<G>.Instance.RND.Next(Singleton<G>.Instance.User.St.PvP.EventUser.BattleOperationDatas.Count);
+                        status.InitializePvPBattleOperationSetting(Singleton<G>.Instance.User.St.PvP.EventUser.BattleOperationDatas[operationIndex].Operations);
                     }
 
                     this.EnemyUnitStatuses.Add(status);
