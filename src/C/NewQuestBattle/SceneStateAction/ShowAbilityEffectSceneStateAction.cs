@@ -126,13 +126,13 @@ namespace C.NewQuestBattle.SceneStateAction
                         go.SetActive(true);
                     }
 
-                    int i2 = 0;
+                    int childIndex = 0;
 
-                    while ( i2 < AbilityCutIn.transform.childCount)
+                    while ( childIndex < AbilityCutIn.transform.childCount)
                     {
                         // Children are looked up by the names "1", "2" and so on, so the prefab's
                         // child names must follow this order.
-                        Transform tf = AbilityCutIn.transform.FindChild((i2+1).ToString());
+                        Transform tf = AbilityCutIn.transform.FindChild((childIndex+1).ToString());
                         if (tf != null)
                         {
                             if (tf.gameObject.activeSelf)
@@ -142,7 +142,7 @@ namespace C.NewQuestBattle.SceneStateAction
                                 tf.transform.GetChild(0).GetChild(2).GetComponent<TweenAlpha>().enabled = true;                            
                             }
                         }
-                        i2++;
+                        childIndex++;
                     }
 
                     AbilityCutIn.transform.FindChild("title").GetComponent<TweenAlpha>().enabled = true;
