@@ -41,25 +41,25 @@ namespace C.Quest.PageObject
 			{
 				UnityEngine.Object.Destroy(o);
 			}
-			UIButtonMessage[] components2 = base.gameObject.GetComponents<UIButtonMessage>();
-			foreach (UIButtonMessage o2 in components2)
+			UIButtonMessage[] buttonMessages = base.gameObject.GetComponents<UIButtonMessage>();
+			foreach (UIButtonMessage buttonMessage in buttonMessages)
 			{
-				UnityEngine.Object.Destroy(o2);
+				UnityEngine.Object.Destroy(buttonMessage);
 			}
-			UIButtonScale[] components3 = base.gameObject.GetComponents<UIButtonScale>();
-			foreach (UIButtonScale o3 in components3)
+			UIButtonScale[] buttonScales = base.gameObject.GetComponents<UIButtonScale>();
+			foreach (UIButtonScale buttonScale in buttonScales)
 			{
-				UnityEngine.Object.Destroy(o3);
+				UnityEngine.Object.Destroy(buttonScale);
 			}
-			TweenScale[] components4 = base.gameObject.GetComponents<TweenScale>();
-			foreach (TweenScale o4 in components4)
+			TweenScale[] scaleTweens = base.gameObject.GetComponents<TweenScale>();
+			foreach (TweenScale scaleTween in scaleTweens)
 			{
-				UnityEngine.Object.Destroy(o4);
+				UnityEngine.Object.Destroy(scaleTween);
 			}
-			TweenAlpha[] components5 = base.gameObject.GetComponents<TweenAlpha>();
-			foreach (TweenAlpha o5 in components5)
+			TweenAlpha[] alphaTweens = base.gameObject.GetComponents<TweenAlpha>();
+			foreach (TweenAlpha alphaTween in alphaTweens)
 			{
-				UnityEngine.Object.Destroy(o5);
+				UnityEngine.Object.Destroy(alphaTween);
 			}
 			this.Structure = null;
 			this.WorldStatus = null;
@@ -89,14 +89,14 @@ namespace C.Quest.PageObject
 			{
 				gameObject.GetComponent<UISprite>().spriteName = "icon_item";
 			}
-			GameObject gameObject2 = this.GrayIcon.transform.FindChild("Icon").gameObject;
+			GameObject grayIconObject = this.GrayIcon.transform.FindChild("Icon").gameObject;
 			if (this.Structure.EventTypeKey == "quest")
 			{
-				gameObject2.GetComponent<UISprite>().spriteName = "icon_boss_gray";
+				grayIconObject.GetComponent<UISprite>().spriteName = "icon_boss_gray";
 			}
 			else
 			{
-				gameObject2.GetComponent<UISprite>().spriteName = "icon_item_gray";
+				grayIconObject.GetComponent<UISprite>().spriteName = "icon_item_gray";
 			}
 			// Open spots show the active icon and waiting spots show the gray icon. Any other spot
 			// hides the whole object, so a locked spot never shows.
