@@ -40,10 +40,10 @@ namespace C.Quest.PageObject
 			{
 				UnityEngine.Object.Destroy(o);
 			}
-			UIButtonMessage[] components2 = base.gameObject.GetComponents<UIButtonMessage>();
-			foreach (UIButtonMessage o2 in components2)
+			UIButtonMessage[] buttonMessages = base.gameObject.GetComponents<UIButtonMessage>();
+			foreach (UIButtonMessage buttonMessage in buttonMessages)
 			{
-				UnityEngine.Object.Destroy(o2);
+				UnityEngine.Object.Destroy(buttonMessage);
 			}
 			this.Structure = null;
 			this.WorldStatus = null;
@@ -55,8 +55,8 @@ namespace C.Quest.PageObject
 			// The sprite name is built from the size, e.g. a spriteSize of 2 gives "road_2_bg";
 			// that sprite must exist in the atlas.
 			component.spriteName = string.Format("road_{0}_bg", this.Structure.spriteSize);
-			UISprite component2 = this.Frame.GetComponent<UISprite>();
-			component2.spriteName = string.Format("road_{0}_frame", this.Structure.spriteSize);
+			UISprite frameSprite = this.Frame.GetComponent<UISprite>();
+			frameSprite.spriteName = string.Format("road_{0}_frame", this.Structure.spriteSize);
 			if (this.WorldStatus.OpenedRoadIds.Contains(this.Structure.Id))
 			{
 				this.Background.SetActive(true);
