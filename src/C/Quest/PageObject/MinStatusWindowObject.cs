@@ -42,8 +42,8 @@ namespace C.Quest.PageObject
 			}
 			if (this.UserHp.activeSelf)
 			{
-				string value2 = string.Format("{0}/{1}", this.Structure.CurrentQuestPt, this.Structure.MaxQuestPt);
-				this.UpdateText(this.UserHpTxt, value2);
+				string hpText = string.Format("{0}/{1}", this.Structure.CurrentQuestPt, this.Structure.MaxQuestPt);
+				this.UpdateText(this.UserHpTxt, hpText);
 				float num_gauge2 = 0f;
 				if (this.Structure.CurrentQuestPt > 0 && this.Structure.CurrentQuestPt <= this.Structure.MaxQuestPt)
 				{
