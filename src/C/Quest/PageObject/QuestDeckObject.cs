@@ -28,48 +28,48 @@ namespace C.Quest.PageObject
 		{
 			unit.SetActive(true);
 			GameObject gameObject = unit.transform.FindChild("TypeLine").gameObject;
-			GameObject gameObject2 = unit.transform.FindChild("Num").gameObject;
-			GameObject gameObject3 = unit.transform.FindChild("Unit/Sprite").gameObject;
-			GameObject gameObject4 = unit.transform.FindChild("Circle").gameObject;
+			GameObject levelNum = unit.transform.FindChild("Num").gameObject;
+			GameObject unitSprite = unit.transform.FindChild("Unit/Sprite").gameObject;
+			GameObject circle = unit.transform.FindChild("Circle").gameObject;
 			if (ucard != null)
 			{
 				gameObject.SetActive(true);
-				gameObject2.SetActive(true);
-				gameObject3.SetActive(true);
-				gameObject4.SetActive(true);
+				levelNum.SetActive(true);
+				unitSprite.SetActive(true);
+				circle.SetActive(true);
 				CardStructure card = ucard.Card;
-				gameObject2.GetComponent<UILabel>().text = string.Format("Lv.{0}", ucard.Level);
+				levelNum.GetComponent<UILabel>().text = string.Format("Lv.{0}", ucard.Level);
 				string typelineSpriteName = card.Type.TypelineSpriteName;
 				gameObject.GetComponent<UISprite>().spriteName = typelineSpriteName;
 				if (!isFriend)
 				{
-					GameObject gameObject5 = unit.transform.FindChild("LeaderMark").gameObject;
+					GameObject leaderMark = unit.transform.FindChild("LeaderMark").gameObject;
 					// The leader mark only exists on the player's own units; friend slots never
 					// look it up.
 					if (this.Structure.LeaderUcard.Id == ucard.Id)
 					{
-						gameObject5.SetActive(true);
+						leaderMark.SetActive(true);
 					}
 					else
 					{
-						gameObject5.SetActive(false);
+						leaderMark.SetActive(false);
 					}
 				}
-				this.renderDotImage(gameObject3, ucard);
-				Vector3 localPosition = gameObject3.transform.localPosition;
+				this.renderDotImage(unitSprite, ucard);
+				Vector3 localPosition = unitSprite.transform.localPosition;
 				// The sprite is moved by the card's centre offset on every call, so calling this
 				// more than once for the same slot adds the offset again.
 				localPosition.x += (float)card.MoveSetting.CenterPositionX;
 				localPosition.y += (float)card.MoveSetting.CenterPositionY;
-				gameObject3.transform.localPosition = localPosition;
+				unitSprite.transform.localPosition = localPosition;
 			}
 			else
 			{
 				gameObject.SetActive(false);
-				gameObject2.SetActive(false);
-				gameObject3.SetActive(false);
-				gameObject4.SetActive(false);
-				gameObject2.GetComponent<UILabel>().text = string.Empty;
+				levelNum.SetActive(false);
+				unitSprite.SetActive(false);
+				circle.SetActive(false);
+				levelNum.GetComponent<UILabel>().text = string.Empty;
 			}
 		}
 
