@@ -411,22 +411,22 @@ namespace C
 			if (ucardList == null) return;
 			if (contents == null) return;
 
-			UserCardStructure d1 = null;
+			UserCardStructure firstUcard = null;
 			foreach (var c in ucardList) {
 				if (c != null) {
-					d1 = c;
+					firstUcard = c;
 					break;
 				}
 			}
-			if (d1 == null) {
+			if (firstUcard == null) {
 				return;
 			}
 
-			if (!questResult.UpdateUcardData.ContainsKey(d1.Id)) {
+			if (!questResult.UpdateUcardData.ContainsKey(firstUcard.Id)) {
 				return;
 			}
 
-			Dictionary<string, int> d = questResult.UpdateUcardData[d1.Id];
+			Dictionary<string, int> d = questResult.UpdateUcardData[firstUcard.Id];
 			if (!d.ContainsKey("update_keiken")) {
 				return;
 			}
@@ -466,12 +466,12 @@ namespace C
 			}
 			Logger.Log("currentExp:" + currentExp);
 
-			float from2 = 0f;
-			float to2 = maxGaugeWidth * currentExp;
+			float startWidth = 0f;
+			float endWidth = maxGaugeWidth * currentExp;
 
-			parts.transform.localScale = new Vector3(from2, scale.y, scale.z);
-			TweenScale tscl = TweenScale.Begin(parts, 1.5f, new Vector3(to2, scale.y, scale.z));
-			tscl.from = new Vector3(from2, scale.y, scale.z);
+			parts.transform.localScale = new Vector3(startWidth, scale.y, scale.z);
+			TweenScale tscl = TweenScale.Begin(parts, 1.5f, new Vector3(endWidth, scale.y, scale.z));
+			tscl.from = new Vector3(startWidth, scale.y, scale.z);
 
 			float toExpValue = G.Instance.User.St.NextKeiken;
 			float toBarWidth = G.Instance.User.St.NextKeiken - G.Instance.User.St.CurrentKeiken;
@@ -647,9 +647,9 @@ namespace C
 				} else if (user.St.IsFriendRequestFromUser(id)) {
 					PopupArea.Instance.Show(FormatText.FRIEND_REQUESTED, new System.Action(this.friendPopEnd));
 				} else if (user.St.IsFriendRequestToUser(id)) {
-					AddFriend friend2 = new AddFriend();
-					friend2.St.RequestUserId = id;
-					StartCoroutine(friend2.Process(result => {
+					AddFriend addFriend = new AddFriend();
+					addFriend.St.RequestUserId = id;
+					StartCoroutine(addFriend.Process(result => {
 						if (result) {
 							PopupArea.Instance.Show(FormatText.FRIEND_WAS_REQUESTED, new System.Action(this.friendPopEnd));
 						} else {
@@ -935,8 +935,8 @@ namespace C
 			yield return null;
 			int index = 0;
 			int count = 0;
-			for (int i2 = 0; i2 < ucards.Count; i2++) {
-                if (ucards[i2] == null) {
+			for (int j = 0; j < ucards.Count; j++) {
+                if (ucards[j] == null) {
                     continue;
                 }
 				count ++;
