@@ -597,11 +597,11 @@ namespace C
 
             set
             {
-                Vector3 vector3 = Vector3.zero;
+                Vector3 origin = Vector3.zero;
                 MessageWindowMoveParts.transform.localPosition =
-                    new Vector3(vector3.x + value.x,
-                    vector3.y + value.y,
-                    vector3.z
+                    new Vector3(origin.x + value.x,
+                    origin.y + value.y,
+                    origin.z
                     );
                 _DefaultOffset = value;
             }
@@ -1674,18 +1674,18 @@ namespace C
         public void TakeoverBtnClick(GameObject go)
         {
             GameObject popup = go.transform.parent.gameObject;
-            string input1 = popup.transform.FindChild("InputTakeoverArea/TakeoverArea").gameObject.GetComponent<UILabel>().text;
-            string input2 = popup.transform.FindChild("InputPasswordArea/PasswordArea").gameObject.GetComponent<UILabel>().text;
+            string takeoverCode = popup.transform.FindChild("InputTakeoverArea/TakeoverArea").gameObject.GetComponent<UILabel>().text;
+            string password = popup.transform.FindChild("InputPasswordArea/PasswordArea").gameObject.GetComponent<UILabel>().text;
 
-            if (input1 == "引き継ぎコードを入力" || input2 == "パスワードを入力")
+            if (takeoverCode == "引き継ぎコードを入力" || password == "パスワードを入力")
             {
                 PopupArea.Instance.Show(FormatText.HIKITSUGI_ERROR, null);
                 return;
             }
 
             Models.IDTakeOver st = new Models.IDTakeOver();
-            st.St.TakeoverCode = input1;
-            st.St.TakeoverPassword = input2;
+            st.St.TakeoverCode = takeoverCode;
+            st.St.TakeoverPassword = password;
             StartCoroutine(st.Process((result) =>
             {
                 if (result)
