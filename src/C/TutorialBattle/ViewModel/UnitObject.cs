@@ -216,29 +216,29 @@ namespace C.TutorialBattle.ViewModel
 		// 固有スキル発動
 		public void StartSpecialAction()
 		{
-			GameObject go1 = this.transform.FindChild("UnitImage").gameObject;
-			GameObject go2 = go1.transform.FindChild("dot").gameObject;
-			UISpriteAnimation go2_spriteAnimation = go2.GetComponent<UISpriteAnimation>();
-			go2_spriteAnimation.loop = false;
+			GameObject unitImage = this.transform.FindChild("UnitImage").gameObject;
+			GameObject dot = unitImage.transform.FindChild("dot").gameObject;
+			UISpriteAnimation dotSpriteAnimation = dot.GetComponent<UISpriteAnimation>();
+			dotSpriteAnimation.loop = false;
 			
-			Vector3 orgPos = go1.transform.localPosition;
-			Vector3 orgScale = go2.transform.localScale;
-			Quaternion orgRot = go1.transform.localRotation;
+			Vector3 orgPos = unitImage.transform.localPosition;
+			Vector3 orgScale = dot.transform.localScale;
+			Quaternion orgRot = unitImage.transform.localRotation;
 			
-			GameObject goEffect1 = this.transform.FindChild("UnitEffectImage").gameObject;
-			GameObject goEffect2 = goEffect1.transform.FindChild("dotEffect").gameObject;
+			GameObject unitEffectImage = this.transform.FindChild("UnitEffectImage").gameObject;
+			GameObject dotEffect = unitEffectImage.transform.FindChild("dotEffect").gameObject;
 			AssetBundleInfoStructure DotImageAssetBundle = Structure.ucard.Card.DotImagesAssetBundleInfo;
-			this.SetUISprite(goEffect2,
+			this.SetUISprite(dotEffect,
 			                 resourceManager.GetMaterial(DotImageAssetBundle.Id),
 			                 DotImageAssetBundle,
 			                 "wait00");
 			
-			goEffect1.transform.localScale = new Vector3(this.MoveSetting.UnitMagnification, this.MoveSetting.UnitMagnification, 1);
-			goEffect1.transform.localRotation = orgRot;
-			goEffect1.transform.localPosition = new Vector3(orgPos.x, orgPos.y, -20);
-			goEffect2.transform.localScale = orgScale;
-			goEffect2.GetComponent<UISprite>().color = new Color(0.79f, 0.98f, 1.00f, 1);
-			StartCoroutine(moveManager.StartSpecialActionAnimation(goEffect1, goEffect2));
+			unitEffectImage.transform.localScale = new Vector3(this.MoveSetting.UnitMagnification, this.MoveSetting.UnitMagnification, 1);
+			unitEffectImage.transform.localRotation = orgRot;
+			unitEffectImage.transform.localPosition = new Vector3(orgPos.x, orgPos.y, -20);
+			dotEffect.transform.localScale = orgScale;
+			dotEffect.GetComponent<UISprite>().color = new Color(0.79f, 0.98f, 1.00f, 1);
+			StartCoroutine(moveManager.StartSpecialActionAnimation(unitEffectImage, dotEffect));
 		}
 
 
