@@ -196,19 +196,19 @@ namespace C
 				}
 			}
 			List<Models.UserCardStructure> gatherUcardList = getGatherUcardList();
-			foreach (Models.UserCardStructure item2 in gatherUcardList)
+			foreach (Models.UserCardStructure gatheredUcard in gatherUcardList)
 			{
-				if (item2 != null)
+				if (gatheredUcard != null)
 				{
-					list.Add(item2.Card.Image140x140AbInfo);
+					list.Add(gatheredUcard.Card.Image140x140AbInfo);
 				}
 			}
 			List<Models.ItemStructure> gatherItemList = getGatherItemList();
-			foreach (Models.ItemStructure item3 in gatherItemList)
+			foreach (Models.ItemStructure gatheredItem in gatherItemList)
 			{
-				if (item3 != null)
+				if (gatheredItem != null)
 				{
-					list.Add(item3.ImageAssetBundleInfo);
+					list.Add(gatheredItem.ImageAssetBundleInfo);
 				}
 			}
 			return list;
@@ -273,11 +273,11 @@ namespace C
 				}
 			}
 			StartCoroutine(SetUserDeckCardList(deckList, IndexListViewController, lvp));
-			GameObject gameObject2 = gameObject.transform.FindChild("ExperienceGauge/ExperienceNum").gameObject;
-			UpdateText(gameObject2, questResult.UpdateUserKeiken.ToString());
-			GameObject gameObject3 = gameObject.transform.FindChild("ExperienceGauge/NextLevel/ExpLabel").gameObject;
-			UpdateText(gameObject3, Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken.ToString());
-			GameObject gameObject4 = gameObject.transform.FindChild("ExperienceGauge").gameObject;
+			GameObject experienceNum = gameObject.transform.FindChild("ExperienceGauge/ExperienceNum").gameObject;
+			UpdateText(experienceNum, questResult.UpdateUserKeiken.ToString());
+			GameObject nextExpLabel = gameObject.transform.FindChild("ExperienceGauge/NextLevel/ExpLabel").gameObject;
+			UpdateText(nextExpLabel, Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken.ToString());
+			GameObject experienceGauge = gameObject.transform.FindChild("ExperienceGauge").gameObject;
 			float expRatio = 0f;
 			if (Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken > 0 && Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken <= Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken)
 			{
@@ -292,8 +292,8 @@ namespace C
 				{
 					prevKeiken = 0;
 				}
-				GameObject gameObject5 = gameObject4.transform.FindChild("Bar").gameObject;
-				Vector3 localScale = gameObject5.transform.localScale;
+				GameObject bar = experienceGauge.transform.FindChild("Bar").gameObject;
+				Vector3 localScale = bar.transform.localScale;
 				float startWidth = 0f;
 				// When the value is 0 or above NextKeiken, the start width stays 0 rather than
 				// overflowing maxGaugeWidth.
@@ -302,8 +302,8 @@ namespace C
 					startWidth = maxGaugeWidth * ((float)prevKeiken / (float)Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken);
 				}
 				float endWidth = maxGaugeWidth * expRatio;
-				gameObject5.transform.localScale = new Vector3(startWidth, localScale.y, localScale.z);
-				TweenScale begin = TweenScale.Begin(gameObject5, 1.5f, new Vector3(endWidth, localScale.y, localScale.z));
+				bar.transform.localScale = new Vector3(startWidth, localScale.y, localScale.z);
+				TweenScale begin = TweenScale.Begin(bar, 1.5f, new Vector3(endWidth, localScale.y, localScale.z));
 				begin.from = new Vector3(startWidth, localScale.y, localScale.z);
 			}
 			else
@@ -322,27 +322,27 @@ namespace C
 				{
 					startKeiken = 0;
 				}
-				GameObject gameObject6 = gameObject4.transform.FindChild("Bar").gameObject;
-				Vector3 localScale2 = gameObject6.transform.localScale;
+				GameObject bar = experienceGauge.transform.FindChild("Bar").gameObject;
+				Vector3 barScale = bar.transform.localScale;
 				float startWidth = 0f;
 				if (startKeiken > 0 && startKeiken <= keiken)
 				{
 					startWidth = maxGaugeWidth * ((float)startKeiken / (float)keiken);
 				}
 				float endWidth = maxGaugeWidth;
-				gameObject6.transform.localScale = new Vector3(startWidth, localScale2.y, localScale2.z);
-				TweenScale begin2 = TweenScale.Begin(gameObject6, 1.5f, new Vector3(endWidth, localScale2.y, localScale2.z));
-				begin2.from = new Vector3(startWidth, localScale2.y, localScale2.z);
+				bar.transform.localScale = new Vector3(startWidth, barScale.y, barScale.z);
+				TweenScale barTween = TweenScale.Begin(bar, 1.5f, new Vector3(endWidth, barScale.y, barScale.z));
+				barTween.from = new Vector3(startWidth, barScale.y, barScale.z);
 			}
 		}
 
 		private void gaugeMovStart()
 		{
 			GameObject gameObject = ResultIndex.transform.FindChild("Contents").gameObject;
-			GameObject gameObject2 = gameObject.transform.FindChild("ExperienceGauge").gameObject;
-			GameObject gameObject3 = gameObject2.transform.FindChild("Bar").gameObject;
-			Vector3 localScale = gameObject3.transform.localScale;
-			gameObject3.transform.localScale = new Vector3(0f, localScale.y, localScale.z);
+			GameObject experienceGauge = gameObject.transform.FindChild("ExperienceGauge").gameObject;
+			GameObject bar = experienceGauge.transform.FindChild("Bar").gameObject;
+			Vector3 localScale = bar.transform.localScale;
+			bar.transform.localScale = new Vector3(0f, localScale.y, localScale.z);
 			float num = 0f;
 			if (Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken > 0 && Utility.Singleton<Utility.G>.Instance.User.St.CurrentKeiken <= Utility.Singleton<Utility.G>.Instance.User.St.NextKeiken)
 			{
@@ -350,8 +350,8 @@ namespace C
 			}
 			float startWidth = 0f;
 			float endWidth = maxGaugeWidth * num;
-			gameObject3.transform.localScale = new Vector3(startWidth, localScale.y, localScale.z);
-			TweenScale begin = TweenScale.Begin(gameObject3, 1.5f, new Vector3(endWidth, localScale.y, localScale.z));
+			bar.transform.localScale = new Vector3(startWidth, localScale.y, localScale.z);
+			TweenScale begin = TweenScale.Begin(bar, 1.5f, new Vector3(endWidth, localScale.y, localScale.z));
 			begin.from = new Vector3(startWidth, localScale.y, localScale.z);
 		}
 
@@ -362,11 +362,11 @@ namespace C
 			MoveToLeft(go, "ResultWindow", go.name, -330, 34, 0f, 0.4f);
 			ResultItem.SetActive(true);
 			GameObject gameObject = ResultItem.transform.FindChild("Contents").gameObject;
-			GameObject gameObject2 = gameObject.transform.FindChild("Empty").gameObject;
+			GameObject empty = gameObject.transform.FindChild("Empty").gameObject;
 			List<Models.ItemStructure> gatherItemList = getGatherItemList();
 			if (gatherItemList.Count > 0)
 			{
-				gameObject2.SetActive(false);
+				empty.SetActive(false);
 				StartCoroutine(SetItemList(gatherItemList, ItemListViewController));
 			}
 		}
@@ -374,10 +374,10 @@ namespace C
 		private void ResultWindow(string name)
 		{
 			GameObject gameObject = GameObject.FindWithTag("UIRoot").gameObject;
-			GameObject gameObject2 = gameObject.transform.FindChild(name).gameObject;
-			if ((bool)gameObject2)
+			GameObject window = gameObject.transform.FindChild(name).gameObject;
+			if ((bool)window)
 			{
-				gameObject2.SetActive(false);
+				window.SetActive(false);
 			}
 		}
 
@@ -388,11 +388,11 @@ namespace C
 			MoveToLeft(go, "ResultWindow", go.name, -330, 34, 0f, 0.4f);
 			ResultCard.SetActive(true);
 			GameObject gameObject = ResultCard.transform.FindChild("Contents").gameObject;
-			GameObject gameObject2 = gameObject.transform.FindChild("Empty").gameObject;
+			GameObject empty = gameObject.transform.FindChild("Empty").gameObject;
 			List<Models.UserCardStructure> gatherUcardList = getGatherUcardList();
 			if (gatherUcardList.Count > 0)
 			{
-				gameObject2.SetActive(false);
+				empty.SetActive(false);
 				StartCoroutine(SetUserCardList(getGatherUcardList(), CardListViewController));
 			}
 		}
@@ -429,28 +429,28 @@ namespace C
 				C.Quest.Object.HelperObject component = gameObject.GetComponent<C.Quest.Object.HelperObject>();
 				component.Init(cachedUserStructure);
 				component.UpdateView();
-				GameObject gameObject2 = transform.FindChild("text/pt_reward").gameObject;
-				GameObject gameObject3 = transform.FindChild("text/pt_total").gameObject;
-				UpdateText(gameObject2, string.Format("{0}pt", cachedUserStructure.GachaPt));
-				UpdateText(gameObject3, string.Format("{0}pt", user.St.GachaPt));
+				GameObject ptReward = transform.FindChild("text/pt_reward").gameObject;
+				GameObject ptTotal = transform.FindChild("text/pt_total").gameObject;
+				UpdateText(ptReward, string.Format("{0}pt", cachedUserStructure.GachaPt));
+				UpdateText(ptTotal, string.Format("{0}pt", user.St.GachaPt));
 				// When a request is not possible, only the single close button is offered in place
 				// of the yes and no buttons.
 				if (flag)
 				{
-					GameObject gameObject4 = transform.FindChild("Buttons/BtnEnter").gameObject;
-					GameObject gameObject5 = transform.FindChild("text/Excuse").gameObject;
-					SetButtonEvent(gameObject4, "OnClick", this.gameObject, "friendPopEnd", true);
-					gameObject4.SetActive(true);
-					gameObject5.SetActive(false);
+					GameObject btnEnter = transform.FindChild("Buttons/BtnEnter").gameObject;
+					GameObject excuseText = transform.FindChild("text/Excuse").gameObject;
+					SetButtonEvent(btnEnter, "OnClick", this.gameObject, "friendPopEnd", true);
+					btnEnter.SetActive(true);
+					excuseText.SetActive(false);
 				}
 				else
 				{
-					GameObject gameObject6 = transform.FindChild("Buttons/BtnYes").gameObject;
-					GameObject gameObject7 = transform.FindChild("Buttons/BtnNo").gameObject;
-					SetButtonEvent(gameObject6, "OnClick", this.gameObject, "friendOK", true);
-					SetButtonEvent(gameObject7, "OnClick", this.gameObject, "friendPopEnd", true);
-					gameObject6.SetActive(true);
-					gameObject7.SetActive(true);
+					GameObject btnYes = transform.FindChild("Buttons/BtnYes").gameObject;
+					GameObject btnNo = transform.FindChild("Buttons/BtnNo").gameObject;
+					SetButtonEvent(btnYes, "OnClick", this.gameObject, "friendOK", true);
+					SetButtonEvent(btnNo, "OnClick", this.gameObject, "friendPopEnd", true);
+					btnYes.SetActive(true);
+					btnNo.SetActive(true);
 				}
 			}
 			else
@@ -463,13 +463,13 @@ namespace C
 		{
 			Transform transform = FriendPop.transform.FindChild("Contents");
 			GameObject gameObject = transform.FindChild("Buttons/BtnYes").gameObject;
-			GameObject gameObject2 = transform.FindChild("Buttons/BtnNo").gameObject;
+			GameObject btnNo = transform.FindChild("Buttons/BtnNo").gameObject;
 			UIButtonMessage component = gameObject.GetComponent<UIButtonMessage>();
 			if ((bool)component)
 			{
 				component.enabled = false;
 			}
-			component = gameObject2.GetComponent<UIButtonMessage>();
+			component = btnNo.GetComponent<UIButtonMessage>();
 			if ((bool)component)
 			{
 				component.enabled = false;
@@ -566,9 +566,9 @@ namespace C
 			}
 			else
 			{
-				UISprite component2 = stmp.transform.FindChild("Stamp").GetComponent<UISprite>();
-				component2.color = new Color(1f, 1f, 1f, 1f);
-				component2.spriteName = "mission_stamp_grayout";
+				UISprite stampSprite = stmp.transform.FindChild("Stamp").GetComponent<UISprite>();
+				stampSprite.color = new Color(1f, 1f, 1f, 1f);
+				stampSprite.spriteName = "mission_stamp_grayout";
 			}
 		}
 
@@ -877,8 +877,8 @@ namespace C
 		{
 			SoundManager.Instance.PlaySE("SE010");
 			GameObject gameObject = ResultIndex.transform.FindChild("UserLvup").gameObject;
-			GameObject gameObject2 = gameObject.transform.FindChild("LevelupData").gameObject;
-			GameObject gameObject3 = gameObject.transform.FindChild("Effects").gameObject;
+			GameObject levelUpData = gameObject.transform.FindChild("LevelupData").gameObject;
+			GameObject effects = gameObject.transform.FindChild("Effects").gameObject;
 			Vector3 localScale = gameObject.transform.localScale;
 			localScale.x *= 1.2f;
 			localScale.y *= 1.2f;
@@ -886,8 +886,8 @@ namespace C
 			// card level-ups.
 			iTween.ScaleTo(gameObject, iTween.Hash("scale", localScale, "time", 0.5f, "oncomplete", "hideLevelUpWindow", "oncompletetarget", this.gameObject));
 			TweenAlpha.Begin(gameObject, 0.4f, 0f).from = 1f;
-			TweenAlpha.Begin(gameObject2, 0.4f, 0f).from = 1f;
-			gameObject3.SetActive(false);
+			TweenAlpha.Begin(levelUpData, 0.4f, 0f).from = 1f;
+			effects.SetActive(false);
 			gameObject.transform.FindChild("BoxCollider").gameObject.SetActive(false);
 		}
 
@@ -1021,13 +1021,13 @@ namespace C
 					if (!(material == null))
 					{
 						SetUISpriteAnimation(cardImage, material, abInfo, 5, "wait");
-						Vector3 localPosition2 = cardImage.transform.parent.localPosition;
-						localPosition2.x = ucardCard.MoveSetting.CenterPositionX;
-						localPosition2.y = ucardCard.MoveSetting.CenterPositionY;
-						Transform parent2 = cardImage.transform.parent;
+						Vector3 centerOffset = cardImage.transform.parent.localPosition;
+						centerOffset.x = ucardCard.MoveSetting.CenterPositionX;
+						centerOffset.y = ucardCard.MoveSetting.CenterPositionY;
+						Transform dotParent = cardImage.transform.parent;
 						// The centre offset is added to the current position and is not assigned.
 						// Loading the same dot twice would therefore shift it twice.
-						parent2.localPosition += localPosition2;
+						dotParent.localPosition += centerOffset;
 						cardImage.transform.parent.localScale = new Vector3((float)ucardCard.MoveSetting.UnitMagnification, (float)ucardCard.MoveSetting.UnitMagnification, 1f);
 						inPTDot(cardImage);
 					}
@@ -1139,11 +1139,11 @@ namespace C
 						}
 						else if (!lvupUnit[num].GetComponent<UISpriteAnimation>().isPlaying)
 						{
-							UISpriteAnimation component2 = lvupUnit[num].GetComponent<UISpriteAnimation>();
-							component2.loop = true;
-							component2.namePrefix = "wait";
-							component2.framesPerSecond = 5;
-							component2.Reset();
+							UISpriteAnimation spriteAnimation = lvupUnit[num].GetComponent<UISpriteAnimation>();
+							spriteAnimation.loop = true;
+							spriteAnimation.namePrefix = "wait";
+							spriteAnimation.framesPerSecond = 5;
+							spriteAnimation.Reset();
 							list.Add(num);
 						}
 						num = num + 1;
