@@ -803,13 +803,13 @@ namespace C.Ucard.Object
 				rarity.SetActive(!visFlag);
 			}
 			
-			Transform transform2 = Head.transform.FindChild("Label");
+			Transform headLabel = Head.transform.FindChild("Label");
 			
 			
-			if (null != transform2)
+			if (null != headLabel)
 			{
 				
-				transform2.gameObject.SetActive(!visFlag);
+				headLabel.gameObject.SetActive(!visFlag);
 
 			}
 			
