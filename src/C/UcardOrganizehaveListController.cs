@@ -335,15 +335,15 @@ namespace C
 
         private void DragStartFlickEvent(GameObject go)
         {
-            var time2 = go.AddComponent<UIButtonMessage>();
-            time2.target = base.gameObject;
-            time2.functionName = "TouchStart2";
-            time2.trigger = UIButtonMessage.Trigger.OnPress;
+            var pressMessage = go.AddComponent<UIButtonMessage>();
+            pressMessage.target = base.gameObject;
+            pressMessage.functionName = "TouchStart2";
+            pressMessage.trigger = UIButtonMessage.Trigger.OnPress;
 
-            var time3 = go.AddComponent<UIButtonMessage>();
-            time3.target = base.gameObject;
-            time3.functionName = "TouchRemove2";
-            time3.trigger = UIButtonMessage.Trigger.OnRelease;
+            var releaseMessage = go.AddComponent<UIButtonMessage>();
+            releaseMessage.target = base.gameObject;
+            releaseMessage.functionName = "TouchRemove2";
+            releaseMessage.trigger = UIButtonMessage.Trigger.OnRelease;
         }
 
         public void TouchStart2(GameObject go)
@@ -482,27 +482,27 @@ namespace C
                             Destroy(target.gameObject);
                         }
                     }
-                    var gameObject2 = UnityEngine.Object.Instantiate(gameObject) as GameObject;
-                    gameObject2.name = "moveItem";
-                    gameObject2.transform.parent = base.gameObject.transform.parent.transform.Find("DragAndDrop");
-                    gameObject2.transform.localScale = new Vector3(1f, 1f, 1f);
+                    var moveItem = UnityEngine.Object.Instantiate(gameObject) as GameObject;
+                    moveItem.name = "moveItem";
+                    moveItem.transform.parent = base.gameObject.transform.parent.transform.Find("DragAndDrop");
+                    moveItem.transform.localScale = new Vector3(1f, 1f, 1f);
                     Vector3 worldPos = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, -Camera.main.transform.position.z));
-                    gameObject2.transform.position = new Vector3(worldPos.x, worldPos.y, -3f);
+                    moveItem.transform.position = new Vector3(worldPos.x, worldPos.y, -3f);
                     
                     // The copy keeps the original's message components, so they are switched off
                     // to stop the dragged card from firing tap, press or long-tap handlers.
-                    var msgs = gameObject2.GetComponents<UIButtonMessage>();
+                    var msgs = moveItem.GetComponents<UIButtonMessage>();
                     foreach( var msg in msgs)
                     {
                         msg.enabled = false;
                     }
-                    var longs = gameObject2.GetComponents<UILongTapButtonMessage>();
+                    var longs = moveItem.GetComponents<UILongTapButtonMessage>();
                     foreach( var lng in longs)
                     {
                         lng.enabled = false;
                     }            
 
-                    this.tapTarget = gameObject2;
+                    this.tapTarget = moveItem;
                     this.dragAndDropFlag = true;
                     var ucard = gameObject.GetComponent<C.Ucard.Object.GeneralCardObject>().UCardStructure;
                     this.TouchPos = Input.mousePosition;
@@ -1039,15 +1039,15 @@ namespace C
 
         private void addBtnMsgTouch(GameObject go)
         {
-            var time2 = go.AddComponent<UIButtonMessage>();
-            time2.target = base.gameObject;
-            time2.functionName = "TouchStart";
-            time2.trigger = UIButtonMessage.Trigger.OnPress;
+            var pressMessage = go.AddComponent<UIButtonMessage>();
+            pressMessage.target = base.gameObject;
+            pressMessage.functionName = "TouchStart";
+            pressMessage.trigger = UIButtonMessage.Trigger.OnPress;
 
-            var time3 = go.AddComponent<UIButtonMessage>();
-            time3.target = base.gameObject;
-            time3.functionName = "TouchRemove";
-            time3.trigger = UIButtonMessage.Trigger.OnRelease;
+            var releaseMessage = go.AddComponent<UIButtonMessage>();
+            releaseMessage.target = base.gameObject;
+            releaseMessage.functionName = "TouchRemove";
+            releaseMessage.trigger = UIButtonMessage.Trigger.OnRelease;
         }
     }
 }
