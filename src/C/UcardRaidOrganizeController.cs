@@ -835,17 +835,17 @@ namespace C
             if (deck.IsPositioned(index))
             {
                 SoundManager.Instance.PlaySE("SE028");
-                GameObject go1 = UiGrid.transform.GetChild(selectedIndex).gameObject;
+                GameObject partyRow = UiGrid.transform.GetChild(selectedIndex).gameObject;
                 {
-                    GameObject go2 = null, go3 = null;
+                    GameObject unitSlot = null, leaderMark = null;
                     // Assumes each party's children are exactly Unit1..UnitN; any other child
                     // makes FindChild return null.
-                    int count = go1.transform.childCount;
+                    int count = partyRow.transform.childCount;
                     for (int i=0;i < count ;i++)
                     {
-                        go2 = go1.transform.FindChild("Unit" + (i + 1)).gameObject;
-                        go3 = go2.transform.FindChild("LeaderMark").gameObject;
-                        go3.SetActive(i == index ? true : false);
+                        unitSlot = partyRow.transform.FindChild("Unit" + (i + 1)).gameObject;
+                        leaderMark = unitSlot.transform.FindChild("LeaderMark").gameObject;
+                        leaderMark.SetActive(i == index ? true : false);
                     }
                 }
                 deck.SetLeaderPosKey(index);
@@ -1081,25 +1081,25 @@ namespace C
                     // exactly 320 units per swipe.
                     localPos.x = setX + (MAX_DISPLAY_DISTANCE * param);
                     go.transform.localPosition = localPos;
-                    Hashtable param1 = new Hashtable();
-                    param1.Add("x", setX);
-                    param1.Add("islocal", true);
-                    param1.Add("time", times);
-                    param1.Add("delay", 0.05f);
-                    param1.Add("oncomplete", "changeOK");
-                    param1.Add("oncompletetarget", gameObject);
+                    Hashtable moveArgs = new Hashtable();
+                    moveArgs.Add("x", setX);
+                    moveArgs.Add("islocal", true);
+                    moveArgs.Add("time", times);
+                    moveArgs.Add("delay", 0.05f);
+                    moveArgs.Add("oncomplete", "changeOK");
+                    moveArgs.Add("oncompletetarget", gameObject);
                     if(beforeFlag)
                     {
-                        param1.Add("oncompleteparams", -1);
+                        moveArgs.Add("oncompleteparams", -1);
 
                     }
                     else
                     {
                         // Decks that move but do not stop at the centre pass their child index so
                         // changeOK hides them once the tween ends.
-                        param1.Add("oncompleteparams", i);
+                        moveArgs.Add("oncompleteparams", i);
                     }
-                    iTween.MoveTo(go, param1);
+                    iTween.MoveTo(go, moveArgs);
 
                     go.SetActive(true);
                 }
@@ -1181,15 +1181,15 @@ namespace C
         /// </summary>
         private void addBtnMsgTouch(GameObject go)
         {
-            UIButtonMessage ubm = go.AddComponent<UIButtonMessage>();
-            ubm.target = gameObject;
-            ubm.functionName = "TouchStart";
-            ubm.trigger = UIButtonMessage.Trigger.OnPress;
+            UIButtonMessage pressMessage = go.AddComponent<UIButtonMessage>();
+            pressMessage.target = gameObject;
+            pressMessage.functionName = "TouchStart";
+            pressMessage.trigger = UIButtonMessage.Trigger.OnPress;
 
-            UIButtonMessage ubm2 = go.AddComponent<UIButtonMessage>();
-            ubm2.target = gameObject;
-            ubm2.functionName = "TouchRemove";
-            ubm2.trigger = UIButtonMessage.Trigger.OnRelease;
+            UIButtonMessage releaseMessage = go.AddComponent<UIButtonMessage>();
+            releaseMessage.target = gameObject;
+            releaseMessage.functionName = "TouchRemove";
+            releaseMessage.trigger = UIButtonMessage.Trigger.OnRelease;
 
         }
 
@@ -1319,11 +1319,11 @@ namespace C
             // Every leader mark is cleared first, because the leader is later set to position 0.
             for (i = 0; i < max_count; i++)
             {
-                GameObject go1 = UiGridChild.transform.FindChild("Unit" + (i + 1))
+                GameObject unitSlot = UiGridChild.transform.FindChild("Unit" + (i + 1))
                                         .gameObject;
-                GameObject go2 = go1.transform.FindChild("LeaderMark")
+                GameObject leaderMark = unitSlot.transform.FindChild("LeaderMark")
                                         .gameObject;
-                go2.SetActive(false);
+                leaderMark.SetActive(false);
             }
             /****************************************************/
             switch (namestr)
