@@ -405,15 +405,15 @@ namespace C
 
         private void DragStartFlickEvent(GameObject go)
         {
-            UIButtonMessage bm1 = go.AddComponent<UIButtonMessage>();
-            bm1.target = this.gameObject;
-            bm1.functionName = "TouchStart2";
-            bm1.trigger = UIButtonMessage.Trigger.OnPress;
+            UIButtonMessage pressMessage = go.AddComponent<UIButtonMessage>();
+            pressMessage.target = this.gameObject;
+            pressMessage.functionName = "TouchStart2";
+            pressMessage.trigger = UIButtonMessage.Trigger.OnPress;
 
-            UIButtonMessage bm2 = go.AddComponent<UIButtonMessage>();
-            bm2.target = this.gameObject;
-            bm2.functionName = "TouchRemove2";
-            bm2.trigger = UIButtonMessage.Trigger.OnRelease;
+            UIButtonMessage releaseMessage = go.AddComponent<UIButtonMessage>();
+            releaseMessage.target = this.gameObject;
+            releaseMessage.functionName = "TouchRemove2";
+            releaseMessage.trigger = UIButtonMessage.Trigger.OnRelease;
         }
 
         bool dragTouch = false;
@@ -1213,15 +1213,15 @@ namespace C
         
         private void addBtnMsgTouch( GameObject go)
         {
-            UIButtonMessage bm1 = go.AddComponent<UIButtonMessage>();
-            bm1.target = this.gameObject;
-            bm1.functionName = "TouchStart";
-            bm1.trigger = UIButtonMessage.Trigger.OnPress;
+            UIButtonMessage pressMessage = go.AddComponent<UIButtonMessage>();
+            pressMessage.target = this.gameObject;
+            pressMessage.functionName = "TouchStart";
+            pressMessage.trigger = UIButtonMessage.Trigger.OnPress;
 
-            UIButtonMessage bm2 = go.AddComponent<UIButtonMessage>();
-            bm2.target = this.gameObject;
-            bm2.functionName = "TouchRemove";
-            bm2.trigger = UIButtonMessage.Trigger.OnRelease;
+            UIButtonMessage releaseMessage = go.AddComponent<UIButtonMessage>();
+            releaseMessage.target = this.gameObject;
+            releaseMessage.functionName = "TouchRemove";
+            releaseMessage.trigger = UIButtonMessage.Trigger.OnRelease;
         }
     }
 }
