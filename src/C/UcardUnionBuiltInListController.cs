@@ -406,15 +406,15 @@ namespace C
 		
 		private void DragStartFlickEvent(GameObject go)
 		{
-			var bm = go.AddComponent<UIButtonMessage>();
-			bm.target = this.gameObject;
-			bm.functionName = "TouchStart2";
-			bm.trigger = UIButtonMessage.Trigger.OnPress;
+			var pressMessage = go.AddComponent<UIButtonMessage>();
+			pressMessage.target = this.gameObject;
+			pressMessage.functionName = "TouchStart2";
+			pressMessage.trigger = UIButtonMessage.Trigger.OnPress;
 
-			var bm2 = go.AddComponent<UIButtonMessage>();
-			bm2.target = this.gameObject;
-			bm2.functionName = "TouchRemove2";
-			bm2.trigger = UIButtonMessage.Trigger.OnRelease;
+			var releaseMessage = go.AddComponent<UIButtonMessage>();
+			releaseMessage.target = this.gameObject;
+			releaseMessage.functionName = "TouchRemove2";
+			releaseMessage.trigger = UIButtonMessage.Trigger.OnRelease;
 		}
 		
 		/// <summary>
@@ -561,8 +561,8 @@ namespace C
 							uibm.enabled = false;
 							
 						}
-						UILongTapButtonMessage[] components2 = go.GetComponents<UILongTapButtonMessage>();
-						foreach(UILongTapButtonMessage uibm in components2)
+						UILongTapButtonMessage[] longTapMessages = go.GetComponents<UILongTapButtonMessage>();
+						foreach(UILongTapButtonMessage uibm in longTapMessages)
 						{
 							uibm.enabled = false;
 						}
@@ -628,7 +628,7 @@ namespace C
 				RaycastHit2D cols = Physics2D.GetRayIntersection(ray, Mathf.Infinity);
 				
 				var drop  = ((gameObject.transform.parent).transform.FindChild("DrogAndDrop/DropCollisionBox")).gameObject;
-				var drop2 = ((gameObject.transform.parent).transform.FindChild("DrogAndDrop/DropCollisionBox_Leader")).gameObject;
+				var leaderDrop = ((gameObject.transform.parent).transform.FindChild("DrogAndDrop/DropCollisionBox_Leader")).gameObject;
 				
 				if (cols.collider != null) {
 					if (cols.collider.transform == drop.transform)
@@ -636,7 +636,7 @@ namespace C
 						onDragMaterialCard(tapObject);
 
 					}
-					else if (cols.collider.transform == drop2.transform)
+					else if (cols.collider.transform == leaderDrop.transform)
 					{
 						onDragLeaderCard(tapObject);
 						
@@ -713,17 +713,17 @@ namespace C
 			// Toggles the mode and then sets the button sprite and label to match the new value.
 			UpdateView(!changeBase);
 			
-			var str  = "BtnNaviS_Blue";
-			var str2 = "素材可能のみ";
+			var spriteName  = "BtnNaviS_Blue";
+			var labelText = "素材可能のみ";
 			
 			
 			if (changeBase)
 			{
-				str  = "BtnNaviS_Red";
-				str2 = "すべて表示";
+				spriteName  = "BtnNaviS_Red";
+				labelText = "すべて表示";
 			}
-			goMaskBtn.transform.FindChild("Btn"  ).GetComponent<UISprite>().spriteName = str;
-			goMaskBtn.transform.FindChild("name" ).GetComponent<UILabel >().text 	   = str2;
+			goMaskBtn.transform.FindChild("Btn"  ).GetComponent<UISprite>().spriteName = spriteName;
+			goMaskBtn.transform.FindChild("name" ).GetComponent<UILabel >().text 	   = labelText;
 			
 		}
 		
