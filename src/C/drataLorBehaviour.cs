@@ -24,9 +24,7 @@ namespace C
 		{
 			get
 			{
-				// Returns the literal value instead of _TapRunPressSecond, so changing the
-				// constant alone has no effect here.
-				return 0.4f;
+				return _TapRunPressSecond;
 			}
 		}
 
@@ -34,7 +32,7 @@ namespace C
 		{
 			get
 			{
-				return 0.1f;
+				return _TapRunDragSecond;
 			}
 		}
 
