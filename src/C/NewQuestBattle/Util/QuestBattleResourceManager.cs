@@ -242,8 +242,8 @@ namespace C.NewQuestBattle.Util
                 abRequestList.Add(unitStatus.ucard.Card.Voice3AbInfo);
                 abRequestList.Add(unitStatus.ucard.Card.Voice4AbInfo);
 
-                int length2 = unitStatus.ucard.Uskills.Count;
-                for (int j = 0; j < length2; j++)
+                int uskillCount = unitStatus.ucard.Uskills.Count;
+                for (int j = 0; j < uskillCount; j++)
                 {
                     // Empty skill slots are skipped, but a slot whose Skill or BattleEffect is
                     // null is not checked and would throw.
@@ -256,8 +256,8 @@ namespace C.NewQuestBattle.Util
 
                     // スキルによって変化間カードがあれば画像を読み込む
                     List<BattleActionBase> actions = uskillSkill.GetOtherActions();
-                    int length3 = actions.Count;
-                    for (int k = 0; k < length3; k++)
+                    int actionCount = actions.Count;
+                    for (int k = 0; k < actionCount; k++)
                     {
                         if (actions[k].GetType() == typeof(SetStateAction))
                         {
@@ -371,8 +371,8 @@ namespace C.NewQuestBattle.Util
                     }
 
                     // 敵のロードを行う
-                    int length2 = enemyCard.Uskills.Count;
-                    for (int k = 0; k < length2; k++)
+                    int uskillCount = enemyCard.Uskills.Count;
+                    for (int k = 0; k < uskillCount; k++)
                     {
                         if (enemyCard.Uskills[k] == null) continue;
                         CardSkillStructure uskillSkill = enemyCard.Uskills[k].Skill;
@@ -383,8 +383,8 @@ namespace C.NewQuestBattle.Util
                         // スキルによって変化間カードがあれば画像を読み込む
                         List<BattleActionBase> actions = uskillSkill.GetOtherActions();
 
-                        int length3 = actions.Count;
-                        for (int l = 0; l < length3; l++)
+                        int actionCount = actions.Count;
+                        for (int l = 0; l < actionCount; l++)
                         {
                             if (actions[l].GetType() == typeof(SetStateAction))
                             {
@@ -455,8 +455,8 @@ namespace C.NewQuestBattle.Util
 
 
             // ResourceのPrefabのロード（uimng.AddActorや、Effectなど）
-            int length4 = preloadPrefabNames.Count;
-            for (int i = 0; i < length4; i++)
+            int prefabCount = preloadPrefabNames.Count;
+            for (int i = 0; i < prefabCount; i++)
             {
                 // Every prefab is loaded synchronously within a single frame. A failed or
                 // non-GameObject load is stored as null under its name, and GetPrefab then returns
@@ -464,8 +464,8 @@ namespace C.NewQuestBattle.Util
                 SetPrefab(preloadPrefabNames[i], Resources.Load(preloadPrefabNames[i], typeof(GameObject)) as GameObject);
             }
 
-            int length5 = abRequestList.Count;
-            for (int i = 0; i < length5; i++)
+            int requestCount = abRequestList.Count;
+            for (int i = 0; i < requestCount; i++)
             {
                 if (abRequestList[i] == null) continue;
 
