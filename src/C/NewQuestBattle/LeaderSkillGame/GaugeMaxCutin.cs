@@ -26,8 +26,8 @@ public class GaugeMaxCutin : drataLorBehaviour
         this.battle = QuestBattle.GetInstance();
         resourceManager = QuestBattleResourceManager.GetInstance();
         Structures = battle.GetHaveLeaderSkillUnits();
-        StartCoroutine(StartAnimation());
         gameObject.SetActive(true);
+        StartCoroutine(StartAnimation());
     }
     public IEnumerator StartAnimation() {
         SoundManager.Instance.PlaySE("SE017");

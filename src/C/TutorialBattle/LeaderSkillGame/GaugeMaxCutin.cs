@@ -27,8 +27,8 @@ namespace C.TutorialBattle.LeaderSkillGame
       // Only units that have a leader skill are cut in; the count picks the single or the double
       // layout.
       this.Structures = battle.GetHaveLeaderSkillUnits();
-      StartCoroutine( StartAnimation() );
       gameObject.SetActive( true );
+      StartCoroutine( StartAnimation() );
     }
 
     /**
