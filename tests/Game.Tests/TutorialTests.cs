@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using C.TutorialV2;
+using GameServer;
 using Utility;
 using UnityEngine;
 using Xunit;
@@ -87,6 +89,29 @@ namespace Game.Tests
                 Assert.DoesNotContain("勇気を出して進もう。", run.Screen);
                 run.Tap("MessageWindow");
                 Assert.Equal("InfoStoryList", SceneChangeManager.Instance.CurrentSceneName);
+            }
+        }
+
+        // Colour tags in a story's lines: a line ending in a reset tag still shows the icon that
+        // asks for a tap, and the next line types each tag whole.
+        [Fact]
+        public void StoryLinesWithColourTagsShowTheIconAndTypeTagsWhole()
+        {
+            using (var run = new GameRun(serverUp: false)) {
+                string data = Path.Combine(run.DataPath, "server", "story");
+                Directory.CreateDirectory(data);
+                string line = "{{\"Character\":\"\",\"Size\":\"\",\"Atlas\":\"\",\"Chara\":\"\",\"Face\":\"\",\"Position\":\"\",\"Text\":\"{0}\",\"Command\":\"{1}\",\"ViewChara\":1,\"Act\":\"\",\"SelectAtlas\":\"0\",\"SelectSize\":1,\"ChoiceFlag\":\"\"}}";
+                File.WriteAllText(Path.Combine(data, "get.json"), "{\"Id\":\"story1\",\"StoryScrips\":[" + string.Join(",",
+                    "{\"Character\":\"案内人\",\"Size\":\"250,230\",\"Atlas\":\"StoryAtlas\",\"Command\":\"ShowMessageWindow\"}", string.Format(line, "森の[ff9999]奥[-]から声がする。[-]", "M"), string.Format(line, "[ff9999]今日は帰ろう。", "M")) + "]}");
+                run.Server.Start(Host.Program.Server, Path.Combine(run.DataPath, "server"), StubServer.DefaultDataDir);
+                run.Start("InfoStoryList", "WorldListPrefab(Clone)", "StoryListPrefab(Clone)");
+                var window = (C.Story.MessageWindowObject)Object.FindObjectOfType(typeof(C.Story.MessageWindowObject));
+                Assert.True(window.StoryIcon.activeSelf);
+                window.gameObject.SendMessage("OnClick");
+                var typed = new List<string>();
+                for (int i = 0; i < 60; i++) { EngineHost.RunFrame(); typed.Add(window.MessageLabel.text); }
+                Assert.Contains("[ff9999]今日は帰ろう。", typed);
+                Assert.DoesNotContain("[ff", typed);
             }
         }
 

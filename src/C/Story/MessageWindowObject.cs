@@ -150,6 +150,7 @@ namespace C.Story {
 		public void StartAnimation(){
 			this.timer = 0;
       this.textLength = 0;
+      this.textIndex = 0;
 			this.OnMessageAnimation = true;
 			this.StoryIcon.SetActive(false);
 
@@ -281,9 +282,8 @@ namespace C.Story {
     }
 
     /// <summary>
-    /// Removes NGUI colour tags by dropping 7 characters after each "[" and then a following "]".
-    /// Example: "a[ff0000]b" gives "ab". This assumes every tag is six hex digits; the loop stops
-    /// after 999 tags.
+    /// Removes NGUI colour tags by dropping up to 7 characters after each "[", stopping at its "]",
+    /// and then that "]". Example: "a[ff0000]b[-]" gives "ab". The loop stops after 999 tags.
     /// </summary>
     public string deleteTag(string msg){
       string ret = string.Empty;
@@ -296,7 +296,8 @@ namespace C.Story {
           if(i > 0){
             ret += baseTxt.Substring(0, i);
           }
-          baseTxt = baseTxt.Substring(i+7);
+          int close = baseTxt.IndexOf("]", i);
+          baseTxt = baseTxt.Substring(Mathf.Min(i+7, close > -1 ? close : baseTxt.Length));
           i = baseTxt.IndexOf("]");
           if(i == 0){
             baseTxt = baseTxt.Substring(i+1);
